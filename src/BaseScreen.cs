@@ -1,0 +1,11 @@
+using HutongGames.PlayMaker;
+
+
+using UnityEngine;
+
+
+public abstract class BaseScreen : MonoBehaviour
+{
+	public abstract void OnEnter();
+	public abstract void OnExit();
+}

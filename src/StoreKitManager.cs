@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members; adds nothing beyond an empty MonoBehaviour.
+/// </summary>
+public class StoreKitManager : MonoBehaviour
+{
+}

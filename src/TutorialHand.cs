@@ -1,0 +1,125 @@
+using System;
+using UnityEngine;
+/// <summary>
+/// A pointing hand that acts out a tap or a swipe for one second, then runs its callback and hides.
+/// </summary>
+public class TutorialHand : MonoSingleton<TutorialHand>
+{
+	private enum HandMode
+	{
+		Tap,
+		Swipe
+	}
+	public GameObject handTransform;
+	
+	private Vector3 startPosition;
+	
+	private Vector3 endPosition;
+	
+	private bool leftHand;
+	
+	private float timer;
+	
+	private bool visible;
+	
+	private Action onComplete;
+	
+	private TutorialHand.HandMode mode;
+	private void Awake()
+	{
+		MonoSingleton<TutorialHand>.DoesInstanceExist();
+		NGUITools.SetActive(base.gameObject, false);
+	}
+	private void Start()
+	{
+	}
+	private void Update()
+	{
+		if (this.visible)
+		{
+			// timer runs 0 to 1 over one second and is clamped at 1, which the swipe uses as its
+			// lerp factor.
+			if (this.timer < 1f)
+			{
+				this.timer += Time.deltaTime;
+				if (this.timer >= 1f)
+				{
+					this.timer = 1f;
+				}
+			}
+			else
+			{
+				if (this.onComplete != null)
+				{
+					this.onComplete();
+				}
+				// Callback first, then Hide, which clears it so it runs only once.
+				this.Hide();
+			}
+			// Still runs on the frame the hand is hidden, placing it at the final position.
+			switch (this.mode)
+			{
+			case TutorialHand.HandMode.Tap:
+				this.UpdateTap();
+				break;
+			case TutorialHand.HandMode.Swipe:
+				this.UpdateSwipe();
+				break;
+			}
+		}
+	}
+	private void UpdateSwipe()
+	{
+		Vector3 screenPosition = Vector3.Lerp(this.startPosition, this.endPosition, this.timer);
+		this.handTransform.transform.localPosition = Helper.ScreenSpaceToNGUISpace(screenPosition);
+	}
+	private void UpdateTap()
+	{
+		Vector3 vector = Helper.ScreenSpaceToNGUISpace(this.startPosition);
+		// Offset falls along a cosine from 30 at timer 0 to 0 at timer 1, so the hand moves in
+		// onto the spot.
+		int num = (int)(Mathf.Cos(this.timer * 3.14159274f * 0.5f) * 30f);
+		// A left hand comes from the right of the spot, a right hand from the left; both come from
+		// above.
+		int x = (int)((!this.leftHand) ? ((float)((int)vector.x + num)) : ((float)((int)vector.x - num)));
+		int y = (int)((!this.leftHand) ? ((float)((int)vector.y - num)) : ((float)((int)vector.y - num)));
+		this.handTransform.transform.localPosition = new Vector3((float)x, (float)y, 0f);
+	}
+	private void updateHand()
+	{
+		// A right hand is the left hand mirrored on x.
+		this.handTransform.transform.localScale = ((!this.leftHand) ? new Vector3(-1f, 1f, 1f) : new Vector3(1f, 1f, 1f));
+	}
+	public void ShowSwipe(Vector3 startPosition, Vector3 endPosition, Action onComplete)
+	{
+		this.startPosition = startPosition;
+		this.endPosition = endPosition;
+		this.onComplete = onComplete;
+		// A swipe always uses the left hand.
+		this.leftHand = true;
+		this.timer = 0f;
+		this.visible = true;
+		this.mode = TutorialHand.HandMode.Swipe;
+		this.updateHand();
+		this.UpdateSwipe();
+		NGUITools.SetActive(base.gameObject, true);
+	}
+	public void ShowTap(Vector3 tapPosition, Action onComplete, bool leftHand)
+	{
+		this.startPosition = tapPosition;
+		this.onComplete = onComplete;
+		this.leftHand = leftHand;
+		this.timer = 0f;
+		this.visible = true;
+		this.mode = TutorialHand.HandMode.Tap;
+		this.updateHand();
+		this.UpdateTap();
+		NGUITools.SetActive(base.gameObject, true);
+	}
+	public void Hide()
+	{
+		this.onComplete = null;
+		this.visible = false;
+		NGUITools.SetActive(base.gameObject, false);
+	}
+}

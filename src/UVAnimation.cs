@@ -1,0 +1,30 @@
+using UnityEngine;
+
+public class UVAnimation : MonoBehaviour 
+{
+	public Vector2 speed;
+	
+	Material myMaterial;
+	Vector2 defaultOffset;
+
+	// Use this for initialization
+	void Awake () 
+	{
+		// Reading .material gives this renderer its own material copy, so the scrolling does not
+		// touch other objects.
+		myMaterial = GetComponentInChildren<Renderer>().material;
+		defaultOffset = myMaterial.mainTextureOffset;
+	}
+
+	void OnDestroy()
+	{
+		// Puts the offset back on destroy so the material is left as it started.
+		myMaterial.mainTextureOffset = defaultOffset;
+	}
+	
+	// Update is called once per frame
+	void Update () 
+	{
+	    myMaterial.mainTextureOffset = myMaterial.mainTextureOffset + (Time.deltaTime * speed);
+	}
+}
