@@ -34,7 +34,7 @@ public class AnalyseMoveAction : TurnAction
 		int currentPlayerID = MonoSingleton<GamePlayManager>.Instance.CurrentPlayerID;
 
 
-		int diceRoll = Singleton<GameContext>.Instance.Get<int>("diceRoll", 1);
+		int diceRoll = Singleton<GameContext>.Instance.Get("diceRoll", 1);
 		// Cards and portals are placed at most two cells away, even with a higher roll.
 		int eventRange = Mathf.Min(diceRoll, 2);
 
@@ -129,10 +129,10 @@ public class AnalyseMoveAction : TurnAction
 		}
 
 		// The duel tutorial runs at most once, and only for a human player.
-		bool triggeredDuelTutorial =  Singleton<GameContext>.Instance.Get<int>("triggeredDuelTutorial", 0) == 1;
+		bool triggeredDuelTutorial =  Singleton<GameContext>.Instance.Get("triggeredDuelTutorial", 0) == 1;
 		if(aquiredPlayerId != -1 && !player.IsAI && !triggeredDuelTutorial)
 		{
-			Singleton<GameContext>.Instance.Set<int>("triggeredDuelTutorial", 1);
+			Singleton<GameContext>.Instance.Set("triggeredDuelTutorial", 1);
 			MonoSingleton<GamePlayManager>.Instance.QueueAction(new DuelTutorialAction(currentPlayerID, aquiredPlayerId));
 		}
 

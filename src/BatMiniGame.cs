@@ -180,7 +180,7 @@ public class BatMiniGame : TreasureMiniGame
 	{
 		// The tutorial only counts as finished when sound is on and the voice-over has played to
 		// the end.
-		if (Singleton<GameContext>.Instance.Get("sfxEnabled", 1) == 1 && !AudioController.IsPlaying(kVOTutorial))
+		if (Singleton<Options>.Instance.SFXEnabled && !AudioController.IsPlaying(kVOTutorial))
 		{
 			Singleton<StatsManager>.Instance.Increment(StatsManager.Field.FinishedBatTutorial, 1);
 			// Counts distinct mini-game tutorials finished at least once, 0 to 7.

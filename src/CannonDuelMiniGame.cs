@@ -571,7 +571,7 @@ public class CannonDuelMiniGame : TurnAction
     {
         // When sound is enabled, the tutorial only counts as finished if the VO has played
         // through. Pressing start also skips the rest of the VO.
-        if (Singleton<GameContext>.Instance.Get("sfxEnabled", 1) == 1)
+        if (Singleton<Options>.Instance.SFXEnabled)
         {
             // Don't start game until VO finished.
             if (!AudioController.IsPlaying(kVOTutorial))

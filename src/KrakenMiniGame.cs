@@ -216,7 +216,7 @@ public class KrakenMiniGame : TreasureMiniGame
     {
         // The tutorial only counts as finished when sound is on and the voice-over has played to
         // its end.
-        if (Singleton<GameContext>.Instance.Get("sfxEnabled", 1) == 1 && !AudioController.IsPlaying(kVOTutorial))
+        if (Singleton<Options>.Instance.SFXEnabled && !AudioController.IsPlaying(kVOTutorial))
         {
             Singleton<StatsManager>.Instance.Increment(StatsManager.Field.FinishedKrakenTutorial, 1);
             

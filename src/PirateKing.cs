@@ -45,7 +45,7 @@ public class PirateKing : MonoBehaviour
 		// Three hits defeat him; each hit updates the health display.
 		Health = 3;
 		
-		speedModifier =  Singleton<GameContext>.Instance.Get<float>("pirateKingSpeedModifier", 1.0f);
+		speedModifier =  Singleton<GameContext>.Instance.Get("pirateKingSpeedModifier", 1.0f);
 		state = State.Run;
 		myAnimator.SetBool("IsMoving", true);
 		// Animation speed combines the context modifier with the settings tweak.

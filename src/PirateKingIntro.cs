@@ -73,6 +73,7 @@ public class PirateKingIntro : MonoSingleton<PirateKingIntro>
         // Reset so a close requested during a previous showing does not end this one at once.
         doClose = false;
         NGUITools.SetActive(gameObject, true);
+        PlayStartAnimation();
 
         // Act out pirate smoke.
         pirateSmoke.Simulate(0);

@@ -840,7 +840,7 @@ public class PirateKingMiniGame : TurnAction
     {
         // The tutorial counts as finished only when sound is on and the player waited for the
         // tutorial voice to end, so skipping it does not count.
-        if ((Singleton<GameContext>.Instance.Get("sfxEnabled", 1) == 1) && !AudioController.IsPlaying(this.kVOTutorial))
+        if ((Singleton<Options>.Instance.SFXEnabled) && !AudioController.IsPlaying(this.kVOTutorial))
         {
             Singleton<StatsManager>.Instance.Increment(StatsManager.Field.FinishedPirateKingTutorial, 1);
 

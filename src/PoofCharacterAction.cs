@@ -25,14 +25,12 @@ public class PoofCharacterAction : TurnAction
 		this.hideMe = hideMe;
 	}
 
-	/// <summary>
-	/// Only the player id is returned; hideMe is not among the init params.
-	/// </summary>
 	public override object[] GetInitParams()
 	{
 		return new object[]
 		{
-			this.playerID
+			this.playerID,
+			this.hideMe
 		};
 	}
 
@@ -100,7 +98,7 @@ public class PoofCharacterAction : TurnAction
 			AudioController.Play("fx_token_athome");
 			// The sad voice line adds to the return sound only when the stored attempt count is
 			// above 1, with 0 used when none is stored.
-			if (Singleton<GameContext>.Instance.Get<int>("pirateKingAttempt", 0) > 1)
+			if (Singleton<GameContext>.Instance.Get("pirateKingAttempt", 0) > 1)
 			{
                 AudioController.Play(MonoSingleton<GameSettings>.Instance.Characters[player.AvatarID].voSad);
 			}

@@ -38,7 +38,7 @@ public class SendToTreasureAction : TurnAction
 		for (int i = 0; i < MonoSingleton<GamePlayManager>.Instance.Treasures.Count; ++i)
 		{
 			var treasure = MonoSingleton<GamePlayManager>.Instance.Treasures[i];
-			var path = MonoSingleton<Planet>.Instance.FindPath(player.CellID, treasure.CellID);
+			var path = MonoSingleton<Planet>.Instance.FindPath(player.CellID, treasure.CellID, -1);
 
 			// Treasures with no path are skipped; if none is reachable treasureID keeps its
 			// previous value (zero on a fresh action). Ties keep the earlier index.

@@ -202,9 +202,9 @@ public class SpiderMiniGame : TreasureMiniGame
 	{
 		// The tutorial only counts as finished when sound is on and the voice-over has run to the
 		// end.
-		if (Singleton<GameContext>.Instance.Get("sfxEnabled", 1) == 1 && !AudioController.IsPlaying(kVOTutorial))
+		if (Singleton<Options>.Instance.SFXEnabled && !AudioController.IsPlaying(kVOTutorial))
 		{
-			Singleton<StatsManager>.Instance.Increment(StatsManager.Field.FinishedSpiderTutorial);
+			Singleton<StatsManager>.Instance.Increment(StatsManager.Field.FinishedSpiderTutorial, 1);
 
 			//report Scholar of the Seas achievement progress
 			int numTutorialDone = 0;
@@ -312,7 +312,7 @@ public class SpiderMiniGame : TreasureMiniGame
 			if (!player.IsAI)
 			{
 				// Both achievements read the same defeat count, with goals of 10 and 25.
-				int numDefeated = Singleton<StatsManager>.Instance.Increment(StatsManager.Field.DefeatSpider);
+				int numDefeated = Singleton<StatsManager>.Instance.Increment(StatsManager.Field.DefeatSpider, 1);
 				DebugLog.Print("Achievement: Squishin' Spiders " + numDefeated + "/10");
 				MonoSingletonAuto<SocialManager>.Instance.ReportAchievement(SocialManager.ID.SpidersLow, numDefeated, 10);
 

@@ -451,7 +451,7 @@ public class SwordDuelMiniGame : TurnAction {
     private void OnStartPressed() {
         // The tutorial counts as finished only if sound is on and the voice-over has played to its
         // end before Start is pressed.
-        if (Singleton<GameContext>.Instance.Get("sfxEnabled", 1) == 1 && !AudioController.IsPlaying(kVOTutorial)){
+        if (Singleton<Options>.Instance.SFXEnabled && !AudioController.IsPlaying(kVOTutorial)){
             Singleton<StatsManager>.Instance.Increment(StatsManager.Field.FinishedSwordTutorial, 1);
             int tuts = 0;
             // Counts each mini-game tutorial as done when its stat is positive; seven in total

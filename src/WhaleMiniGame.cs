@@ -184,7 +184,7 @@ public class WhaleMiniGame : TreasureMiniGame
             Vector3 fingerScreenStart = gameCamera.WorldToScreenPoint(fingerStart);
             Vector3 fingerScreenEnd = gameCamera.WorldToScreenPoint(fingerEnd);
 
-            MonoSingleton<GUIManager>.Instance.ShowFingerSwipe(fingerScreenStart, fingerScreenEnd);
+            MonoSingleton<GUIManager>.Instance.ShowFingerSwipe(fingerScreenStart, fingerScreenEnd, null);
 
             tutorialTimer = 1.0f;
             tutorialState = 1;
@@ -225,7 +225,7 @@ public class WhaleMiniGame : TreasureMiniGame
             Vector3 fingerScreenStart = gameCamera.WorldToScreenPoint(fingerStart);
             Vector3 fingerScreenEnd = gameCamera.WorldToScreenPoint(fingerEnd);
 
-            MonoSingleton<GUIManager>.Instance.ShowFingerSwipe(fingerScreenStart, fingerScreenEnd);
+            MonoSingleton<GUIManager>.Instance.ShowFingerSwipe(fingerScreenStart, fingerScreenEnd, null);
 
             tutorialTimer = 1.0f;
             tutorialState = 4; 
@@ -261,7 +261,7 @@ public class WhaleMiniGame : TreasureMiniGame
     {
         // The tutorial only counts as finished if sound effects are on and the tutorial voice-over
         // played to the end before Ready was pressed.
-        if (Singleton<GameContext>.Instance.Get("sfxEnabled", 1) == 1)
+        if (Singleton<Options>.Instance.SFXEnabled)
         {
             if(!AudioController.IsPlaying(kVOTutorial))
             {

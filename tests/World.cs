@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// What every test shares: one save folder for the whole run (SaveLoadManager keeps the paths it
+/// was first given), a clean engine and profile before each test, and presses as a player makes
+/// them through UIEventListener.
+/// </summary>
+public abstract class EngineTest : IDisposable
+{
+    protected EngineTest() { World.Reset(); }
+
+    public void Dispose() { World.Reset(); }
+}
+
+public static class World
+{
+    public static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+
+    static World()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
+        Debug.Quiet = true;
+    }
+
+    public static string SavePath(string file) { return Path.Combine(SaveFolder, file); }
+
+    public static void Reset()
+    {
+        Engine.Reset();
+        Social.Reset();
+        if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
+        Directory.CreateDirectory(SaveFolder);
+        Singleton<GameContext>.Instance.Clear();
+    }
+
+    /// <summary>A new object holding the component, under the parent if one is given.</summary>
+    public static T Add<T>(string name, GameObject parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        return go.AddComponent<T>();
+    }
+
+    public static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    /// <summary>Press and release, a frame each, as NGUI reports a tap on the button.</summary>
+    public static void Press(GameObject button)
+    {
+        button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+        Engine.Step();
+        button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+        Engine.Step();
+    }
+
+    public static void Press(Component button) { Press(button.gameObject); }
+}
