@@ -29,7 +29,13 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) { objects.Add(go); }
 
-        internal static IEnumerable<GameObject> AllObjects() { return objects.Where(o => !o.destroyed).ToArray(); }
+        internal static IEnumerable<GameObject> AllObjects() { return objects.Where(o => !o.destroyed && !o.transform.root.gameObject.asset).ToArray(); }
+
+        /// <summary>A prefab: an object outside the scene (no messages, not found) that Instantiate copies into it.</summary>
+        public static GameObject Prefab(string name)
+        {
+            return new GameObject(name) { asset = true };
+        }
 
         internal static MethodInfo FindMethod(Type type, string name)
         {
@@ -109,7 +115,7 @@ namespace UnityEngine
             FrameCount++;
             Time.Advance(FrameStep);
             LoadScenes();
-            Behaviour[] all = objects.Where(o => !o.destroyed && o.transform.parent == null)
+            Behaviour[] all = AllObjects().Where(o => o.transform.parent == null)
                 .SelectMany(Behaviours).ToArray();
             foreach (Behaviour b in all)
                 if (Live(b) && !b.started) { b.started = true; Send(b, "Start"); }
@@ -151,6 +157,11 @@ namespace UnityEngine
         /// <summary>Drops every object and returns time, input and screen to their start.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in objects.Where(o => o.transform.parent == null).ToArray())
+            {
+                try { DestroyNow(go); }
+                catch (Exception) { }
+            }
             foreach (GameObject go in objects)
             {
                 go.destroyed = true;
@@ -331,17 +342,28 @@ namespace UnityEngine
 
         // ---- triggers
 
+        static bool Listens(GameObject go)
+        {
+            return go.components.Any(m => m is MonoBehaviour && FindMethod(m.GetType(), "OnTriggerEnter") != null);
+        }
+
+        /// <summary>OnTriggerEnter, on both objects, for each new overlap of a trigger's bounds with
+        /// another collider's, where a script listens for it.</summary>
         static void Triggers()
         {
-            Collider[] all = AllObjects().Where(o => o.activeInHierarchy)
-                .SelectMany(o => o.components.OfType<Collider>()).Where(c => c.enabled && !c.destroyed).ToArray();
+            var all = AllObjects().Where(o => o.activeInHierarchy)
+                .SelectMany(o => o.components.OfType<Collider>()).Where(c => c.enabled && !c.destroyed)
+                .Select(c => (collider: c, listens: Listens(c.gameObject))).ToArray();
+            var bounds = new Dictionary<Collider, Bounds>();
+            Bounds BoundsOf(Collider c) { if (!bounds.TryGetValue(c, out Bounds b)) bounds[c] = b = c.bounds; return b; }
             var now = new HashSet<(Collider, Collider)>();
-            foreach (Collider t in all.Where(c => c.isTrigger))
-                foreach (Collider c in all)
+            foreach (var l in all.Where(a => a.listens))
+                foreach (var o in all)
                 {
-                    if (c == t || c.gameObject == t.gameObject) continue;
-                    var pair = t.GetInstanceID() < c.GetInstanceID() || !c.isTrigger ? (t, c) : (c, t);
-                    if (now.Contains(pair) || !t.bounds.Intersects(c.bounds)) continue;
+                    Collider a = l.collider, b = o.collider;
+                    if (a.gameObject == b.gameObject || !(a.isTrigger || b.isTrigger)) continue;
+                    var pair = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
+                    if (now.Contains(pair) || !BoundsOf(a).Intersects(BoundsOf(b))) continue;
                     now.Add(pair);
                     if (contacts.Contains(pair)) continue;
                     foreach (Component m in pair.Item1.gameObject.components.ToArray()) if (m is MonoBehaviour mb && Live(mb)) Send(mb, "OnTriggerEnter", pair.Item2);

@@ -87,6 +87,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
+        internal bool asset;
         bool selfActive = true;
 
         public GameObject() : this("New Game Object") { }
@@ -112,7 +113,7 @@ namespace UnityEngine
             {
                 if (destroyed) return false;
                 for (Transform t = transform; t != null; t = t.parent)
-                    if (!t.gameObject.selfActive) return false;
+                    if (!t.gameObject.selfActive || t.gameObject.asset) return false;
                 return true;
             }
         }
