@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class HudTests : EngineTest
+{
+    static bool Shown(Component c) { return c.gameObject.activeInHierarchy; }
+
+    static object Field(object o, string name)
+    {
+        return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+    }
+
+    static bool InputOn()
+    {
+        Input.SetTouches(new Touch { phase = TouchPhase.Began });
+        bool on = InputManager.Instance.TouchBegan();
+        Input.SetTouches();
+        return on;
+    }
+
+    [Fact]
+    public void PauseButtonPausesCancelResumesConfirmedExitLeavesForTheFrontEnd()
+    {
+        GamePlayManager game = GamePlayScene.Start(1);
+        Engine.RunUntil(() => Shown(PauseButton.Instance) && game.CurrentPlayerID == 0, 30f);
+        World.Press(PauseButton.Instance.pauseButton);
+        Assert.True(Shown(PauseMenu.Instance));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(InputOn());
+
+        World.Press(PauseMenu.Instance.cancelButton);
+        Assert.False(Shown(PauseMenu.Instance));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(InputOn());
+
+        World.Press(PauseButton.Instance.pauseButton);
+        World.Press(PauseMenu.Instance.exitButton);
+        Assert.Equal(0f, Time.timeScale);
+        World.Press(((Confirmation)Object.FindObjectOfType(typeof(Confirmation))).ConfirmationButton);
+        Engine.RunUntil(() => !GameStateManager.Instance.Loading, 5f);
+        Assert.Equal(GameStateManager.State.FrontEnd, GameStateManager.Instance.CurrentState);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void QueuedPoofActionLoadsBackFromASave()
+    {
+        GamePlayScene.Start(1).QueueAction(new PoofCharacterAction(2, true));
+        Singleton<SaveLoadManager>.Instance.Save(1);
+        var queue = (Queue<TurnAction>)Field(GamePlayScene.Start(1, loadSavedGame: true), "turnActions");
+        PoofCharacterAction poof = queue.OfType<PoofCharacterAction>().Single();
+        Assert.Equal(2, Field(poof, "playerID"));
+        Assert.Equal(true, Field(poof, "hideMe"));
+    }
+
+    [Fact]
+    public void MovesLeftCountsTheRollLessThePathAndMaxHelpShowsThenHides()
+    {
+        GamePlayManager game = GamePlayScene.Start(1);
+        Singleton<GameContext>.Instance.Set("diceRoll", 3);
+        game.Path.AddRange(new[] { 150, 151 });
+        MovesLeft.Instance.Show(true);
+        Assert.Equal("2", MovesLeft.Instance.countLabel.text);
+        game.Path.Add(152);
+        Engine.Step();
+        Assert.Equal("1", MovesLeft.Instance.countLabel.text);
+        MovesLeft.Instance.Hide();
+        Assert.False(Shown(MovesLeft.Instance));
+
+        MaxHelp.Instance.Show(null, MaxHelp.Sequence.ShortBlaBla);
+        Assert.True(Shown(MaxHelp.Instance));
+        MaxHelp.Instance.Hide();
+        Assert.False(Shown(MaxHelp.Instance));
+    }
+
+    static void ClosesOnceOnRelease(Component panel, Component button, System.Func<int> calls)
+    {
+        Assert.True(Shown(panel));
+        World.Press(button);
+        Assert.Equal(1, calls());
+        Assert.False(Shown(panel));
+    }
+
+    [Fact]
+    public void MiniGamePanelsShowTheirMessageAndCallBackOnceOnRelease()
+    {
+        GamePlayScene.Start(1);
+        int ready = 0, won = 0, lost = 0;
+        MiniGameTutorial tutorial = MiniGameTutorial.Instance;
+        tutorial.Show("$BatInstruction", () => ready++);
+        Assert.Equal("$BatInstruction", tutorial.instructionLabel.text);
+        ClosesOnceOnRelease(tutorial, tutorial.readyButton, () => ready);
+
+        MiniGameTreasureWin win = MiniGameTreasureWin.Instance;
+        win.Show(false, () => won++);
+        Assert.True(win.beatMonsterMessage.activeSelf && !win.wonTreasureMessage.activeSelf);
+        ClosesOnceOnRelease(win, win.closeButton, () => won);
+
+        MiniGameTreasureLose lose = MiniGameTreasureLose.Instance;
+        lose.Show(true, true, () => lost++);
+        Assert.True(lose.lostTreasureMessage.activeSelf && lose.monsterWonMessage.activeSelf);
+        ClosesOnceOnRelease(lose, lose.closeButton, () => lost);
+    }
+}
