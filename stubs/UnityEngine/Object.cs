@@ -179,8 +179,10 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
+        /// <summary>Calls the method on every script of this object; an inactive object gets no message.</summary>
         public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
+            if (!activeInHierarchy) return;
             bool received = false;
             foreach (Component c in components.ToArray())
             {
