@@ -115,6 +115,7 @@ namespace UnityEngine
             FrameCount++;
             Time.Advance(FrameStep);
             LoadScenes();
+            Social.Update();
             Behaviour[] all = AllObjects().Where(o => o.transform.parent == null)
                 .SelectMany(Behaviours).ToArray();
             foreach (Behaviour b in all)

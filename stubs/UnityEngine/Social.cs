@@ -1,5 +1,6 @@
 // Stand-in for Unity's Social API, a sign-in service that is not rebuilt: the local user signs in
-// at once and reported progress is kept in memory.
+// on the next frame (the platform answers a sign-in later, never inside the call) and reported
+// progress is kept in memory.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -22,7 +23,8 @@ namespace UnityEngine
         {
             public string userName { get { return "Player"; } }
             public bool authenticated { get; private set; }
-            public void Authenticate(Action<bool> callback) { authenticated = true; callback?.Invoke(true); }
+            internal Action pending;
+            public void Authenticate(Action<bool> callback) { pending += () => { authenticated = true; callback?.Invoke(true); }; }
         }
 
         static LocalUser user = new LocalUser();
@@ -38,6 +40,14 @@ namespace UnityEngine
             bool ok = user.authenticated;
             if (ok) Reported[achievementID] = progress;
             callback?.Invoke(ok);
+        }
+
+        /// <summary>Answers the sign-ins asked for before this frame.</summary>
+        internal static void Update()
+        {
+            Action answer = user.pending;
+            user.pending = null;
+            answer?.Invoke();
         }
 
         /// <summary>Signs the user out and forgets what was reported.</summary>
