@@ -1,5 +1,7 @@
 // Stand-in for the audio toolkit (SingletonMonoBehaviour, AudioController, AudioObject). There is
-// no sound device: an item plays for its clip length, then its AudioObject is destroyed.
+// no sound device: an item plays for its clip length. A finished or stopped AudioObject goes back
+// to the controller's pool, as the toolkit's pooled audio objects do: it stays a live object that
+// no longer plays (a caller's reference is not null), and a later Play may reuse it.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -44,7 +46,8 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
     public List<AudioItem> AudioItems = new List<AudioItem>();
     public string[] musicPlaylist = new string[0];
 
-    readonly List<AudioObject> playing = new List<AudioObject>();
+    internal readonly List<AudioObject> playing = new List<AudioObject>();
+    internal readonly Stack<AudioObject> pool = new Stack<AudioObject>();
     AudioObject music;
 
     IEnumerable<AudioObject> Live { get { playing.RemoveAll(o => o == null); return playing.ToArray(); } }
@@ -54,9 +57,17 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
     AudioObject Start(string audioID, string category, float volume, float delay, bool loop)
     {
         AudioItem item = AudioItems.FirstOrDefault(i => i.Name == audioID);
-        var go = new GameObject("AudioObject " + audioID);
-        go.transform.parent = transform;
-        AudioObject o = go.AddComponent<AudioObject>();
+        AudioObject o = null;
+        while (o == null && pool.Count > 0) o = pool.Pop();
+        if (o == null)
+        {
+            var go = new GameObject("AudioObject");
+            go.transform.parent = transform;
+            o = go.AddComponent<AudioObject>();
+            o.controller = this;
+        }
+        o.name = "AudioObject " + audioID;
+        o.gameObject.SetActive(true);
         o.audioID = audioID;
         o.category = item != null ? item.category : category;
         o.clipLength = item != null ? item.clipLength : 0f;
@@ -123,6 +134,7 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
     public static void StopMusic()
     {
         if (DoesInstanceExist() && Instance.music != null) Instance.music.Stop();
+        if (DoesInstanceExist()) Instance.music = null;
     }
 }
 
@@ -135,14 +147,25 @@ public class AudioObject : MonoBehaviour
     public float delay;
     public bool loop;
 
+    internal AudioController controller;
     float played;
     bool paused;
 
-    public bool IsPlaying() { return this != null && !paused; }
+    public bool IsPlaying() { return this != null && gameObject.activeSelf && !paused; }
     public bool IsPaused() { return paused; }
     public void Pause() { paused = true; }
     public void Unpause() { paused = false; }
-    public void Stop() { if (this != null) Destroy(gameObject); }
+
+    public void Stop()
+    {
+        if (this == null || !gameObject.activeSelf) return;
+        played = 0f;
+        paused = false;
+        gameObject.SetActive(false);
+        if (controller == null) return;
+        controller.playing.Remove(this);
+        controller.pool.Push(this);
+    }
     public void Stop(float fadeOut) { Stop(); }
 
     void Update()
