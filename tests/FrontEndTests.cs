@@ -122,19 +122,9 @@ public class FrontEndTests : EngineTest
     {
         GameStateManager.CreateInstance();
         BootTests.AudioScene();
-        World.Add<StringTableManager>("StringTables").stringTables = new List<string>();
-        SettingsMenu menu = World.Add<SettingsMenu>("SettingsMenu");
+        Scene.Make<StringTableManager>(null, s => s.stringTables = new List<string>());
+        SettingsMenu menu = Scene.Make<SettingsMenu>();
         GameObject go = menu.gameObject;
-        menu.SettingLabel = World.Add<UILabel>("Title", go);
-        menu.MusicLabel = World.Add<UILabel>("MusicLabel", go);
-        menu.SoundLabel = World.Add<UILabel>("SoundLabel", go);
-        menu.MusicOn = World.Add<UISprite>("MusicOn", go);
-        menu.MusicOff = World.Add<UISprite>("MusicOff", go);
-        menu.SoundOn = World.Add<UISprite>("SoundOn", go);
-        menu.SoundOff = World.Add<UISprite>("SoundOff", go);
-        menu.MusicToggleButton = World.Child(go, "Music");
-        menu.SoundToggleButton = World.Child(go, "Sound");
-        menu.CancelButton = World.Child(go, "Cancel");
         Engine.Step();
         Assert.False(go.activeSelf);
 
