@@ -42,6 +42,25 @@ public static class GamePlayScene
         return p;
     }
 
+    /// <summary>A character card: a frame holding the face, with its renderer and the collider a touch hits.</summary>
+    static System.Collections.Generic.List<GameObject> Cards()
+    {
+        return Enumerable.Range(0, 5).Select(i =>
+        {
+            GameObject face = World.Child(World.Child(Engine.Prefab("Card" + i), "frame"), "face");
+            face.AddComponent<MeshRenderer>();
+            face.AddComponent<BoxCollider>();
+            return face.transform.root.gameObject;
+        }).ToList();
+    }
+
+    /// <summary>Treasure rows "Treasure 1".."Treasure 4" under each parent.</summary>
+    static void Rows(System.Collections.Generic.List<GameObject> parents)
+    {
+        foreach (GameObject p in parents)
+            for (int i = 1; i <= 4; i++) World.Child(p, "Treasure " + i).AddComponent<UISprite>();
+    }
+
     static void DefaultProps()
     {
         Props.Clear();
@@ -140,7 +159,12 @@ public static class GamePlayScene
         Scene.Make<MiniGameTreasureWin>();
         Scene.Make<MiniGameTreasureLose>();
         Scene.Make<CountDown>();
-        Scene.Make<Timer>();
+        Scene.Make<Timer>(null, t =>
+        {
+            t.counterStrokes = t.counterStrokes.Take(2).ToList();
+            t.counterFills = t.counterFills.Take(2).ToList();
+            t.kNumberStroke = t.kNumberFill = Enumerable.Range(0, 10).Select(d => d.ToString()).ToArray();
+        });
         Scene.Make<PlayerHealth>(null, h =>
         {
             h.healthMeterObjects = h.healthMeterObjects.Take(3).ToArray();
@@ -154,13 +178,18 @@ public static class GamePlayScene
         Scene.Make<PlayerInfo>(null, p => p.infoPanelPrefabs = Enumerable.Range(0, 5).Select(InfoPanel).ToArray());
         Scene.Make<ScreenFx>();
         Scene.Make<TutorialHand>();
-        Scene.Make<FourTreasureWin>();
+        Scene.Make<FourTreasureWin>(null, f => f.PanelAnimation.AddClip(Clip(6f), "FourTreasureWinPirateKing"));
         Scene.Make<GameWin>();
         Scene.Make<TryAgainScreen>();
         Scene.Make<PirateKingIntro>();
-        Scene.Make<PlayerDuel>();
-        Scene.Make<PlayerDuelSelect>();
-        Scene.Make<PlayerDuelWin>();
+        Scene.Make<PlayerDuel>(null, d => { d.playerCards = Cards(); Rows(d.playerTreasureParentObject); });
+        Scene.Make<PlayerDuelSelect>(null, d =>
+        {
+            d.playerCards = Cards();
+            Rows(d.playerTreasureParentObject);
+            foreach (GameObject p in d.playerCardParents) p.AddComponent<TweenScale>();
+        });
+        Scene.Make<PlayerDuelWin>(null, d => { d.playerCards = Cards(); Rows(d.playerTreasureParentObject); });
         Scene.Make<SettingsMenu>();
         Scene.Make<Help>();
         Scene.Make<Credits>();
