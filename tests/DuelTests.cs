@@ -72,13 +72,14 @@ public class DuelTests : EngineTest
 
     public static bool Shown(Component panel) { return panel.gameObject.activeSelf; }
 
-    /// <summary>The duel win screen, then the loser (player 1 unless said) back at its hideout without its treasure.</summary>
-    static void LoserGoesHome(GamePlayManager game, int loser = 1)
+    /// <summary>The duel win screen moves the loser's treasure to the winner, then the loser goes back to its hideout.</summary>
+    static int Loser(GamePlayManager game)
     {
         Assert.True(Engine.RunUntil(() => Shown(PlayerDuelWin.Instance), 30f));
-        Assert.Equal(2, game.Players[1 - loser].TreasureCollected);
-        Assert.Equal(0, game.Players[loser].TreasureCollected);
+        int loser = game.Players[0].TreasureCollected == 0 ? 0 : 1;
+        Assert.Equal(new[] { 0, 2 }, new[] { loser, 1 - loser }.Select(p => game.Players[p].TreasureCollected));
         Assert.True(Engine.RunUntil(() => game.Players[loser].CellID == GamePlayScene.Hideouts[loser], 20f));
+        return loser;
     }
 
     [Fact]
@@ -87,10 +88,8 @@ public class DuelTests : EngineTest
         GamePlayManager game = Turn(0, new MovePlayerAction());
         Meet(game, land: true);
 
-        Assert.True(Engine.RunUntil(() => Shown(PlayerDuelWin.Instance), 20f));
+        int loser = Loser(game);
         Assert.False(Shown(PlayerDuel.Instance));
-        int loser = game.Players[0].TreasureCollected == 0 ? 0 : 1;
-        LoserGoesHome(game, loser);
         Assert.Equal(1, game.Players[1 - loser].SwordDuelsWon);
         Assert.Equal(1, game.Players[loser].SwordDuels);
     }
@@ -102,10 +101,8 @@ public class DuelTests : EngineTest
         game.Players[1].SendTo(Free(land: false).id, null);
 
         Assert.True(Engine.RunUntil(() => Shown(PlayerDuelSelect.Instance), 5f));
-        Assert.True(Engine.RunUntil(() => Shown(PlayerDuelWin.Instance), 20f));
+        int loser = Loser(game);
         Assert.Equal(1, PlayerDuelSelect.Instance.PlayerSelectedID);
-        int loser = game.Players[0].TreasureCollected == 0 ? 0 : 1;
-        LoserGoesHome(game, loser);
         Assert.Equal(1, game.Players[1 - loser].CannonDuelsWon);
         Assert.Equal(1, game.Players[loser].CannonDuels);
     }
@@ -137,7 +134,7 @@ public class DuelTests : EngineTest
             Touch(start, start + new Vector2(way.x, way.y));
             Assert.False(shown.enabled);
         }
-        LoserGoesHome(game);
+        Assert.Equal(1, Loser(game));
     }
 
     [Fact]
@@ -160,6 +157,6 @@ public class DuelTests : EngineTest
             Vector3 at = camera.WorldToScreenPoint(lit.myCollider.bounds.center);
             Touch(at, at);
         }
-        LoserGoesHome(game);
+        Assert.Equal(1, Loser(game));
     }
 }
