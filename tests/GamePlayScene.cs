@@ -52,10 +52,30 @@ public static class GamePlayScene
             Props[n] = () => Blank(n);
         }
         Props["CardIcon"] = () => Blank("CardIcon", "CardIcon");
+        foreach (string name in new[] { "CardLeft", "CardCenter", "CardRight" })
+        {
+            string n = name;
+            Props[n] = () => Scene.Prefab<Card>(n, c =>
+            {
+                c.gameObject.AddComponent<BoxCollider>();
+                c.gameObject.AddComponent<MeshRenderer>();
+                Animation a = c.gameObject.AddComponent<Animation>();
+                foreach (Card.State state in Enum.GetValues(typeof(Card.State)))
+                    if (state != Card.State.Inactive) a.AddClip(Clip(0.3f), state.ToString());
+            });
+        }
         Props["Spinner"] = () => Scene.Prefab<Spinner>("Spinner", s =>
         {
-            s.wheel.AddComponent<BoxCollider>();
-            s.button.AddComponent<BoxCollider>();
+            // The wheel turns about its up axis, which faces the HUD camera; the button sits at its hub.
+            Transform face = World.Child(s.gameObject, "face").transform;
+            face.localRotation = Quaternion.Euler(-90, 0, 0);
+            foreach (GameObject part in new[] { s.wheel, s.button, s.ticker })
+            {
+                part.transform.parent = face;
+                part.transform.localRotation = Quaternion.identity;
+            }
+            s.wheel.AddComponent<BoxCollider>().size = new Vector3(2, 0.1f, 2);
+            s.button.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.2f, 0.4f);
             Animation a = s.gameObject.AddComponent<Animation>();
             a.AddClip(Clip(0.5f), "spinner_enter");
             a.AddClip(Clip(0.5f), "spinner_exit");
@@ -102,7 +122,7 @@ public static class GamePlayScene
         });
         Scene.Make<StringTableManager>(null, s => s.stringTables.Clear());
         Scene.Make<PropManager>(null, p => p.props = Props.Values.Select(make => make()).ToArray());
-        Scene.Make<VFXManager>(null, v => { v.placeholder = Blank("placeholder"); v.VFX = new GameObject[0]; });
+        Scene.Make<VFXManager>(null, v => { v.placeholder = Blank("placeholder"); v.placeholder.AddComponent<ParticleSystem>(); v.VFX = new GameObject[0]; });
         Scene.Make<LightManager>(null, l =>
         {
             l.settings.Clear();
@@ -121,13 +141,20 @@ public static class GamePlayScene
             c.transform.position = new Vector3(0, 0, -CameraController.kDistance);
         });
         Scene.Make<InputManager>();
-        Scene.Make<CardManager>();
+        // Cards in CardType order, weighted by the drawing player's treasure count: back to base only takes a treasure one has.
+        Scene.Make<CardManager>(null, c => c.cardList = Enum.GetValues(typeof(CardType)).Cast<CardType>().Where(t => t < CardType.Max)
+            .Select(t => new CardManager.CardData { type = t, material = new Material((Shader)null), VOName = "", AiVoName = "",
+                weight = new[] { t == CardType.MovementBackToBase ? 0f : 1f, 1f, 1f, 1f, 1f } }).ToList());
         Scene.Make<GamePlayManager>(null, g => { g.landTreasureObject = Blank("LandTreasure"); g.seaTreasureObject = Blank("SeaTreasure"); });
     }
 
     static void BuildHUD()
     {
-        Scene.Make<HUDCamera>(null, c => c.gameObject.AddComponent<Camera>());
+        Scene.Make<HUDCamera>(null, c =>
+        {
+            c.gameObject.AddComponent<Camera>();
+            c.transform.position = new Vector3(0, 0, -3);
+        });
         Scene.Make<NGUICamera>(null, c => c.gameObject.AddComponent<Camera>());
         Scene.Make<GUIManager>();
         Scene.Make<ReadyPromptPanel>();

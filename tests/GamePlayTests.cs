@@ -1,16 +1,116 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
+/// <summary>The board game: new game and turns, the globe, event cards, portals and treasure, save and resume, tutorials.</summary>
 public class GamePlayTests : EngineTest
 {
-    [Fact]
-    public void NewGameMakesFourPlayersAndTreasures()
+    static GamePlayManager Game { get { return GamePlayManager.Instance; } }
+
+    internal static void Tap(Camera camera, Vector3 world)
     {
-        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
+        Vector3 p = camera.WorldToScreenPoint(world);
+        Input.SetTouches(new Touch { position = p, phase = TouchPhase.Began });
         Engine.Step();
-        Assert.Equal(4, game.Players.Count);
-        Assert.False(game.Players[0].IsAI);
-        Assert.True(game.Players[3].IsAI);
-        Assert.Equal(4, game.Treasures.Count);
+        Input.SetTouches(new Touch { position = p, phase = TouchPhase.Ended });
+        Engine.Step();
+    }
+
+    /// <summary>Answers the prompt (ready or skip) once it shows; gives its label.</summary>
+    internal static string Confirm()
+    {
+        Assert.True(Engine.RunUntil(() => ReadyPromptPanel.Instance.gameObject.activeSelf, 20f));
+        string label = ReadyPromptPanel.Instance.ConfirmationLabel.text;
+        World.Press(ReadyPromptPanel.Instance.ConfirmationButton);
+        return label;
+    }
+
+    /// <summary>The human's ready prompt and spin: a tap on the spinner's button.</summary>
+    internal static int ReadyAndSpin()
+    {
+        Confirm();
+        Spinner spinner = null;
+        Assert.True(Engine.RunUntil(() => (spinner = (Spinner)Object.FindObjectOfType(typeof(Spinner))) != null, 5f));
+        Engine.Run(1f);
+        Tap(HUDCamera.Instance.myCamera, spinner.button.transform.position);
+        Assert.True(Engine.RunUntil(() => Game.Path.Count > 0, 20f));
+        return Singleton<GameContext>.Instance.Get("diceRoll", 0);
+    }
+
+    /// <summary>Taps the cells one by one on the globe as the human picks a path.</summary>
+    internal static void Walk(params int[] cells)
+    {
+        foreach (int cell in cells)
+        {
+            Engine.Run(1f);
+            Tap(Camera.main, Planet.Instance.GetCell(cell).center);
+        }
+    }
+
+    /// <summary>A path of the given steps from the cell over free cells, away from players and treasures.</summary>
+    internal static int[] FreePath(int from, int steps)
+    {
+        var path = new System.Collections.Generic.List<int> { from };
+        while (path.Count <= steps)
+        {
+            Cell c = Planet.Instance.GetCell(path[path.Count - 1]);
+            path.Add(c.n.Take(c.sides).First(n => !path.Contains(n) && Planet.Instance.GetCell(n).walkable && Planet.Instance.GetCell(n).playerID == -1
+                && !Game.Treasures.Any(t => t.CellID == n) && !Game.CardLocations.Contains(n) && !Game.PortalLocations.Contains(n)));
+        }
+        return path.Skip(1).ToArray();
+    }
+
+    [Fact]
+    public void NewGameTurnsGoRoundThePlayers()
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
+
+        Engine.Step();
+        Assert.Equal(new[] { false, true, true, true }, game.Players.Select(p => p.IsAI));
+        Assert.Equal(new[] { 0, 1, 2, 3 }, game.Players.Select(p => p.AvatarID));
+        Assert.Equal(GamePlayScene.Hideouts, game.Players.Select(p => p.CellID));
+        Assert.Equal(4, game.Treasures.Select(t => t.CellID).Distinct().Count());
+
+        Assert.Equal("$Skip", Confirm()); // the intro comes first
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == -1, 1f));
+        int roll = ReadyAndSpin();
+        Assert.InRange(roll, 1, 4);
+        int[] path = FreePath(game.Players[0].CellID, roll);
+        Walk(path);
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 1, 20f));
+        Assert.Equal(path.Last(), game.Players[0].CellID);
+        Assert.Equal(1, game.Round);
+
+        Assert.True(Engine.RunUntil(() => game.Round == 2, 200f));
+        Assert.Equal(0, game.CurrentPlayerID);
+        for (int i = 1; i < 4; i++) Assert.NotEqual(GamePlayScene.Hideouts[i], game.Players[i].CellID);
+    }
+
+    [Fact]
+    public void GlobeCellsNeighboursAndPaths()
+    {
+        GamePlayScene.Start(numPlayers: 1);
+        Planet planet = Planet.Instance;
+        Cell[] cells = Enumerable.Range(0, 162).Select(planet.GetCell).ToArray();
+        Assert.Equal(12, cells.Count(c => c.sides == 5));
+        Assert.Equal(150, cells.Count(c => c.sides == 6));
+        foreach (Cell c in cells)
+        {
+            int[] n = c.n.Take(c.sides).ToArray();
+            Assert.Equal(c.sides, n.Distinct().Count(i => i != c.id));
+            Assert.All(n, i => Assert.True(planet.IsNeighbor(i, c.id)));
+            Assert.All(n, i => Assert.InRange(Vector3.Distance(c.center, cells[i].center), 0.1f, 0.35f));
+        }
+        Assert.Equal(53, cells.Count(c => planet.IsLand(c.id)));
+        Assert.All(GamePlayScene.Hideouts, h => Assert.True(planet.IsLand(h)));
+
+        // Cells 0 and 2 are opposite corners of the icosahedron, twelve steps apart.
+        var path = planet.FindPath(0, 2, -1);
+        Assert.Equal(13, path.Count);
+        Assert.Equal(new[] { 0, 2 }, new[] { path[0], path[12] });
+        for (int i = 1; i < path.Count; i++) Assert.True(planet.IsNeighbor(path[i - 1], path[i]));
+        Assert.Equal(path, planet.FindPath(0, 2, 12));
+        Assert.Null(planet.FindPath(0, 2, 11));
     }
 }

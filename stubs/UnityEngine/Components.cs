@@ -173,7 +173,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Hits the triangles of its mesh.</summary>
+    /// <summary>Hits the front faces of its mesh's triangles (clockwise seen from the ray), as engine queries skip back faces.</summary>
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
@@ -200,7 +200,7 @@ namespace UnityEngine
                 Vector3 a = transform.TransformPoint(v[tri[i]]), b = transform.TransformPoint(v[tri[i + 1]]), c = transform.TransformPoint(v[tri[i + 2]]);
                 Vector3 e1 = b - a, e2 = c - a, p = Vector3.Cross(ray.direction, e2);
                 float det = Vector3.Dot(e1, p);
-                if (Math.Abs(det) < 1e-9f) continue;
+                if (det < 1e-9f) continue;
                 Vector3 s = ray.origin - a;
                 float u = Vector3.Dot(s, p) / det;
                 if (u < 0 || u > 1) continue;
