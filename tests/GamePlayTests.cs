@@ -7,13 +7,15 @@ public class GamePlayTests : EngineTest
 {
     static GamePlayManager Game { get { return GamePlayManager.Instance; } }
 
-    internal static void Tap(Camera camera, Vector3 world)
+    /// <summary>A touch at each point in turn, a frame each: it begins at the first and ends at the last.</summary>
+    internal static void Touch(Camera camera, params Vector3[] world)
     {
-        Vector3 p = camera.WorldToScreenPoint(world);
-        Input.SetTouches(new Touch { position = p, phase = TouchPhase.Began });
-        Engine.Step();
-        Input.SetTouches(new Touch { position = p, phase = TouchPhase.Ended });
-        Engine.Step();
+        for (int i = 0; i <= world.Length; i++)
+        {
+            Vector3 p = camera.WorldToScreenPoint(world[System.Math.Min(i, world.Length - 1)]);
+            Input.SetTouches(new Touch { position = p, phase = i == 0 ? TouchPhase.Began : i == world.Length ? TouchPhase.Ended : TouchPhase.Moved });
+            Engine.Step();
+        }
     }
 
     /// <summary>Answers the prompt (ready or skip) once it shows; gives its label.</summary>
@@ -25,14 +27,24 @@ public class GamePlayTests : EngineTest
         return label;
     }
 
-    /// <summary>The human's ready prompt and spin: a tap on the spinner's button.</summary>
-    internal static int ReadyAndSpin()
+    /// <summary>Skips the intro tutorial, the game's first action; gives the prompt's label.</summary>
+    internal static string SkipIntro()
+    {
+        string label = Confirm();
+        Assert.True(Engine.RunUntil(() => Game.CurrentPlayerID == -1, 1f));
+        return label;
+    }
+
+    /// <summary>The human's ready prompt and spin: a tap on the spinner's button, or a flick of its wheel.</summary>
+    internal static int ReadyAndSpin(bool flick = false)
     {
         Confirm();
         Spinner spinner = null;
         Assert.True(Engine.RunUntil(() => (spinner = (Spinner)Object.FindObjectOfType(typeof(Spinner))) != null, 5f));
         Engine.Run(1f);
-        Tap(HUDCamera.Instance.myCamera, spinner.button.transform.position);
+        Transform wheel = spinner.wheel.transform;
+        if (flick) Touch(HUDCamera.Instance.myCamera, wheel.position + 0.8f * wheel.right, wheel.position + 0.8f * wheel.forward);
+        else Touch(HUDCamera.Instance.myCamera, spinner.button.transform.position);
         Assert.True(Engine.RunUntil(() => Game.Path.Count > 0, 20f));
         return Singleton<GameContext>.Instance.Get("diceRoll", 0);
     }
@@ -43,7 +55,7 @@ public class GamePlayTests : EngineTest
         foreach (int cell in cells)
         {
             Engine.Run(1f);
-            Tap(Camera.main, Planet.Instance.GetCell(cell).center);
+            Touch(Camera.main, Planet.Instance.GetCell(cell).center);
         }
     }
 
@@ -72,8 +84,7 @@ public class GamePlayTests : EngineTest
         Assert.Equal(GamePlayScene.Hideouts, game.Players.Select(p => p.CellID));
         Assert.Equal(4, game.Treasures.Select(t => t.CellID).Distinct().Count());
 
-        Assert.Equal("$Skip", Confirm()); // the intro comes first
-        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == -1, 1f));
+        Assert.Equal("$Skip", SkipIntro());
         int roll = ReadyAndSpin();
         Assert.InRange(roll, 1, 4);
         int[] path = FreePath(game.Players[0].CellID, roll);
@@ -112,5 +123,72 @@ public class GamePlayTests : EngineTest
         for (int i = 1; i < path.Count; i++) Assert.True(planet.IsNeighbor(path[i - 1], path[i]));
         Assert.Equal(path, planet.FindPath(0, 2, 12));
         Assert.Null(planet.FindPath(0, 2, 11));
+    }
+
+    /// <summary>Lands the human on the turn's card and picks one of the three dealt; gives their types.</summary>
+    static CardType[] DrawCard()
+    {
+        var path = Planet.Instance.FindPath(Game.GetCurrentPlayer().CellID, Game.CardLocations.Single(), -1);
+        Walk(path.Skip(1).ToArray());
+        Card[] cards = null;
+        Assert.True(Engine.RunUntil(() => (cards = Object.FindObjectsOfType(typeof(Card)).Cast<Card>().ToArray()).Length == 3, 10f));
+        Engine.Run(1.2f);
+        Touch(HUDCamera.Instance.myCamera, cards[0].transform.position);
+        return cards.Select(c => c.Type).ToArray();
+    }
+
+    [Fact]
+    public void EventCardsDealtByTreasureWeightMoveOrSendHome()
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 2);
+        // A player with no treasure draws only moves of two, one with a treasure only back to base.
+        foreach (CardManager.CardData card in CardManager.Instance.cardList)
+            card.weight = new[] { card.type == CardType.MovementPlusTwo ? 1f : 0, card.type == CardType.MovementBackToBase ? 1f : 0, 0, 0, 0 };
+        game.Players[1].TreasureCollected = 1;
+        SkipIntro();
+
+        ReadyAndSpin(flick: true);
+        Assert.Equal(new[] { CardType.MovementPlusTwo, CardType.MovementPlusTwo, CardType.MovementPlusTwo }, DrawCard());
+        Assert.True(Engine.RunUntil(() => game.Path.Count > 0, 10f));
+        Assert.Equal(2, Singleton<GameContext>.Instance.Get("diceRoll", 0));
+        int[] path = FreePath(game.Players[0].CellID, 2);
+        Walk(path);
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 1, 20f));
+        Assert.Equal(path.Last(), game.Players[0].CellID);
+
+        ReadyAndSpin();
+        Assert.Equal(new[] { CardType.MovementBackToBase, CardType.MovementBackToBase, CardType.MovementBackToBase }, DrawCard());
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 2, 20f));
+        Assert.Equal(GamePlayScene.Hideouts[1], game.Players[1].CellID);
+        Assert.Equal(0, game.Players[1].TreasureCollected);
+    }
+
+    [Fact]
+    public void PortalTeleportsAndNewTreasureTakesAFreeLandCell()
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
+        SkipIntro();
+        ReadyAndSpin();
+        // A portal beside the player, as the move analysis shows one from the second round on.
+        int portal = FreePath(game.Players[0].CellID, 1)[0];
+        game.ShowPortal(Planet.Instance.GetCell(portal));
+        game.QueueAction(new NewTreasureAction(true));
+        int[] before = game.Treasures.Select(t => t.CellID).ToArray();
+        Walk(portal);
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 1, 30f));
+
+        int cell = game.Players[0].CellID;
+        Assert.NotEqual(portal, cell);
+        Assert.DoesNotContain(cell, GamePlayScene.Hideouts.Concat(game.Treasures.Select(t => t.CellID)));
+        Assert.Equal(1, game.Players[0].TeleportsUsed);
+        Assert.Empty(game.PortalLocations);
+
+        Assert.Equal(before, game.Treasures.Take(4).Select(t => t.CellID));
+        int added = game.Treasures[4].CellID;
+        Assert.True(Planet.Instance.IsLand(added));
+        Assert.False(Planet.Instance.GetCell(added).empty);
+        Assert.All(before.Concat(GamePlayScene.Hideouts), c => Assert.Null(Planet.Instance.FindPath(c, added, 2)));
     }
 }
