@@ -191,4 +191,61 @@ public class GamePlayTests : EngineTest
         Assert.False(Planet.Instance.GetCell(added).empty);
         Assert.All(before.Concat(GamePlayScene.Hideouts), c => Assert.Null(Planet.Instance.FindPath(c, added, 2)));
     }
+
+    static string[] Board(GamePlayManager game)
+    {
+        return game.Players.Select(p => $"{p.AvatarID} {p.CellID} {p.IsAI} {p.TreasureCollected} {p.TeleportsUsed}")
+            .Concat(game.Treasures.Select(t => "treasure " + t.CellID)).Append($"round {game.Round} player {game.CurrentPlayerID}").ToArray();
+    }
+
+    [Fact]
+    public void SavedGameResumesWithItsQueuedActions()
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
+        SkipIntro();
+        ReadyAndSpin();
+        int portal = FreePath(game.Players[0].CellID, 1)[0];
+        game.ShowPortal(Planet.Instance.GetCell(portal));
+        Walk(portal);
+        // The move has ended on the portal and the teleport it queued has begun: the save holds it.
+        Assert.True(Engine.RunUntil(() => game.PortalLocations.Count == 2, 10f));
+        Assert.True(System.IO.File.Exists(World.SavePath("save.dat")));
+        string[] saved = Board(game);
+
+        GamePlayManager resumed = GamePlayScene.Start(numPlayers: 1, loadSavedGame: true);
+        Assert.NotSame(game, resumed);
+        Assert.Equal(saved, Board(resumed));
+        Assert.True(Engine.RunUntil(() => resumed.Players[0].TeleportsUsed == 1, 15f));
+        Assert.NotEqual(portal, resumed.Players[0].CellID);
+        Assert.Equal(0, resumed.CurrentPlayerID);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void IntroAndDuelTutorialsRunToTheirEndOrAreSkipped(bool skip)
+    {
+        GamePlayScene.Register();
+        Engine.Scenes["GamePlayAudio"] = () =>
+        {
+            AudioController audio = BootTests.AudioScene();
+            audio.AudioItems.Add(new AudioItem { Name = "vo_bb_startspeech", clipLength = 15f });
+            audio.AudioItems.Add(new AudioItem { Name = "vo_bb_tutorial_duel_1", clipLength = 18f });
+        };
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
+        // As the move analysis queues it the first time a human has a rival in reach.
+        game.QueueAction(new DuelTutorialAction(0, 1));
+        foreach (float voiceOver in new[] { 15f, 18f })
+        {
+            GameObject max = MaxHelp.Instance.gameObject;
+            Assert.True(Engine.RunUntil(() => max.activeSelf, 3f));
+            float start = Time.time;
+            if (skip) Assert.Equal("$Skip", Confirm());
+            Assert.True(Engine.RunUntil(() => !max.activeSelf, 25f));
+            if (skip) Assert.InRange(Time.time - start, 1.5f, 2f);
+            else Assert.InRange(Time.time - start, voiceOver, voiceOver + 0.5f);
+        }
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 0, 1f));
+    }
 }
