@@ -545,9 +545,9 @@ public class SelectPathAction : TurnAction
 		Planet.Instance.HighlightNeighbor(GamePlayManager.Instance.Path[index - 1]);
 		Planet.Instance.HighlightPath(GamePlayManager.Instance.Path);
 		
-		// The sound index is the roll minus the new path length, the same as for stepping back in
-		// UpdateSelectPath.
-		string soundFXName = SelectPathAction.kTileSelectSounds[GameContext.Instance.Get("diceRoll", 1) - GamePlayManager.Instance.Path.Count];
+		// The sound is chosen as for stepping back in UpdateSelectPath, rolls above 4 included.
+		int roll = GameContext.Instance.Get("diceRoll", 1), count = GamePlayManager.Instance.Path.Count;
+		string soundFXName = (roll <= 4) ? kTileSelectSounds[roll - count] : (count <= 4) ? kTileSelectSounds[4 - count] : "fx_tile_select_super";
 		AudioController.Play(soundFXName); 
 		
 		this.state = State.SelectPath;

@@ -161,6 +161,7 @@ public static class GamePlayScene
         Scene.Make<AINotification>();
         Scene.Make<PauseButton>();
         Scene.Make<PauseMenu>();
+        Scene.Make<Confirmation>(null, c => c.gameObject.AddComponent<DialogLoad>());
         Scene.Make<MovesLeft>();
         Scene.Make<MaxHelp>();
         Scene.Make<MiniGameTutorial>();

@@ -248,4 +248,36 @@ public class GamePlayTests : EngineTest
         }
         Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 0, 1f));
     }
+
+    [Fact]
+    public void PathSteppingBackAndADuelAskedThenCancelled()
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 2);
+        Singleton<GameContext>.Instance.Set("triggeredDuelTutorial", 1);
+        SkipIntro();
+        int roll = ReadyAndSpin();
+        // Player 0 heads for player 1's hideout three cells away, stepping back and cutting back on the way.
+        Walk(76, 75, 75);
+        Assert.Equal(new[] { 150, 76 }, game.Path);
+        Walk(150);
+        Assert.Equal(new[] { 150 }, game.Path);
+        Walk(new[] { 76, 75 }.Concat(FreePath(75, roll - 2)).ToArray());
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 1, 20f));
+        int rival = game.Players[0].CellID;
+
+        ReadyAndSpin();
+        Singleton<GameContext>.Instance.Set("diceRoll", 9); // a super card's move
+        var path = Planet.Instance.FindPath(4, rival, -1);
+        Walk(path.Skip(1).ToArray());
+        Confirmation dialog = (Confirmation)Object.FindObjectOfType(typeof(Confirmation));
+        Assert.NotNull(dialog);
+        Assert.Equal(path, game.Path);
+        World.Press(dialog.CancelButton);
+        Assert.False(dialog.gameObject.activeSelf);
+        Assert.Equal(path.Take(path.Count - 1), game.Path);
+        int free = FreePath(4, 1)[0];
+        Walk(free);
+        Assert.Equal(new[] { 4, free }, game.Path);
+    }
 }
