@@ -150,11 +150,7 @@ public static class GamePlayScene
 
     static void BuildHUD()
     {
-        Scene.Make<HUDCamera>(null, c =>
-        {
-            c.gameObject.AddComponent<Camera>();
-            c.transform.position = new Vector3(0, 0, -3);
-        });
+        Scene.Make<HUDCamera>(null, c => { c.gameObject.AddComponent<Camera>(); c.transform.position = new Vector3(0, 0, -5); });
         Scene.Make<NGUICamera>(null, c => c.gameObject.AddComponent<Camera>());
         Scene.Make<GUIManager>();
         Scene.Make<ReadyPromptPanel>();
