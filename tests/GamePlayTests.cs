@@ -8,7 +8,7 @@ public class GamePlayTests : EngineTest
     static GamePlayManager Game { get { return GamePlayManager.Instance; } }
 
     /// <summary>A touch at each point in turn, a frame each: it begins at the first and ends at the last.</summary>
-    internal static void Touch(Camera camera, params Vector3[] world)
+    static void Touch(Camera camera, params Vector3[] world)
     {
         for (int i = 0; i <= world.Length; i++)
         {
@@ -19,7 +19,7 @@ public class GamePlayTests : EngineTest
     }
 
     /// <summary>Answers the prompt (ready or skip) once it shows; gives its label.</summary>
-    internal static string Confirm()
+    static string Confirm()
     {
         Assert.True(Engine.RunUntil(() => ReadyPromptPanel.Instance.gameObject.activeSelf, 20f));
         string label = ReadyPromptPanel.Instance.ConfirmationLabel.text;
@@ -28,7 +28,7 @@ public class GamePlayTests : EngineTest
     }
 
     /// <summary>Skips the intro tutorial, the game's first action; gives the prompt's label.</summary>
-    internal static string SkipIntro()
+    static string SkipIntro()
     {
         string label = Confirm();
         Assert.True(Engine.RunUntil(() => Game.CurrentPlayerID == -1, 1f));
@@ -36,7 +36,7 @@ public class GamePlayTests : EngineTest
     }
 
     /// <summary>The human's ready prompt and spin: a tap on the spinner's button, or a flick of its wheel.</summary>
-    internal static int ReadyAndSpin(bool flick = false)
+    static int ReadyAndSpin(bool flick = false)
     {
         Confirm();
         Spinner spinner = null;
@@ -50,7 +50,7 @@ public class GamePlayTests : EngineTest
     }
 
     /// <summary>Taps the cells one by one on the globe as the human picks a path.</summary>
-    internal static void Walk(params int[] cells)
+    static void Walk(params int[] cells)
     {
         foreach (int cell in cells)
         {
@@ -60,7 +60,7 @@ public class GamePlayTests : EngineTest
     }
 
     /// <summary>A path of the given steps from the cell over free cells, away from players and treasures.</summary>
-    internal static int[] FreePath(int from, int steps)
+    static int[] FreePath(int from, int steps)
     {
         var path = new System.Collections.Generic.List<int> { from };
         while (path.Count <= steps)
