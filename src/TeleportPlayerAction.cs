@@ -16,9 +16,9 @@ public class TeleportPlayerAction : TurnAction {
 
     protected override void OnActivate() {
         Player player = MonoSingleton<GamePlayManager>.Instance.Players[playerID];
-        // Casts from the far side of the planet's centre, along the player's direction outward, to
-        // find the cell under the player. This assumes the planet is centred at the origin.
-        Ray ray = new Ray(player.myTransform.position * -2, player.myTransform.position.normalized);
+        // Casts from above the player down towards the planet's centre, to find the cell under the
+        // player. This assumes the planet is centred at the origin.
+        Ray ray = new Ray(player.myTransform.position * 2, -player.myTransform.position.normalized);
         Cell currentCell = MonoSingleton<Planet>.Instance.GetCell(ray);
         // The destination is fixed here, before any animation, so the camera pan and SendTo both
         // use the same cell.

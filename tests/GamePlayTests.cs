@@ -181,6 +181,7 @@ public class GamePlayTests : EngineTest
 
         int cell = game.Players[0].CellID;
         Assert.NotEqual(portal, cell);
+        Assert.True(Vector3.Distance(Planet.Instance.GetCell(portal).center, Planet.Instance.GetCell(cell).center) < 1.2f); // near, not across the globe
         Assert.DoesNotContain(cell, GamePlayScene.Hideouts.Concat(game.Treasures.Select(t => t.CellID)));
         Assert.Equal(1, game.Players[0].TeleportsUsed);
         Assert.Empty(game.PortalLocations);
