@@ -107,15 +107,14 @@ public class BatMiniGame : TreasureMiniGame
 		float diceRoll = UnityEngine.Random.value;
 		if (diceRoll < aiWinOdds)
 		{
-			// Instant win
-			batCount = 0;
+			// Instant win: every bat counted, as IsPlayerWinner asks
+			batCount = gameSetting.numBatsTotal;
 			health = kMaxHealth;
 		}
 		else
 		{
-			// Instant lose
-			batCount = gameSetting.numBatsTotal;
-			// Zero health alone ends the game on the first IsGameFinished check.
+			// Instant lose: no bat counted and no health left
+			batCount = 0;
 			health = 0;
 		}
 

@@ -127,8 +127,9 @@ public static class GamePlayScene
 
     static void BuildHUD()
     {
-        Scene.Make<HUDCamera>(null, c => c.gameObject.AddComponent<Camera>());
+        Scene.Make<HUDCamera>(null, c => { c.gameObject.AddComponent<Camera>(); c.transform.position = new Vector3(0, 0, -5); });
         Scene.Make<NGUICamera>(null, c => c.gameObject.AddComponent<Camera>());
+        World.Add<UIRoot>("UIRoot");
         Scene.Make<GUIManager>();
         Scene.Make<ReadyPromptPanel>();
         Scene.Make<AINotification>();
@@ -140,7 +141,12 @@ public static class GamePlayScene
         Scene.Make<MiniGameTreasureWin>();
         Scene.Make<MiniGameTreasureLose>();
         Scene.Make<CountDown>();
-        Scene.Make<Timer>();
+        Scene.Make<Timer>(null, t =>
+        {
+            t.counterStrokes = t.counterStrokes.Take(2).ToList();
+            t.counterFills = t.counterFills.Take(2).ToList();
+            t.kNumberStroke = t.kNumberFill = Enumerable.Range(0, 10).Select(i => "digit" + i).ToArray();
+        });
         Scene.Make<PlayerHealth>(null, h =>
         {
             h.healthMeterObjects = h.healthMeterObjects.Take(3).ToArray();

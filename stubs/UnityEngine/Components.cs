@@ -1,6 +1,7 @@
 // Stand-in for Unity's built-in components: Camera (perspective and orthographic projection from
-// Screen), colliders with ray casts and world bounds, renderers, materials, meshes, particles,
-// Animation (a clip plays for its length) and Animator (parameters and the current state).
+// Screen), colliders with ray casts and world bounds, Rigidbody (for trigger contacts), renderers,
+// materials, meshes, particles, Animation (a clip plays for its length and fires its events) and
+// Animator (parameters and the current state).
 // Nothing is drawn.
 using System;
 using System.Collections;
@@ -80,6 +81,16 @@ namespace UnityEngine
 
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
+        public Rigidbody attachedRigidbody
+        {
+            get
+            {
+                for (Transform t = transform; t != null; t = t.parent)
+                    if (t.GetComponent<Rigidbody>() is Rigidbody r) return r;
+                return null;
+            }
+        }
+
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
         {
             hitInfo = new RaycastHit();
@@ -136,6 +147,14 @@ namespace UnityEngine
             }
             return b;
         }
+    }
+
+    /// <summary>Physics body: here only what it does for triggers, taking the contacts of the
+    /// colliders under it.</summary>
+    public class Rigidbody : Component
+    {
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
     }
 
     public class BoxCollider : Collider
@@ -346,8 +365,18 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
+        readonly List<AnimationEvent> added = new List<AnimationEvent>();
         public float length { get; set; }
         public WrapMode wrapMode { get; set; }
+        public AnimationEvent[] events { get { return added.ToArray(); } }
+        public void AddEvent(AnimationEvent evt) { added.Add(evt); }
+    }
+
+    /// <summary>Calls functionName on the animated object when the clip's time passes time.</summary>
+    public class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; }
     }
 
     public class AnimationState
@@ -441,9 +470,12 @@ namespace UnityEngine
 
         void Update()
         {
-            foreach (AnimationState s in states.Where(s => s.enabled))
+            foreach (AnimationState s in states.Where(s => s.enabled).ToArray())
             {
+                float from = s.time;
                 s.time += Time.deltaTime * s.speed;
+                foreach (AnimationEvent e in s.clip.events)
+                    if (e.time >= from && e.time < s.time) gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
                 WrapMode mode = s.wrapMode == WrapMode.Default ? wrapMode : s.wrapMode;
                 if (mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever) continue;
                 if (s.time >= s.length) { s.enabled = false; s.time = 0; }

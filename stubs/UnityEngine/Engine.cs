@@ -342,18 +342,31 @@ namespace UnityEngine
 
         // ---- triggers
 
-        static bool Listens(GameObject go)
+        /// <summary>The objects told of a collider's contacts: its own and its rigidbody's.</summary>
+        static GameObject[] Receivers(Collider c)
         {
-            return go.components.Any(m => m is MonoBehaviour && FindMethod(m.GetType(), "OnTriggerEnter") != null);
+            Rigidbody body = c.attachedRigidbody;
+            return body == null || body.gameObject == c.gameObject ? new[] { c.gameObject } : new[] { c.gameObject, body.gameObject };
         }
 
-        /// <summary>OnTriggerEnter, on both objects, for each new overlap of a trigger's bounds with
-        /// another collider's, where a script listens for it.</summary>
+        static bool Listens(Collider c)
+        {
+            return Receivers(c).Any(go => go.components.Any(m => m is MonoBehaviour && FindMethod(m.GetType(), "OnTriggerEnter") != null));
+        }
+
+        static void Enter(Collider c, Collider other)
+        {
+            foreach (GameObject go in Receivers(c))
+                foreach (Component m in go.components.ToArray()) if (m is MonoBehaviour mb && Live(mb)) Send(mb, "OnTriggerEnter", other);
+        }
+
+        /// <summary>OnTriggerEnter, on both objects (and their rigidbodies' objects), for each new overlap
+        /// of a trigger's bounds with another collider's, where a script listens for it.</summary>
         static void Triggers()
         {
             var all = AllObjects().Where(o => o.activeInHierarchy)
                 .SelectMany(o => o.components.OfType<Collider>()).Where(c => c.enabled && !c.destroyed)
-                .Select(c => (collider: c, listens: Listens(c.gameObject))).ToArray();
+                .Select(c => (collider: c, listens: Listens(c))).ToArray();
             var bounds = new Dictionary<Collider, Bounds>();
             Bounds BoundsOf(Collider c) { if (!bounds.TryGetValue(c, out Bounds b)) bounds[c] = b = c.bounds; return b; }
             var now = new HashSet<(Collider, Collider)>();
@@ -366,8 +379,8 @@ namespace UnityEngine
                     if (now.Contains(pair) || !BoundsOf(a).Intersects(BoundsOf(b))) continue;
                     now.Add(pair);
                     if (contacts.Contains(pair)) continue;
-                    foreach (Component m in pair.Item1.gameObject.components.ToArray()) if (m is MonoBehaviour mb && Live(mb)) Send(mb, "OnTriggerEnter", pair.Item2);
-                    foreach (Component m in pair.Item2.gameObject.components.ToArray()) if (m is MonoBehaviour mb && Live(mb)) Send(mb, "OnTriggerEnter", pair.Item1);
+                    Enter(pair.Item1, pair.Item2);
+                    Enter(pair.Item2, pair.Item1);
                 }
             contacts.Clear();
             contacts.UnionWith(now);

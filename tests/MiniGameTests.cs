@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The treasure mini-games (bat, kraken, spider, whale) as a turn queues them: a human plays the
+/// tutorial, the countdown and the game through Input; a computer player's game is decided by the
+/// odds in GameSettings; TreasureMiniGame applies the result to the player and the treasures.
+/// </summary>
+public class MiniGameTests : EngineTest
+{
+    GamePlayManager game;
+    Player Human { get { return game.Players[0]; } }
+    Player Computer { get { return game.Players[3]; } }
+
+    static Animation Clips(Animation a, params string[] names)
+    {
+        foreach (string n in names) a.AddClip(new AnimationClip { length = 1f }, n);
+        return a;
+    }
+
+    /// <summary>The props the mini-games create, as their prefabs hold them.</summary>
+    static void Props()
+    {
+        var props = GamePlayScene.Props;
+        props["Bat"] = () => Scene.Prefab<Bat>("Bat", b => Clips(b.myAnimation, "bat_fly"));
+        props["Parrot"] = () => Scene.Prefab<Parrot>("Parrot", p => Clips(p.myAnimation, "bat_fly"));
+        props["Kraken"] = () => Scene.Prefab<Kraken>("Kraken", k => k.myTransform = k.transform);
+        props["Tentacle"] = () => Scene.Prefab<Tentacle>("Tentacle", t =>
+        {
+            Clips(t.myAnimation, "idle_slow", "idle_fast", "hit", "retreat")["hit"].clip.AddEvent(new AnimationEvent { time = 0.3f, functionName = "Invoke" });
+            t.myAnimation.gameObject.AddComponent<AnimEvent>();
+            for (int i = 0; i < t.myColliders.Length; i++) t.myColliders[i].transform.localPosition = new Vector3(0, 0.4f * i, 0);
+        });
+        props["Spider"] = () => Scene.Prefab<Spider>("Spider", s => Clips(s.myAnimation, "spider_idle", "spider_hit"));
+        props["Whale"] = () => Scene.Prefab<Whale>("Whale", w => w.gameObject.AddComponent<Animator>());
+        props["WhaleStage"] = () => Scene.Prefab<WhaleStage>("WhaleStage", s =>
+        {
+            s.cameraDock.position = new Vector3(0, 10, 0);
+            s.cameraDock.rotation = Quaternion.Euler(90, 0, 0);
+            s.whaleSpawnPoint.position = new Vector3(-6, 0, 0);
+            s.obstacleSpawnPoints[0].position = new Vector3(6, 0, -2);
+            s.obstacleSpawnPoints[1].position = new Vector3(6, 0, 2);
+        });
+        foreach (string name in new[] { "Obstacle", "Obstacle_Raft" })
+            props[name] = () => Scene.Prefab<Obstacle>(name, o =>
+            {
+                o.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+                ((BoxCollider)o.myCollider).size = Vector3.one * 0.5f;
+            });
+    }
+
+    /// <summary>One human and three computer players in play, the intro skipped; in the player's
+    /// turn the set-up queues the mini-games.</summary>
+    void Start(int player, Action setUp)
+    {
+        GamePlayScene.Register();
+        Props();
+        game = GamePlayScene.Start(1);
+        Assert.True(Engine.RunUntil(() => ReadyPromptPanel.Instance.gameObject.activeSelf, 5));
+        World.Press(ReadyPromptPanel.Instance.ConfirmationButton);
+        setUp();
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == -1, 1));
+        game.CurrentPlayerID = player;
+    }
+
+    static GameSettings Settings { get { return GameSettings.Instance; } }
+
+    static void Odds(float win) { Settings.AITreasureSettings.winOddsBase = win; }
+
+    static void Tutorial()
+    {
+        Assert.True(Engine.RunUntil(() => Shown(MiniGameTutorial.Instance), 5));
+        Engine.Run(2f);
+        World.Press(MiniGameTutorial.Instance.readyButton);
+    }
+
+    /// <summary>A frame with a finger on each point, in the phase given.</summary>
+    static void Fingers(TouchPhase phase, params Vector3[] world)
+    {
+        Camera camera = HUDCamera.Instance.myCamera;
+        Input.SetTouches(world.Select((p, i) => new Touch { fingerId = i, position = camera.WorldToScreenPoint(p), phase = phase }).ToArray());
+        Engine.Step();
+    }
+
+    static void Tap(params Vector3[] world)
+    {
+        Fingers(TouchPhase.Began, world);
+        Fingers(TouchPhase.Ended, world);
+    }
+
+    static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
+
+    static bool Shown(Component panel) { return panel.gameObject.activeSelf; }
+
+    /// <summary>The computer player's result notice, first line.</summary>
+    static string Notice()
+    {
+        Assert.True(Engine.RunUntil(() => Shown(AINotification.Instance), 5));
+        string line = AINotification.Instance.notificationLabel0.text;
+        Assert.True(Engine.RunUntil(() => !Shown(AINotification.Instance), 5));
+        return line;
+    }
+
+    static void Close(Component dialog, UIButton button)
+    {
+        Assert.True(Engine.RunUntil(() => Shown(dialog), 5));
+        World.Press(button);
+    }
+
+    static float Achievement(string id)
+    {
+        SaveLoadManager.Instance.Save(0);
+        return SaveLoadManager.Instance.Read(id + "Percent", 0f);
+    }
+
+    static int Stat(StatsManager.Field field) { return Singleton<StatsManager>.Instance.Get(field); }
+
+    static BatMiniGame.Setting[] Bats(int parrots)
+    {
+        return new[] { new BatMiniGame.Setting { numBatsTotal = 4, numBatsActive = 2, batSpeedMin = 1, batSpeedMax = 1, batScaleMin = 0.5f, batScaleMax = 0.5f,
+            numParrotsTotal = parrots, numParrotsActive = 1, parrotSpeedMin = 1, parrotSpeedMax = 1, parrotScaleMin = 0.5f, parrotScaleMax = 0.5f } };
+    }
+
+    [Fact]
+    public void BatsAllTappedWinTheTreasureAndANewOneIsQueued()
+    {
+        Treasure prize = null;
+        Start(0, () =>
+        {
+            Settings.BatMiniGameSettings = Bats(1);
+            game.DestroyTreasure(3);
+            prize = game.Treasures[1];
+            game.QueueAction(new BatMiniGame(0, 1, 0));
+        });
+        Tutorial();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Bat bat = All<Bat>().FirstOrDefault(b => b.IsActive());
+            if (bat != null) Tap(bat.myCollider.bounds.center);
+            return Shown(MiniGameTreasureWin.Instance);
+        }, 25));
+
+        Assert.True(MiniGameTreasureWin.Instance.wonTreasureMessage.activeSelf);
+        Assert.Equal(1, Human.TreasureCollected);
+        Assert.Equal(1, Human.MiniGamesWon);
+        Assert.Equal(prize.CellID, Human.CellID);
+        Assert.DoesNotContain(prize, game.Treasures);
+        Assert.Equal(4, Stat(StatsManager.Field.BatKills));
+        Assert.Equal(1, Stat(StatsManager.Field.FinishedBatTutorial));
+        Assert.Equal(400f / 75, Achievement("BatsLow"), 3);
+
+        World.Press(MiniGameTreasureWin.Instance.closeButton);
+        Assert.True(Engine.RunUntil(() => game.Treasures.Count == 3, 5));
+        Assert.Empty(All<Bat>());
+    }
+
+    [Fact]
+    public void ParrotsTappedTakeTheHealthAndTheTreasureAtStakeRespawns()
+    {
+        Treasure prize = null;
+        Start(0, () =>
+        {
+            Settings.BatMiniGameSettings = Bats(3);
+            prize = game.Treasures[2];
+            game.QueueAction(new BatMiniGame(0, 2, 0));
+        });
+        Tutorial();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Parrot parrot = All<Parrot>().FirstOrDefault(p => p.IsActive());
+            if (parrot != null) Tap(parrot.myCollider.bounds.center);
+            return Shown(MiniGameTreasureLose.Instance);
+        }, 12));
+
+        Assert.False(MiniGameTreasureLose.Instance.lostTreasureMessage.activeSelf);
+        Assert.True(MiniGameTreasureLose.Instance.monsterWonMessage.activeSelf);
+        Assert.Equal(0, Human.TreasureCollected);
+        Assert.DoesNotContain(prize, game.Treasures);
+        World.Press(MiniGameTreasureLose.Instance.closeButton);
+        Assert.True(Engine.RunUntil(() => game.Treasures.Count == 4, 5));
+        Assert.Equal(Planet.Instance.IsLand(prize.CellID), Planet.Instance.IsLand(game.Treasures[3].CellID));
+    }
+
+    [Fact]
+    public void ComputerBatGamesFollowTheOdds()
+    {
+        Treasure prize = null;
+        Start(3, () =>
+        {
+            Settings.BatMiniGameSettings = Bats(1);
+            Odds(1);
+            prize = game.Treasures[0];
+            game.QueueAction(new BatMiniGame(3, 0, 0));
+            game.QueueAction(new BatMiniGame(3, -1, 2));
+        });
+        Assert.Equal("$AIWinsTreasure0", Notice());
+        Assert.Equal(1, Computer.TreasureCollected);
+        Assert.DoesNotContain(prize, game.Treasures);
+        Odds(0);
+
+        Assert.Equal("$AILostTreasure0", Notice());
+        Assert.Equal(0, Computer.TreasureCollected);
+        Assert.Contains(game.Treasures, t => t.CellID == prize.CellID);
+        Assert.True(Engine.RunUntil(() => Computer.CellID == GamePlayScene.Hideouts[3], 10));
+    }
+}
