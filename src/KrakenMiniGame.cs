@@ -65,9 +65,8 @@ public class KrakenMiniGame : TreasureMiniGame
     public KrakenMiniGame (int playerID, int treasureID, int difficulty) 
         : base(playerID, treasureID, difficulty, "$KrakenInstruction", 15)
     {
-        // The index is clamped against the bat settings length, not the kraken one, so the kraken
-        // settings array must be at least as long or this indexing throws.
-        int lastIndex = Mathf.Min(difficulty, GameSettings.Instance.BatMiniGameSettings.Length - 1);
+        // Difficulty above the last configured setting uses the hardest one.
+        int lastIndex = Mathf.Min(difficulty, GameSettings.Instance.KrakenMiniGameSettings.Length - 1);
         gameSetting = GameSettings.Instance.KrakenMiniGameSettings[lastIndex];
     }
 

@@ -105,7 +105,7 @@ public class MiniGameTests : EngineTest
 
     static void Close(Component dialog, UIButton button)
     {
-        Assert.True(Engine.RunUntil(() => Shown(dialog), 5));
+        Assert.True(Engine.RunUntil(() => Shown(dialog), 25));
         World.Press(button);
     }
 
@@ -204,5 +204,76 @@ public class MiniGameTests : EngineTest
         Assert.Equal(0, Computer.TreasureCollected);
         Assert.Contains(game.Treasures, t => t.CellID == prize.CellID);
         Assert.True(Engine.RunUntil(() => Computer.CellID == GamePlayScene.Hideouts[3], 10));
+    }
+
+    static KrakenMiniGame.Setting[] Krakens()
+    {
+        return new[] { 2, 3 }.Select(n => new KrakenMiniGame.Setting { numTentacles = n, idleBlendWeight = 0.5f, speedMultiplier = 1 }).ToArray();
+    }
+
+    [Fact]
+    public void TentaclesSwipedAwayBeatTheKraken()
+    {
+        Start(0, () =>
+        {
+            Settings.KrakenMiniGameSettings = Krakens();
+            game.QueueAction(new KrakenMiniGame(0, -1, 1));
+        });
+        Tutorial();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Tentacle[] ready = All<Tentacle>().Where(t => t.IsReady()).ToArray();
+            Vector3[] ends = ready.Select(t => t.myColliders[1].bounds.center - t.myTransform.up).ToArray();
+            Fingers(TouchPhase.Began, ready.Select(t => t.myColliders[1].bounds.center).ToArray());
+            Fingers(TouchPhase.Moved, ends);
+            Fingers(TouchPhase.Ended, ends);
+            return Shown(MiniGameTreasureWin.Instance);
+        }, 25));
+
+        Assert.True(MiniGameTreasureWin.Instance.beatMonsterMessage.activeSelf);
+        Assert.Equal(0, Human.TreasureCollected);
+        Assert.Equal(1, Stat(StatsManager.Field.DefeatKraken));
+        Assert.Equal(10f, Achievement("KrakenLow"), 3);
+        World.Press(MiniGameTreasureWin.Instance.closeButton);
+        Assert.True(Engine.RunUntil(() => All<Tentacle>().Length == 0, 1));
+    }
+
+    [Fact]
+    public void TentaclesLeftAloneSinkTheShipAndTheCarriedTreasureIsDropped()
+    {
+        Start(0, () =>
+        {
+            Settings.KrakenMiniGameSettings = Krakens();
+            Human.TreasureCollected = 1;
+            Human.SendTo(100, "");
+            game.QueueAction(new KrakenMiniGame(0, -1, 2));
+        });
+        Tutorial();
+        Assert.Equal(3, All<Tentacle>().Length);
+        Close(MiniGameTreasureLose.Instance, MiniGameTreasureLose.Instance.closeButton);
+        Assert.True(MiniGameTreasureLose.Instance.lostTreasureMessage.activeSelf);
+        Assert.Equal(0, Human.TreasureCollected);
+        Assert.Contains(game.Treasures, t => t.CellID == 100);
+        Assert.True(Engine.RunUntil(() => Human.CellID == GamePlayScene.Hideouts[0], 10));
+    }
+
+    [Fact]
+    public void ComputerKrakenGamesFollowTheOdds()
+    {
+        Treasure prize = null;
+        Start(3, () =>
+        {
+            Settings.KrakenMiniGameSettings = Krakens();
+            Odds(1);
+            prize = game.Treasures[0];
+            game.QueueAction(new KrakenMiniGame(3, -1, 1));
+            game.QueueAction(new KrakenMiniGame(3, 0, 0));
+        });
+        Assert.Equal("$AIBeatTheMonster0", Notice());
+        Odds(0);
+        Assert.Equal("$MonsterBeatAI0", Notice());
+        Assert.Equal(0, Computer.TreasureCollected);
+        Assert.DoesNotContain(prize, game.Treasures);
+        Assert.True(Engine.RunUntil(() => game.Treasures.Count == 4, 5));
     }
 }
