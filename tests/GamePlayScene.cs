@@ -158,7 +158,7 @@ public static class GamePlayScene
         });
         Scene.Make<BillHealth>();
         Scene.Make<PlayerInfo>(null, p => p.infoPanelPrefabs = Enumerable.Range(0, 5).Select(InfoPanel).ToArray());
-        Scene.Make<ScreenFx>();
+        Scene.Make<ScreenFx>(null, f => f.gradedCorners.ForEach(c => c.gameObject.AddComponent<UIAnchor>()));
         Scene.Make<TutorialHand>();
         Scene.Make<FourTreasureWin>();
         Scene.Make<GameWin>();

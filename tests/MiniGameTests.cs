@@ -276,4 +276,136 @@ public class MiniGameTests : EngineTest
         Assert.DoesNotContain(prize, game.Treasures);
         Assert.True(Engine.RunUntil(() => game.Treasures.Count == 4, 5));
     }
+
+    static SpiderMiniGame.Setting[] Spiders()
+    {
+        return new[] { new SpiderMiniGame.Setting { numSpiders = 3, spiderHP = 2, spawnZoneMin = 0.2f, spawnZoneMax = 0.4f,
+            spawnDelayMin = 0.5f, spawnDelayMax = 1f, dropSpeed = 0.3f, retractDist = 0.3f } };
+    }
+
+    [Fact]
+    public void SpidersTappedBackWinTheTreasure()
+    {
+        Start(0, () =>
+        {
+            Settings.SpiderMiniGameSettings = Spiders();
+            Human.TreasureCollected = 1;
+            game.QueueAction(new SpiderMiniGame(0, 0, 1));
+        });
+        Tutorial();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Tap(All<Spider>().Where(sp => sp.IsActive()).Select(sp => sp.myCollider.bounds.center).ToArray());
+            return Shown(MiniGameTreasureWin.Instance);
+        }, 25));
+
+        Assert.True(MiniGameTreasureWin.Instance.wonTreasureMessage.activeSelf);
+        Assert.Equal(2, Human.TreasureCollected);
+        Assert.Equal(1, Stat(StatsManager.Field.DefeatSpider));
+        Assert.Equal(10f, Achievement("SpidersLow"), 3);
+    }
+
+    [Fact]
+    public void SpidersLeftToDropBeatThePlayerAtTheHideout()
+    {
+        Start(0, () =>
+        {
+            Settings.SpiderMiniGameSettings = Spiders();
+            game.QueueAction(new SpiderMiniGame(0, -1, 1));
+        });
+        Tutorial();
+        Close(MiniGameTreasureLose.Instance, MiniGameTreasureLose.Instance.closeButton);
+        Assert.False(MiniGameTreasureLose.Instance.lostTreasureMessage.activeSelf);
+        Assert.Equal(GamePlayScene.Hideouts[0], Human.CellID);
+        Assert.Equal(4, game.Treasures.Count);
+    }
+
+    [Fact]
+    public void ComputerSpiderGamesFollowTheOdds()
+    {
+        Start(3, () =>
+        {
+            Settings.SpiderMiniGameSettings = Spiders();
+            Odds(0);
+            Computer.TreasureCollected = 3;
+            game.QueueAction(new SpiderMiniGame(3, -1, 4));
+            game.QueueAction(new SpiderMiniGame(3, 0, 3));
+        });
+        Assert.Equal("$AILostTreasure0", Notice());
+        Assert.Equal(3, Computer.TreasureCollected);
+        Odds(1);
+        Assert.Equal("$AIFoundAllTreasure0", Notice());
+        Assert.Equal(4, Computer.TreasureCollected);
+    }
+
+    /// <summary>Whale settings, and the player's ship as the game's ship prefabs hold it.</summary>
+    static void Whales(Player player)
+    {
+        Settings.WhaleMiniGameSettings = new[] { new WhaleMiniGame.Setting { whaleReactionTime = 1, obstacleSpawnTimerMin = 2.5f,
+            obstacleSpawnTimerMax = 2.5f, obstacleSpeed = 3, playerLaneChance = 1, raftProbability = 0.5f } };
+        GameObject ship = Settings.Characters[player.AvatarID].seaAvatar;
+        ship.tag = "Player";
+        ship.AddComponent<Animation>();
+        ship.AddComponent<Animator>();
+    }
+
+    [Fact]
+    public void SteeringClearOfTheBarrelsWinsTheTreasure()
+    {
+        Start(0, () =>
+        {
+            Whales(Human);
+            game.QueueAction(new WhaleMiniGame(0, 0, 0));
+        });
+        Tutorial();
+        Ship ship = All<Ship>().Single();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Vector3 at = ship.myTransform.position;
+            if (All<Obstacle>().Any(o => o.IsActive() && Mathf.Abs(o.myTransform.position.z - at.z) < 0.8f
+                                    && o.myTransform.position.x > at.x - 0.5f && o.myTransform.position.x < at.x + 3))
+                Fingers(Input.touchCount == 0 ? TouchPhase.Began : TouchPhase.Moved, new Vector3(0, 0, at.z > 0 ? -2 : 2));
+            else Engine.Step();
+            return Shown(MiniGameTreasureWin.Instance);
+        }, 25));
+
+        Assert.Equal(1, Human.TreasureCollected);
+        Assert.Equal(1, Stat(StatsManager.Field.DefeatWhale));
+        Assert.Equal(10f, Achievement("WhaleLow"), 3);
+        World.Press(MiniGameTreasureWin.Instance.closeButton);
+        Assert.True(Engine.RunUntil(() => All<Ship>().Length == 0, 1));
+    }
+
+    [Fact]
+    public void BarrelsRammingTheShipSendThePlayerHome()
+    {
+        Start(0, () =>
+        {
+            Whales(Human);
+            Human.SendTo(100, "");
+            game.QueueAction(new WhaleMiniGame(0, -1, 1));
+        });
+        Tutorial();
+        Close(MiniGameTreasureLose.Instance, MiniGameTreasureLose.Instance.closeButton);
+        Assert.True(MiniGameTreasureLose.Instance.monsterWonMessage.activeSelf);
+        Assert.True(Engine.RunUntil(() => Human.CellID == GamePlayScene.Hideouts[0], 10));
+    }
+
+    [Fact]
+    public void ComputerWhaleGamesFollowTheOdds()
+    {
+        Start(3, () =>
+        {
+            Whales(Computer);
+            Odds(0);
+            Computer.SendTo(100, "");
+            game.QueueAction(new WhaleMiniGame(3, -1, 1));
+            game.QueueAction(new WhaleMiniGame(3, 0, 0));
+        });
+        Assert.Equal("$MonsterBeatAI0", Notice());
+        Odds(1);
+        Assert.Equal("$AIWinsTreasure0", Notice());
+        Assert.Equal(1, Computer.TreasureCollected);
+        Assert.True(Engine.RunUntil(() => Computer.CellID == GamePlayScene.Hideouts[3], 10));
+    }
 }
