@@ -61,7 +61,7 @@ public class MiniGameTests : EngineTest
         Assert.True(Engine.RunUntil(() => ReadyPromptPanel.Instance.gameObject.activeSelf, 5));
         World.Press(ReadyPromptPanel.Instance.ConfirmationButton);
         setUp();
-        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == -1, 1));
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == -1, 1)); // the intro is over
         game.CurrentPlayerID = player;
     }
 
@@ -172,7 +172,7 @@ public class MiniGameTests : EngineTest
             Parrot parrot = All<Parrot>().FirstOrDefault(p => p.IsActive());
             if (parrot != null) Tap(parrot.myCollider.bounds.center);
             return Shown(MiniGameTreasureLose.Instance);
-        }, 12));
+        }, 12)); // before the 15 s of play run out
 
         Assert.False(MiniGameTreasureLose.Instance.lostTreasureMessage.activeSelf);
         Assert.True(MiniGameTreasureLose.Instance.monsterWonMessage.activeSelf);
@@ -289,8 +289,7 @@ public class MiniGameTests : EngineTest
         Start(0, () =>
         {
             Settings.SpiderMiniGameSettings = Spiders();
-            Human.TreasureCollected = 1;
-            game.QueueAction(new SpiderMiniGame(0, 0, 1));
+            game.QueueAction(new SpiderMiniGame(0, 0, 0));
         });
         Tutorial();
         Assert.True(Engine.RunUntil(() =>
@@ -300,7 +299,7 @@ public class MiniGameTests : EngineTest
         }, 25));
 
         Assert.True(MiniGameTreasureWin.Instance.wonTreasureMessage.activeSelf);
-        Assert.Equal(2, Human.TreasureCollected);
+        Assert.Equal(1, Human.TreasureCollected);
         Assert.Equal(1, Stat(StatsManager.Field.DefeatSpider));
         Assert.Equal(10f, Achievement("SpidersLow"), 3);
     }
@@ -311,12 +310,13 @@ public class MiniGameTests : EngineTest
         Start(0, () =>
         {
             Settings.SpiderMiniGameSettings = Spiders();
-            game.QueueAction(new SpiderMiniGame(0, -1, 1));
+            Human.TreasureCollected = 1;
+            game.QueueAction(new SpiderMiniGame(0, -1, 2));
         });
         Tutorial();
         Close(MiniGameTreasureLose.Instance, MiniGameTreasureLose.Instance.closeButton);
         Assert.False(MiniGameTreasureLose.Instance.lostTreasureMessage.activeSelf);
-        Assert.Equal(GamePlayScene.Hideouts[0], Human.CellID);
+        Assert.Equal(1, Human.TreasureCollected);
         Assert.Equal(4, game.Treasures.Count);
     }
 
@@ -338,12 +338,13 @@ public class MiniGameTests : EngineTest
         Assert.Equal(4, Computer.TreasureCollected);
     }
 
-    /// <summary>Whale settings, and the player's ship as the game's ship prefabs hold it.</summary>
-    static void Whales(Player player)
+    /// <summary>Whale settings; for a human, the ship prefab as the game's ship prefabs hold it.</summary>
+    static void Whales(Player human = null)
     {
         Settings.WhaleMiniGameSettings = new[] { new WhaleMiniGame.Setting { whaleReactionTime = 1, obstacleSpawnTimerMin = 2.5f,
             obstacleSpawnTimerMax = 2.5f, obstacleSpeed = 3, playerLaneChance = 1, raftProbability = 0.5f } };
-        GameObject ship = Settings.Characters[player.AvatarID].seaAvatar;
+        if (human == null) return;
+        GameObject ship = Settings.Characters[human.AvatarID].seaAvatar;
         ship.tag = "Player";
         ship.AddComponent<Animation>();
         ship.AddComponent<Animator>();
@@ -396,7 +397,7 @@ public class MiniGameTests : EngineTest
     {
         Start(3, () =>
         {
-            Whales(Computer);
+            Whales();
             Odds(0);
             Computer.SendTo(100, "");
             game.QueueAction(new WhaleMiniGame(3, -1, 1));
