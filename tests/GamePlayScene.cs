@@ -171,6 +171,7 @@ public static class GamePlayScene
     {
         Scene.Make<HUDCamera>(null, c => { c.gameObject.AddComponent<Camera>(); c.transform.position = new Vector3(0, 0, -5); });
         Scene.Make<NGUICamera>(null, c => c.gameObject.AddComponent<Camera>());
+        World.Add<UIRoot>("UIRoot");
         Scene.Make<GUIManager>();
         Scene.Make<ReadyPromptPanel>();
         Scene.Make<AINotification>();
@@ -200,7 +201,7 @@ public static class GamePlayScene
         });
         Scene.Make<BillHealth>();
         Scene.Make<PlayerInfo>(null, p => p.infoPanelPrefabs = Enumerable.Range(0, 5).Select(InfoPanel).ToArray());
-        Scene.Make<ScreenFx>();
+        Scene.Make<ScreenFx>(null, f => f.gradedCorners.ForEach(c => c.gameObject.AddComponent<UIAnchor>()));
         Scene.Make<TutorialHand>();
         Scene.Make<FourTreasureWin>(null, f => f.PanelAnimation.AddClip(Clip(6f), "FourTreasureWinPirateKing"));
         Scene.Make<GameWin>();
