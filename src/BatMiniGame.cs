@@ -107,14 +107,15 @@ public class BatMiniGame : TreasureMiniGame
 		float diceRoll = UnityEngine.Random.value;
 		if (diceRoll < aiWinOdds)
 		{
-			// Instant win: every bat counted, as IsPlayerWinner asks
+			// Instant win
 			batCount = gameSetting.numBatsTotal;
 			health = kMaxHealth;
 		}
 		else
 		{
-			// Instant lose: no bat counted and no health left
+			// Instant lose
 			batCount = 0;
+			// Zero health alone ends the game on the first IsGameFinished check.
 			health = 0;
 		}
 
