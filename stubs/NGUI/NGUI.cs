@@ -121,9 +121,6 @@ public abstract class UITweener : MonoBehaviour
     float factor;
     int direction = 1;
 
-    /// <summary>How far the tween has run, 0 to 1.</summary>
-    public float tweenFactor { get { return factor; } }
-
     /// <summary>Back to the start of the current direction.</summary>
     public void Reset()
     {

@@ -15,7 +15,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
@@ -154,7 +153,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
     }
 
     public class BoxCollider : Collider
@@ -257,8 +255,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public Vector2 mainTextureOffset { get; set; }
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public void SetColor(string property, Color value) { if (property == "_Color") color = value; }
     }
 
     public class Renderer : Component
@@ -285,14 +281,6 @@ namespace UnityEngine
             get { return materials.Length > 0 ? materials[0] : null; }
             set { materials = new[] { value }; }
         }
-
-        public Material sharedMaterial
-        {
-            get { return shared.Length > 0 ? shared[0] : null; }
-            set { shared = new[] { value }; instanced = false; }
-        }
-
-        public Material[] sharedMaterials { get { return shared; } set { shared = value; instanced = false; } }
 
         internal override void OnCloned() { shared = (Material[])shared.Clone(); instanced = false; }
     }
@@ -411,7 +399,6 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
 
         public AnimationState this[string name] { get { return states.FirstOrDefault(s => s.name == name); } }
-        public int GetClipCount() { return states.Count; }
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
 
         public void AddClip(AnimationClip clip, string newName)
@@ -500,7 +487,6 @@ namespace UnityEngine
         public int nameHash { get; internal set; }
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public bool IsName(string name) { return Animator.StringToHash(name) == nameHash || Animator.StringToHash("Base Layer." + name) == nameHash; }
     }
 
     /// <summary>Mecanim: keeps its parameters; there is no state machine, so the current state is the
@@ -526,9 +512,6 @@ namespace UnityEngine
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
-        public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
-        public void SetTrigger(string name) { parameters[name] = true; }
 
         public void Play(string stateName) { stateHash = StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName); }
 
@@ -549,7 +532,6 @@ namespace UnityEngine
             return i;
         }
 
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] : ""; }
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
     }

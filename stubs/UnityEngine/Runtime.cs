@@ -29,7 +29,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float time { get; private set; }
         public static float fixedTime { get { return time; } }
-        public static float fixedDeltaTime { get { return Engine.FrameStep; } }
         public static float realtimeSinceStartup { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get { return Engine.FrameCount; } }
@@ -94,7 +93,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(message, LogType.Log); }
-        public static void LogWarning(object message) { Write(message, LogType.Warning); }
         public static void LogError(object message) { Write(message, LogType.Error); }
         public static void LogException(Exception e) { Write(e.GetType().Name + ": " + e.Message, LogType.Exception, e.StackTrace); }
     }
@@ -108,7 +106,6 @@ namespace UnityEngine
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     /// <summary>Touches and the mouse as host/ or a test sets them; a touch's Began or Ended lasts one frame.</summary>

@@ -54,12 +54,6 @@ namespace UnityEngine
 
         public Transform FindChild(string name) { return Find(name); }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parent) if (t == other) return true;
-            return false;
-        }
-
         Vector3 ParentScale { get { return parent == null ? Vector3.one : parent.lossyScale; } }
 
         public Vector3 lossyScale { get { return Vector3.Scale(ParentScale, localScale); } }
@@ -93,12 +87,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public void Translate(Vector3 t, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.World ? t : TransformDirection(t);
-        }
 
         public void Rotate(Vector3 euler, Space relativeTo = Space.Self)
         {
