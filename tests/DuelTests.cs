@@ -70,12 +70,10 @@ public class DuelTests : EngineTest
         Engine.Step();
     }
 
-    public static bool Shown(Component panel) { return panel.gameObject.activeSelf; }
-
     /// <summary>The duel win screen moves the loser's treasure to the winner, then the loser goes back to its hideout.</summary>
     static int Loser(GamePlayManager game)
     {
-        Assert.True(Engine.RunUntil(() => Shown(PlayerDuelWin.Instance), 30f));
+        Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuelWin.Instance), 30f));
         int loser = game.Players[0].TreasureCollected == 0 ? 0 : 1;
         Assert.Equal(new[] { 0, 2 }, new[] { loser, 1 - loser }.Select(p => game.Players[p].TreasureCollected));
         Assert.True(Engine.RunUntil(() => game.Players[loser].CellID == GamePlayScene.Hideouts[loser], 20f));
@@ -89,7 +87,7 @@ public class DuelTests : EngineTest
         Meet(game, land: true);
 
         int loser = Loser(game);
-        Assert.False(Shown(PlayerDuel.Instance));
+        Assert.False(World.Shown(PlayerDuel.Instance));
         Assert.Equal(1, game.Players[1 - loser].SwordDuelsWon);
         Assert.Equal(1, game.Players[loser].SwordDuels);
     }
@@ -100,7 +98,7 @@ public class DuelTests : EngineTest
         GamePlayManager game = Turn(0, new SelectTargetAction());
         game.Players[1].SendTo(Free(land: false).id, null);
 
-        Assert.True(Engine.RunUntil(() => Shown(PlayerDuelSelect.Instance), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuelSelect.Instance), 5f));
         int loser = Loser(game);
         Assert.Equal(1, PlayerDuelSelect.Instance.PlayerSelectedID);
         Assert.Equal(1, game.Players[1 - loser].CannonDuelsWon);
@@ -114,13 +112,13 @@ public class DuelTests : EngineTest
         game.Players[1].SendTo(Free(land: true).id, null);
         PlayerDuelSelect select = PlayerDuelSelect.Instance;
         for (int i = 0; i < 3; i++) select.playerCardParents[i].transform.position = new Vector3(2f * i - 2f, 0, 5);
-        Assert.True(Engine.RunUntil(() => Shown(select), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(select), 5f));
         Vector3 card = HUDCamera.Instance.myCamera.WorldToScreenPoint(select.playerCardParents[0].transform.position);
         Touch(card, card);
         Assert.Equal(1, select.PlayerSelectedID);
-        Assert.True(Engine.RunUntil(() => Shown(PlayerDuel.Instance), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuel.Instance), 5f));
         World.Press(PlayerDuel.Instance.ConfirmationButton);
-        Assert.True(Engine.RunUntil(() => Shown(MiniGameTutorial.Instance), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(MiniGameTutorial.Instance), 5f));
         World.Press(MiniGameTutorial.Instance.readyButton);
 
         Transform[] arrows = PropManager.Instance.transform.Cast<Transform>().Where(t => t.name.StartsWith("SwipeIndicator")).OrderBy(t => t.position.x).ToArray();
@@ -142,14 +140,14 @@ public class DuelTests : EngineTest
     {
         GamePlayManager game = Turn(2, new MovePlayerAction());
         Meet(game, land: false);
-        Assert.True(Engine.RunUntil(() => Shown(PlayerDuel.Instance), 20f));
+        Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuel.Instance), 20f));
         World.Press(PlayerDuel.Instance.ConfirmationButton);
-        Assert.True(Engine.RunUntil(() => Shown(MiniGameTutorial.Instance), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(MiniGameTutorial.Instance), 5f));
         World.Press(MiniGameTutorial.Instance.readyButton);
         Engine.Run(3.5f);
 
         Camera camera = HUDCamera.Instance.myCamera;
-        while (!Shown(PlayerDuelWin.Instance))
+        while (!World.Shown(PlayerDuelWin.Instance))
         {
             Assert.True(Time.time < 100f);
             Cannon lit = Object.FindObjectsOfType(typeof(Cannon)).Cast<Cannon>().FirstOrDefault(c => c.IsActive() && c.transform.position.x < 0);

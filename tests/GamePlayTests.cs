@@ -164,16 +164,24 @@ public class GamePlayTests : EngineTest
         Assert.Equal(0, game.Players[1].TreasureCollected);
     }
 
+    /// <summary>A new game where the human has spun, with a portal beside it, as the move analysis shows
+    /// one from the second round on; gives the portal's cell.</summary>
+    static int SpunBesideAPortal()
+    {
+        Random.seed = 6;
+        GamePlayScene.Start(numPlayers: 1);
+        SkipIntro();
+        ReadyAndSpin();
+        int portal = FreePath(Game.Players[0].CellID, 1)[0];
+        Game.ShowPortal(Planet.Instance.GetCell(portal));
+        return portal;
+    }
+
     [Fact]
     public void PortalTeleportsAndNewTreasureTakesAFreeLandCell()
     {
-        Random.seed = 6;
-        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
-        SkipIntro();
-        ReadyAndSpin();
-        // A portal beside the player, as the move analysis shows one from the second round on.
-        int portal = FreePath(game.Players[0].CellID, 1)[0];
-        game.ShowPortal(Planet.Instance.GetCell(portal));
+        int portal = SpunBesideAPortal();
+        GamePlayManager game = Game;
         game.QueueAction(new NewTreasureAction(true));
         int[] before = game.Treasures.Select(t => t.CellID).ToArray();
         Walk(portal);
@@ -202,12 +210,8 @@ public class GamePlayTests : EngineTest
     [Fact]
     public void SavedGameResumesWithItsQueuedActions()
     {
-        Random.seed = 6;
-        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
-        SkipIntro();
-        ReadyAndSpin();
-        int portal = FreePath(game.Players[0].CellID, 1)[0];
-        game.ShowPortal(Planet.Instance.GetCell(portal));
+        int portal = SpunBesideAPortal();
+        GamePlayManager game = Game;
         Walk(portal);
         // The move has ended on the portal and the teleport it queued has begun: the save holds it.
         Assert.True(Engine.RunUntil(() => game.PortalLocations.Count == 2, 10f));

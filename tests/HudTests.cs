@@ -6,8 +6,6 @@ using Xunit;
 
 public class HudTests : EngineTest
 {
-    static bool Shown(Component c) { return c.gameObject.activeInHierarchy; }
-
     static object Field(object o, string name)
     {
         return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -25,14 +23,14 @@ public class HudTests : EngineTest
     public void PauseButtonPausesCancelResumesConfirmedExitLeavesForTheFrontEnd()
     {
         GamePlayManager game = GamePlayScene.Start(1);
-        Engine.RunUntil(() => Shown(PauseButton.Instance) && game.CurrentPlayerID == 0, 30f);
+        Engine.RunUntil(() => World.Shown(PauseButton.Instance) && game.CurrentPlayerID == 0, 30f);
         World.Press(PauseButton.Instance.pauseButton);
-        Assert.True(Shown(PauseMenu.Instance));
+        Assert.True(World.Shown(PauseMenu.Instance));
         Assert.Equal(0f, Time.timeScale);
         Assert.False(InputOn());
 
         World.Press(PauseMenu.Instance.cancelButton);
-        Assert.False(Shown(PauseMenu.Instance));
+        Assert.False(World.Shown(PauseMenu.Instance));
         Assert.Equal(1f, Time.timeScale);
         Assert.True(InputOn());
 
@@ -68,20 +66,20 @@ public class HudTests : EngineTest
         Engine.Step();
         Assert.Equal("1", MovesLeft.Instance.countLabel.text);
         MovesLeft.Instance.Hide();
-        Assert.False(Shown(MovesLeft.Instance));
+        Assert.False(World.Shown(MovesLeft.Instance));
 
         MaxHelp.Instance.Show(null, MaxHelp.Sequence.ShortBlaBla);
-        Assert.True(Shown(MaxHelp.Instance));
+        Assert.True(World.Shown(MaxHelp.Instance));
         MaxHelp.Instance.Hide();
-        Assert.False(Shown(MaxHelp.Instance));
+        Assert.False(World.Shown(MaxHelp.Instance));
     }
 
     static void ClosesOnceOnRelease(Component panel, Component button, System.Func<int> calls)
     {
-        Assert.True(Shown(panel));
+        Assert.True(World.Shown(panel));
         World.Press(button);
         Assert.Equal(1, calls());
-        Assert.False(Shown(panel));
+        Assert.False(World.Shown(panel));
     }
 
     [Fact]

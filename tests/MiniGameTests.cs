@@ -71,7 +71,7 @@ public class MiniGameTests : EngineTest
 
     static void Tutorial()
     {
-        Assert.True(Engine.RunUntil(() => Shown(MiniGameTutorial.Instance), 5));
+        Assert.True(Engine.RunUntil(() => World.Shown(MiniGameTutorial.Instance), 5));
         Engine.Run(2f);
         World.Press(MiniGameTutorial.Instance.readyButton);
     }
@@ -92,20 +92,18 @@ public class MiniGameTests : EngineTest
 
     static T[] All<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
-    static bool Shown(Component panel) { return panel.gameObject.activeSelf; }
-
     /// <summary>The computer player's result notice, first line.</summary>
     static string Notice()
     {
-        Assert.True(Engine.RunUntil(() => Shown(AINotification.Instance), 5));
+        Assert.True(Engine.RunUntil(() => World.Shown(AINotification.Instance), 5));
         string line = AINotification.Instance.notificationLabel0.text;
-        Assert.True(Engine.RunUntil(() => !Shown(AINotification.Instance), 5));
+        Assert.True(Engine.RunUntil(() => !World.Shown(AINotification.Instance), 5));
         return line;
     }
 
     static void Close(Component dialog, UIButton button)
     {
-        Assert.True(Engine.RunUntil(() => Shown(dialog), 25));
+        Assert.True(Engine.RunUntil(() => World.Shown(dialog), 25));
         World.Press(button);
     }
 
@@ -139,7 +137,7 @@ public class MiniGameTests : EngineTest
         {
             Bat bat = All<Bat>().FirstOrDefault(b => b.IsActive());
             if (bat != null) Tap(bat.myCollider.bounds.center);
-            return Shown(MiniGameTreasureWin.Instance);
+            return World.Shown(MiniGameTreasureWin.Instance);
         }, 25));
 
         Assert.True(MiniGameTreasureWin.Instance.wonTreasureMessage.activeSelf);
@@ -171,7 +169,7 @@ public class MiniGameTests : EngineTest
         {
             Parrot parrot = All<Parrot>().FirstOrDefault(p => p.IsActive());
             if (parrot != null) Tap(parrot.myCollider.bounds.center);
-            return Shown(MiniGameTreasureLose.Instance);
+            return World.Shown(MiniGameTreasureLose.Instance);
         }, 12)); // before the 15 s of play run out
 
         Assert.False(MiniGameTreasureLose.Instance.lostTreasureMessage.activeSelf);
@@ -227,7 +225,7 @@ public class MiniGameTests : EngineTest
             Fingers(TouchPhase.Began, ready.Select(t => t.myColliders[1].bounds.center).ToArray());
             Fingers(TouchPhase.Moved, ends);
             Fingers(TouchPhase.Ended, ends);
-            return Shown(MiniGameTreasureWin.Instance);
+            return World.Shown(MiniGameTreasureWin.Instance);
         }, 25));
 
         Assert.True(MiniGameTreasureWin.Instance.beatMonsterMessage.activeSelf);
@@ -295,7 +293,7 @@ public class MiniGameTests : EngineTest
         Assert.True(Engine.RunUntil(() =>
         {
             Tap(All<Spider>().Where(sp => sp.IsActive()).Select(sp => sp.myCollider.bounds.center).ToArray());
-            return Shown(MiniGameTreasureWin.Instance);
+            return World.Shown(MiniGameTreasureWin.Instance);
         }, 25));
 
         Assert.True(MiniGameTreasureWin.Instance.wonTreasureMessage.activeSelf);
@@ -367,7 +365,7 @@ public class MiniGameTests : EngineTest
                                     && o.myTransform.position.x > at.x - 0.5f && o.myTransform.position.x < at.x + 3))
                 Fingers(Input.touchCount == 0 ? TouchPhase.Began : TouchPhase.Moved, new Vector3(0, 0, at.z > 0 ? -2 : 2));
             else Engine.Step();
-            return Shown(MiniGameTreasureWin.Instance);
+            return World.Shown(MiniGameTreasureWin.Instance);
         }, 25));
 
         Assert.Equal(1, Human.TreasureCollected);

@@ -54,16 +54,14 @@ public class PirateKingTests : EngineTest
         return game;
     }
 
-    static bool Shown(Component panel) { return DuelTests.Shown(panel); }
-
     /// <summary>From the ready prompt through the four-treasure screen and the king's intro to his fight.</summary>
     static void ToTheFight()
     {
-        Assert.True(Engine.RunUntil(() => Shown(ReadyPromptPanel.Instance), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(ReadyPromptPanel.Instance), 5f));
         World.Press(ReadyPromptPanel.Instance.ConfirmationButton);
-        Assert.True(Engine.RunUntil(() => Shown(FourTreasureWin.Instance), 5f));
-        Assert.True(Engine.RunUntil(() => Shown(PirateKingIntro.Instance), 10f));
-        Assert.True(Engine.RunUntil(() => Shown(MiniGameTutorial.Instance), 10f));
+        Assert.True(Engine.RunUntil(() => World.Shown(FourTreasureWin.Instance), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(PirateKingIntro.Instance), 10f));
+        Assert.True(Engine.RunUntil(() => World.Shown(MiniGameTutorial.Instance), 10f));
         World.Press(MiniGameTutorial.Instance.readyButton);
         Engine.Run(3.5f);
     }
@@ -90,9 +88,9 @@ public class PirateKingTests : EngineTest
                             camera.WorldToScreenPoint(king.myTransform.position + new Vector3(0, 0.05f, 0.1f)));
             Assert.True(run(() => !ball.IsThrown()));
         }
-        Assert.True(run(() => Shown(GameWin.Instance)));
+        Assert.True(run(() => World.Shown(GameWin.Instance)));
         Assert.False(File.Exists(World.SavePath("save.dat")));
-        Assert.True(Engine.RunUntil(() => Shown(ReadyPromptPanel.Instance), 10f));
+        Assert.True(Engine.RunUntil(() => World.Shown(ReadyPromptPanel.Instance), 10f));
         World.Press(ReadyPromptPanel.Instance.ConfirmationButton);
         Assert.True(Engine.RunUntil(() => GameStateManager.Instance.CurrentState == GameStateManager.State.FrontEnd, 5f));
     }
@@ -103,7 +101,7 @@ public class PirateKingTests : EngineTest
         GamePlayManager game = Finale(1);
         int treasures = game.Treasures.Count;
         ToTheFight();
-        Assert.True(Engine.RunUntil(() => Shown(TryAgainScreen.Instance), 40f));
+        Assert.True(Engine.RunUntil(() => World.Shown(TryAgainScreen.Instance), 40f));
         Assert.True(Engine.RunUntil(() => game.Treasures.Count == treasures + 2, 20f));
         Assert.Contains(game.Players[0].GetComponentsInChildren<Renderer>(), r => r.enabled);
     }
@@ -119,7 +117,7 @@ public class PirateKingTests : EngineTest
         Assert.True(Engine.RunUntil(() => AINotification.Instance.notificationLabel0.text == "$BaracleBillBeatsAI0", 20f));
         Assert.True(Engine.RunUntil(() => game.Treasures.Count == treasures + 2, 20f));
         odds.aiWinOdds = 1f;
-        Assert.True(Engine.RunUntil(() => Shown(GameWin.Instance), 30f));
+        Assert.True(Engine.RunUntil(() => World.Shown(GameWin.Instance), 30f));
         Assert.Equal(1, game.CurrentPlayerID);
         Assert.False(File.Exists(World.SavePath("save.dat")));
     }

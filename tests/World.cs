@@ -50,6 +50,9 @@ public static class World
         return go;
     }
 
+    /// <summary>Whether a panel (a scene root) is showing.</summary>
+    public static bool Shown(Component panel) { return panel.gameObject.activeSelf; }
+
     /// <summary>Press and release, a frame each, as NGUI reports a tap on the button.</summary>
     public static void Press(GameObject button)
     {
