@@ -16,7 +16,7 @@ public static class ServerInfo
 
     public static string ActiveServerURI
     {
-        get { return Server_Prod; }
+        get { return Environment.GetEnvironmentVariable("GAME_SERVER_URI") ?? Server_Prod; }
     }
 
     public static int ServerAPIVersion

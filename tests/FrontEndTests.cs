@@ -183,27 +183,26 @@ public class FrontEndTests : EngineTest
     }
 
     [Fact]
-    public void UserDataIsCachedEncryptedWithItsVersionAndNothingIsSent()
+    public void UserDataIsCachedEncryptedWithItsVersionAndReadBackWhenTheServerIsDown()
     {
         GameStateManager.CreateInstance(); // the device key
         byte[] data = Encoding.UTF8.GetBytes("{\"coins\":12}");
         ContentManager.FileSyncDetails upload = ContentManager.Instance.WriteUserData("user.json",
             (MemoryStream stream, ref int version) => { stream.Write(data); version = 3; return true; });
-        Engine.Step();
+        Assert.True(World.RunUntilAnswered(() => upload.State != ContentManager.FileSyncDetails.SyncState.FileUploading));
 
-        Assert.Equal(ContentManager.FileSyncDetails.SyncState.Done, upload.State);
+        Assert.Equal(ContentManager.FileSyncDetails.SyncState.Error, upload.State); // nothing answers the upload
         byte[] cached = File.ReadAllBytes(World.SavePath("user.json"));
         Assert.Equal(data, Encryptor.DecryptBlock(cached, Encryptor.Key, Encryptor.IV));
 
         Engine.Reset(); // the next run reads versions.bin again
         GameStateManager.CreateInstance();
-        bool processed = false;
+        byte[] read = null;
         ContentManager.FileSyncDetails download = ContentManager.Instance.DownloadOrReadCached("user.json", null,
-            (contents, version) => processed = true, null);
-        Engine.Run(1f);
+            (contents, version) => { read = contents; return true; }, null);
+        Assert.True(World.RunUntilAnswered(() => read != null));
 
         Assert.Equal(3, download.CachedVersion);
-        Assert.Equal(ContentManager.FileSyncDetails.SyncState.InfoDownloading, download.State);
-        Assert.False(processed);
+        Assert.Equal(data, read);
     }
 }

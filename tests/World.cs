@@ -1,10 +1,14 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
 /// What every test shares: one save folder for the whole run (SaveLoadManager keeps the paths it
-/// was first given), a clean engine and profile before each test, and presses as a player makes
+/// was first given), the game's server pointed at a port of this machine where ServerTests starts
+/// the stand-in (elsewhere nothing answers there), a clean engine and profile before each test, and presses as a player makes
 /// them through UIEventListener.
 /// </summary>
 public abstract class EngineTest : IDisposable
@@ -17,14 +21,36 @@ public abstract class EngineTest : IDisposable
 public static class World
 {
     public static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+    public static readonly int ServerPort = FreePort();
 
     static World()
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
+        Environment.SetEnvironmentVariable("GAME_SERVER_URI", "http://127.0.0.1:" + ServerPort + "/");
         Debug.Quiet = true;
     }
 
     public static string SavePath(string file) { return Path.Combine(SaveFolder, file); }
+
+    static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>Runs frames in real time, as the server's answers take it, until the condition holds; false after ten seconds.</summary>
+    public static bool RunUntilAnswered(Func<bool> condition)
+    {
+        for (int i = 0; i < 1000 && !condition(); i++)
+        {
+            Engine.Step();
+            Thread.Sleep(10);
+        }
+        return condition();
+    }
 
     public static void Reset()
     {
