@@ -88,8 +88,7 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
             }
         }
 
-        // Only player IDs below 3 get the treasure-based roll; higher IDs keep the earlier result.
-        if (trueValue && playerID < 3)
+        if (trueValue)
         {
             Player player = GamePlayManager.Instance.Players[playerID];
             int treasure = player.TreasureCollected;
@@ -119,11 +118,10 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
             value = false;
         }
 
-        // Once the round and one-time checks pass, value is already true, so this branch does not
-        // change the result.
-        if(value && playerID == GetLosingPlayerID() && !GamePlayManager.Instance.Players[playerID].IsAI)
+        // It goes only to the losing player, and only when that player is human.
+        if(playerID != GetLosingPlayerID() || GamePlayManager.Instance.Players[playerID].IsAI)
         {
-            value = true;
+            value = false;
         }
         return value;
     }

@@ -164,6 +164,37 @@ public class GamePlayTests : EngineTest
         Assert.Equal(0, game.Players[1].TreasureCollected);
     }
 
+    [Fact]
+    public void EveryPlayerRollsTheDuelOddsAndOnlyALosingHumanIsOfferedTheSuperCard()
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 2);
+        typeof(GamePlayManager).GetProperty("Round").SetValue(game, 5);
+        // Only the super card weighs: a draw gives the duel card from a duel deck, the super card if
+        // the deck holds it, else the deck's first card.
+        foreach (CardManager.CardData data in CardManager.Instance.cardList)
+            data.weight = Enumerable.Repeat(data.type == CardType.SuperCard ? 1f : 0, 5).ToArray();
+        Card card = PropManager.Instance.CreateProp("CardCenter", Vector3.zero, Quaternion.identity).GetComponent<Card>();
+        CardType Draw(int player, bool duelOdds)
+        {
+            game.CurrentPlayerID = player;
+            if (duelOdds) Assert.True(CardManager.Instance.ShouldPlayerDrawCard(player));
+            else CardManager.Instance.GenerateCardPool(player, false);
+            CardManager.Instance.DrawCard(card);
+            return card.Type;
+        }
+
+        foreach (Player p in game.Players) p.TreasureCollected = 3;
+        for (int p = 0; p < 4; p++)
+            Assert.InRange(Enumerable.Range(0, 200).Count(_ => Draw(p, true) == CardType.PlayerDuel), 50, 110);
+
+        // Players 1 (a human) and 3 (a computer) have no treasure: each is the losing player on its own turn.
+        // Their decks are built without the duel roll, which a player with no treasure always wins.
+        for (int p = 0; p < 4; p++) game.Players[p].TreasureCollected = p % 2 == 0 ? 1 : 0;
+        Assert.Equal(new[] { CardType.MovementPlusOne, CardType.SuperCard, CardType.MovementPlusOne, CardType.MovementPlusOne },
+            Enumerable.Range(0, 4).Select(p => Draw(p, false)));
+    }
+
     /// <summary>A new game where the human has spun, with a portal beside it, as the move analysis shows
     /// one from the second round on; gives the portal's cell.</summary>
     static int SpunBesideAPortal()
