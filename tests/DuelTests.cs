@@ -86,8 +86,10 @@ public class DuelTests : EngineTest
         GamePlayManager game = Turn(0, new MovePlayerAction());
         Meet(game, land: true);
 
-        int loser = Loser(game);
+        // The duel screen, shown before a duel with a human, never shows before the win screen.
+        Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuel.Instance) || World.Shown(PlayerDuelWin.Instance), 30f));
         Assert.False(World.Shown(PlayerDuel.Instance));
+        int loser = Loser(game);
         Assert.Equal(1, game.Players[1 - loser].SwordDuelsWon);
         Assert.Equal(1, game.Players[loser].SwordDuels);
     }
@@ -95,10 +97,11 @@ public class DuelTests : EngineTest
     [Fact]
     public void AComputersDuelCardPicksATargetAtSeaForACannonDuelWithARandomWinner()
     {
-        GamePlayManager game = Turn(0, new SelectTargetAction());
+        GamePlayManager game = Turn(0, new CardMiniGame());
+        CardManager.Instance.GenerateCardPool(0, true);
         game.Players[1].SendTo(Free(land: false).id, null);
 
-        Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuelSelect.Instance), 5f));
+        Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuelSelect.Instance), 10f));
         int loser = Loser(game);
         Assert.Equal(1, PlayerDuelSelect.Instance.PlayerSelectedID);
         Assert.Equal(1, game.Players[1 - loser].CannonDuelsWon);

@@ -71,12 +71,16 @@ public static class GamePlayScene
             Props[n] = () => Blank(n);
         }
         Props["CardIcon"] = () => Blank("CardIcon", "CardIcon");
-        foreach (string name in new[] { "CardLeft", "CardCenter", "CardRight" })
+        // The three cards are dealt at one point; each prefab holds its card apart, left, centre or right.
+        string[] cards = { "CardLeft", "CardCenter", "CardRight" };
+        foreach (string name in cards)
         {
             string n = name;
             Props[n] = () => Scene.Prefab<Card>(n, c =>
             {
-                c.gameObject.AddComponent<BoxCollider>();
+                BoxCollider box = c.gameObject.AddComponent<BoxCollider>();
+                box.center = new Vector3(0.7f * (Array.IndexOf(cards, n) - 1), 0, 0);
+                box.size = new Vector3(0.5f, 0.7f, 0.1f);
                 c.gameObject.AddComponent<MeshRenderer>();
                 Animation a = c.gameObject.AddComponent<Animation>();
                 foreach (Card.State state in Enum.GetValues(typeof(Card.State)))

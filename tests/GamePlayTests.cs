@@ -125,7 +125,7 @@ public class GamePlayTests : EngineTest
         Assert.Null(planet.FindPath(0, 2, 11));
     }
 
-    /// <summary>Lands the human on the turn's card and picks one of the three dealt; gives their types.</summary>
+    /// <summary>Lands the human on the turn's card and taps the last of the three dealt; gives their types.</summary>
     static CardType[] DrawCard()
     {
         var path = Planet.Instance.FindPath(Game.GetCurrentPlayer().CellID, Game.CardLocations.Single(), -1);
@@ -133,7 +133,7 @@ public class GamePlayTests : EngineTest
         Card[] cards = null;
         Assert.True(Engine.RunUntil(() => (cards = Object.FindObjectsOfType(typeof(Card)).Cast<Card>().ToArray()).Length == 3, 10f));
         Engine.Run(1.2f);
-        Touch(HUDCamera.Instance.myCamera, cards[0].transform.position);
+        Touch(HUDCamera.Instance.myCamera, cards[2].myCollider.bounds.center);
         return cards.Select(c => c.Type).ToArray();
     }
 
@@ -142,17 +142,17 @@ public class GamePlayTests : EngineTest
     {
         Random.seed = 6;
         GamePlayManager game = GamePlayScene.Start(numPlayers: 2);
-        // A player with no treasure draws only moves of two, one with a treasure only back to base.
+        // A player with no treasure draws only moves of one to three, one with a treasure only back to base.
         foreach (CardManager.CardData card in CardManager.Instance.cardList)
-            card.weight = new[] { card.type == CardType.MovementPlusTwo ? 1f : 0, card.type == CardType.MovementBackToBase ? 1f : 0, 0, 0, 0 };
+            card.weight = new[] { card.type <= CardType.MovementPlusThree ? 1f : 0, card.type == CardType.MovementBackToBase ? 1f : 0, 0, 0, 0 };
         game.Players[1].TreasureCollected = 1;
         SkipIntro();
 
         ReadyAndSpin(flick: true);
-        Assert.Equal(new[] { CardType.MovementPlusTwo, CardType.MovementPlusTwo, CardType.MovementPlusTwo }, DrawCard());
+        Assert.Equal(new[] { CardType.MovementPlusTwo, CardType.MovementPlusThree, CardType.MovementPlusOne }, DrawCard());
         Assert.True(Engine.RunUntil(() => game.Path.Count > 0, 10f));
-        Assert.Equal(2, Singleton<GameContext>.Instance.Get("diceRoll", 0));
-        int[] path = FreePath(game.Players[0].CellID, 2);
+        Assert.Equal(1, Singleton<GameContext>.Instance.Get("diceRoll", 0));
+        int[] path = FreePath(game.Players[0].CellID, 1);
         Walk(path);
         Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 1, 20f));
         Assert.Equal(path.Last(), game.Players[0].CellID);
