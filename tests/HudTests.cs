@@ -24,7 +24,24 @@ public class HudTests : EngineTest
     {
         GamePlayManager game = GamePlayScene.Start(1);
         Engine.RunUntil(() => World.Shown(PauseButton.Instance) && game.CurrentPlayerID == 0, 30f);
+        // Paused mid-spin, the wheel keeps its speed.
+        Assert.True(Engine.RunUntil(() => World.Shown(ReadyPromptPanel.Instance), 5f));
+        World.Press(ReadyPromptPanel.Instance.ConfirmationButton);
+        Spinner spinner = null;
+        Assert.True(Engine.RunUntil(() => (spinner = (Spinner)Object.FindObjectOfType(typeof(Spinner))) != null, 5f));
+        Engine.Run(1f);
+        Vector3 at = HUDCamera.Instance.myCamera.WorldToScreenPoint(spinner.button.transform.position);
+        foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+        {
+            Input.SetTouches(new Touch { position = at, phase = phase });
+            Engine.Step();
+        }
+        Engine.Run(0.5f);
         World.Press(PauseButton.Instance.pauseButton);
+        float speed = (float)Field(spinner, "rotationSpeed");
+        Assert.True(speed > 10f);
+        Engine.Run(3f);
+        Assert.Equal(speed, (float)Field(spinner, "rotationSpeed"));
         Assert.True(World.Shown(PauseMenu.Instance));
         Assert.Equal(0f, Time.timeScale);
         Assert.False(InputOn());

@@ -1,6 +1,7 @@
 // Stand-in for the Unity player loop, which host/ and the tests drive in Unity's place: the
 // messages (Awake, OnEnable, Start, Update, ...), coroutines, Invoke, deferred Destroy, trigger
-// contacts between colliders and scene loads, one fixed time step a frame.
+// contacts between colliders and scene loads, a fixed time step (FixedUpdate) for each FrameStep of
+// scaled game time, so none while timeScale is 0.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,6 +27,9 @@ namespace UnityEngine
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         public static int FrameCount { get; private set; }
+
+        /// <summary>Scaled game time not yet taken by a fixed time step.</summary>
+        static float fixedAhead;
 
         internal static void Register(GameObject go) { objects.Add(go); }
 
@@ -120,7 +124,9 @@ namespace UnityEngine
                 .SelectMany(Behaviours).ToArray();
             foreach (Behaviour b in all)
                 if (Live(b) && !b.started) { b.started = true; Send(b, "Start"); }
-            foreach (Behaviour b in all) if (Live(b) && b.started) Send(b, "FixedUpdate");
+            // As in Unity, fixed steps follow scaled game time: one a frame at timeScale 1, none while paused.
+            for (fixedAhead += Time.deltaTime; fixedAhead >= FrameStep; fixedAhead -= FrameStep)
+                foreach (Behaviour b in all) if (Live(b) && b.started) Send(b, "FixedUpdate");
             Triggers();
             foreach (Behaviour b in all) if (Live(b) && b.started) Send(b, "Update");
             RunInvokes();
@@ -171,6 +177,7 @@ namespace UnityEngine
             objects.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); loads.Clear(); contacts.Clear();
             Scenes.Clear();
             FrameCount = 0;
+            fixedAhead = 0;
             Time.Reset();
             Input.Reset();
             Screen.width = 1024; Screen.height = 768;
