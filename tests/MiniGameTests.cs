@@ -34,7 +34,7 @@ public class MiniGameTests : EngineTest
             for (int i = 0; i < t.myColliders.Length; i++) t.myColliders[i].transform.localPosition = new Vector3(0, 0.4f * i, 0);
         });
         props["Spider"] = () => Scene.Prefab<Spider>("Spider", s => Clips(s.myAnimation, "spider_idle", "spider_hit"));
-        props["Whale"] = () => Scene.Prefab<Whale>("Whale", w => w.gameObject.AddComponent<Animator>());
+        props["Whale"] = () => Scene.Prefab<Whale>("Whale", w => w.gameObject.AddComponent<Animator>().AddClip(new AnimationClip { length = 2f }, "Whale Attack"));
         props["WhaleStage"] = () => Scene.Prefab<WhaleStage>("WhaleStage", s =>
         {
             s.cameraDock.position = new Vector3(0, 10, 0);
@@ -388,6 +388,27 @@ public class MiniGameTests : EngineTest
         Close(MiniGameTreasureLose.Instance, MiniGameTreasureLose.Instance.closeButton);
         Assert.True(MiniGameTreasureLose.Instance.monsterWonMessage.activeSelf);
         Assert.True(Engine.RunUntil(() => Human.CellID == GamePlayScene.Hideouts[0], 10));
+    }
+
+    [Fact]
+    public void TheWhaleBitesAShipInReachAndThePlayerIsEaten()
+    {
+        Start(0, () =>
+        {
+            Whales(Human);
+            game.QueueAction(new WhaleMiniGame(0, -1, 1));
+        });
+        Tutorial();
+        Whale whale = All<Whale>().Single();
+        ((BoxCollider)whale.killVolume).size = new Vector3(20, 1, 1); // its jaws reach the ship, 6 ahead
+        Animator animator = whale.GetComponentInChildren<Animator>();
+        // The animator controller's part: the attack state plays once the whale attacks.
+        Assert.True(Engine.RunUntil(() => animator.GetBool("Attack"), 10));
+        animator.Play("Whale Attack");
+        Close(MiniGameTreasureLose.Instance, MiniGameTreasureLose.Instance.closeButton);
+        Assert.True(MiniGameTreasureLose.Instance.monsterWonMessage.activeSelf);
+        Assert.Equal(1, Stat(StatsManager.Field.EatenByWhale));
+        Assert.Equal(100f / 3, Achievement("WhaleEat"), 3);
     }
 
     [Fact]

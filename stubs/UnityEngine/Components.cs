@@ -1,7 +1,7 @@
 // Stand-in for Unity's built-in components: Camera (perspective and orthographic projection from
 // Screen), colliders with ray casts and world bounds, Rigidbody (for trigger contacts), renderers,
 // materials, meshes, particles, Animation (a clip plays for its length and fires its events) and
-// Animator (parameters and the current state).
+// Animator (parameters and the current state, with the time since it was played).
 // Nothing is drawn.
 using System;
 using System.Collections;
@@ -490,11 +490,14 @@ namespace UnityEngine
     }
 
     /// <summary>Mecanim: keeps its parameters; there is no state machine, so the current state is the
-    /// one last given to Play (none at first).</summary>
+    /// one last given to Play (none at first). It reports the time since then against the length of
+    /// the clip added for it, as an Animation's clips are added (no clip: it has ended at once).</summary>
     public class Animator : Behaviour
     {
         Dictionary<string, object> parameters = new Dictionary<string, object>();
+        Dictionary<int, AnimationClip> clips = new Dictionary<int, AnimationClip>();
         int stateHash;
+        float playedAt;
 
         public float speed { get; set; } = 1f;
 
@@ -513,11 +516,20 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
 
-        public void Play(string stateName) { stateHash = StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName); }
+        static int StateHash(string stateName) { return StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName); }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { nameHash = stateHash }; }
+        /// <summary>The clip the state plays, whose length the state reports (the controller holds it in Unity).</summary>
+        public void AddClip(AnimationClip clip, string stateName) { clips[StateHash(stateName)] = clip; }
 
-        internal override void OnCloned() { parameters = new Dictionary<string, object>(parameters); }
+        public void Play(string stateName) { stateHash = StateHash(stateName); playedAt = Time.time; }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            float length = clips.TryGetValue(stateHash, out AnimationClip clip) ? clip.length : 0f;
+            return new AnimatorStateInfo { nameHash = stateHash, length = length, normalizedTime = length == 0 ? 1 : (Time.time - playedAt) / length };
+        }
+
+        internal override void OnCloned() { parameters = new Dictionary<string, object>(parameters); clips = new Dictionary<int, AnimationClip>(clips); }
     }
 
     public struct LayerMask
