@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Max, the helper who talks over a voice-over; callers hide him when the player acts or the step
-/// ends.
+/// Max, the helper who talks over a voice-over and leaves once it has finished; callers hide him
+/// sooner when the player acts or the step ends.
 /// </summary>
 public class MaxHelp : MonoSingleton<MaxHelp>
 {
@@ -18,14 +18,28 @@ public class MaxHelp : MonoSingleton<MaxHelp>
 
 	public Animation maxAnimation;
 
+	AudioObject vo;
+	string voID;
+
 	void Awake()
 	{
 		DoesInstanceExist();
 		NGUITools.SetActive(gameObject, false);
 	}
 
+	void Update()
+	{
+		// Finished: neither playing nor paused, or the pooled object now plays another sound.
+		if (vo != null && ((!vo.IsPlaying() && !vo.IsPaused()) || vo.audioID != voID))
+		{
+			Hide();
+		}
+	}
+
 	public void Show(AudioObject vo, Sequence sequence)
 	{
+		this.vo = vo;
+		voID = vo != null ? vo.audioID : null;
 		NGUITools.SetActive(gameObject, true);
 		if (maxAnimation != null)
 		{

@@ -249,7 +249,7 @@ public class GamePlayTests : EngineTest
             if (skip) Assert.Equal("$Skip", Confirm());
             Assert.True(Engine.RunUntil(() => !max.activeSelf, 25f));
             if (skip) Assert.InRange(Time.time - start, 1.5f, 2f);
-            else Assert.InRange(Time.time - start, voiceOver, voiceOver + 0.5f);
+            else Assert.InRange(Time.time - start, voiceOver - 0.1f, voiceOver + 0.5f); // Max leaves as the voice-over ends
         }
         Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 0, 1f));
     }

@@ -89,6 +89,14 @@ public class HudTests : EngineTest
         Assert.True(World.Shown(MaxHelp.Instance));
         MaxHelp.Instance.Hide();
         Assert.False(World.Shown(MaxHelp.Instance));
+        // Left alone, Max leaves once his voice-over has finished (after the intro's turn with him).
+        Assert.True(Engine.RunUntil(() => game.CurrentPlayerID == 0, 1f));
+        AudioController.Instance.AudioItems.Add(new AudioItem { Name = "vo_bb_spinprompt", clipLength = 2f });
+        MaxHelp.Instance.Show(AudioController.Play("vo_bb_spinprompt"), MaxHelp.Sequence.ShortBlaBla);
+        Engine.Run(1.5f);
+        Assert.True(World.Shown(MaxHelp.Instance));
+        Engine.Run(1f);
+        Assert.False(World.Shown(MaxHelp.Instance));
     }
 
     static void ClosesOnceOnRelease(Component panel, Component button, System.Func<int> calls)
