@@ -121,12 +121,15 @@ public class MiniGameTests : EngineTest
             numParrotsTotal = parrots, numParrotsActive = 1, parrotSpeedMin = 1, parrotSpeedMax = 1, parrotScaleMin = 0.5f, parrotScaleMax = 0.5f } };
     }
 
-    [Fact]
-    public void BatsAllTappedWinTheTreasureAndANewOneIsQueued()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void BatsAllTappedWinTheTreasureAndANewOneIsQueued(bool sound)
     {
         Treasure prize = null;
         Start(0, () =>
         {
+            Options.Instance.SFXEnabled = sound;
             Settings.BatMiniGameSettings = Bats(1);
             game.DestroyTreasure(3);
             prize = game.Treasures[1];
@@ -146,7 +149,7 @@ public class MiniGameTests : EngineTest
         Assert.Equal(prize.CellID, Human.CellID);
         Assert.DoesNotContain(prize, game.Treasures);
         Assert.Equal(4, Stat(StatsManager.Field.BatKills));
-        Assert.Equal(1, Stat(StatsManager.Field.FinishedBatTutorial));
+        Assert.Equal(sound ? 1 : 0, Stat(StatsManager.Field.FinishedBatTutorial)); // counted only with sound on
         Assert.Equal(400f / 75, Achievement("BatsLow"), 3);
 
         World.Press(MiniGameTreasureWin.Instance.closeButton);
