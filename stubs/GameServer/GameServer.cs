@@ -69,9 +69,10 @@ public sealed class GameServer : IDisposable
         NameValueCollection query = request.QueryString;
         byte[] key = rsa.Decrypt(Convert.FromBase64String(query["key"]), RSAEncryptionPadding.Pkcs1);
         byte[] iv = Convert.FromBase64String(query["iv"]);
+        using Aes aes = Aes(key);
         string post;
         using (var reader = new StreamReader(request.InputStream)) post = HttpUtility.ParseQueryString(reader.ReadToEnd())["json_post"];
-        if (query["encryptpostdata"] == "1") post = Encoding.UTF8.GetString(Aes(key).DecryptCbc(Convert.FromBase64String(post), iv));
+        if (query["encryptpostdata"] == "1") post = Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(post), iv));
 
         object result;
         switch (Path.GetFileNameWithoutExtension(request.Url.AbsolutePath))
@@ -82,7 +83,7 @@ public sealed class GameServer : IDisposable
             default: response.StatusCode = 404; return;
         }
         byte[] json = JsonSerializer.SerializeToUtf8Bytes(result);
-        byte[] body = JsonSerializer.SerializeToUtf8Bytes(new { result = Convert.ToBase64String(Aes(key).EncryptCbc(json, iv)) });
+        byte[] body = JsonSerializer.SerializeToUtf8Bytes(new { result = Convert.ToBase64String(aes.EncryptCbc(json, iv)) });
         response.ContentType = "application/json";
         response.OutputStream.Write(body, 0, body.Length);
     }
