@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 4 against the server stand-in (stubs/GameServer), on the port World points the game at.</summary>
+/// <summary>Job 4 against the server stand-in (stubs/GameServer), on a port that no earlier test's request is still on its way to.</summary>
 public class ServerTests : EngineTest
 {
     [Fact]
@@ -22,13 +22,16 @@ public class ServerTests : EngineTest
         Directory.CreateDirectory(Path.Combine(resources, "Keys"));
         File.Copy(Path.Combine(Resources.Folder, "Keys", "pubkey.xml"), Path.Combine(resources, "Keys", "pubkey.xml"));
         Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", resources);
+        string elsewhere = Environment.GetEnvironmentVariable("GAME_SERVER_URI");
+        int port = World.FreePort();
+        World.PointServerAt(port);
         try
         {
-            using (new GameServer(World.ServerPort, served))
+            using (new GameServer(port, served))
             {
                 Launch();
                 Assert.True(World.RunUntilAnswered(() => StringTableManager.Instance.GetText("$Play") == "Set sail"
-                    && File.Exists(World.SavePath("trailer.txt"))));
+                    && File.Exists(World.SavePath("trailer.txt")) && SessionManager.Instance.SessionId != 0));
                 Assert.Equal(1, SessionManager.Instance.SessionId);
                 Assert.Equal("trailer.example/new", Cached("trailer.txt"));
 
@@ -48,7 +51,11 @@ public class ServerTests : EngineTest
             Assert.True(World.RunUntilAnswered(() => GameSettings.Instance.AITreasureSettings.winOddsBase == 0.25f));
             Assert.Equal(0, SessionManager.Instance.SessionId);
         }
-        finally { Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null); }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
+            Environment.SetEnvironmentVariable("GAME_SERVER_URI", elsewhere);
+        }
     }
 
     /// <summary>LaunchGame into a front end that names one string table and has the main menu.</summary>

@@ -7,8 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// What every test shares: one save folder for the whole run (SaveLoadManager keeps the paths it
-/// was first given), the game's server pointed at a port of this machine where ServerTests starts
-/// the stand-in (elsewhere nothing answers there), a clean engine and profile before each test, and presses as a player makes
+/// was first given), the game's server pointed at a port of this machine where nothing answers
+/// (ServerTests points it at a port of its own for the stand-in), a clean engine and profile before each test, and presses as a player makes
 /// them through UIEventListener.
 /// </summary>
 public abstract class EngineTest : IDisposable
@@ -21,18 +21,22 @@ public abstract class EngineTest : IDisposable
 public static class World
 {
     public static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
-    public static readonly int ServerPort = FreePort();
 
     static World()
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
-        Environment.SetEnvironmentVariable("GAME_SERVER_URI", "http://127.0.0.1:" + ServerPort + "/");
+        PointServerAt(FreePort());
         Debug.Quiet = true;
     }
 
     public static string SavePath(string file) { return Path.Combine(SaveFolder, file); }
 
-    static int FreePort()
+    public static void PointServerAt(int port)
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVER_URI", "http://127.0.0.1:" + port + "/");
+    }
+
+    public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
