@@ -47,13 +47,21 @@ public class DuelTests : EngineTest
         return game;
     }
 
-    static Cell Free(bool land) { return land ? Planet.Instance.GetRandomLandEmptyCell() : Planet.Instance.GetRandomWaterEmptyCell(); }
+    /// <summary>A random free cell that is no hideout, so that a loser sent home from it has a way to go.</summary>
+    static Cell Free(bool land)
+    {
+        Cell cell;
+        do cell = land ? Planet.Instance.GetRandomLandEmptyCell() : Planet.Instance.GetRandomWaterEmptyCell();
+        while (GamePlayScene.Hideouts.Contains(cell.id));
+        return cell;
+    }
 
-    /// <summary>Player 1 on a free cell on land or at sea, player 0 beside it with the path onto it.</summary>
+    /// <summary>Player 1 on a free cell on land or at sea, player 0 beside it (on no hideout) with the path onto it.</summary>
     static void Meet(GamePlayManager game, bool land)
     {
         Cell cell = Free(land);
-        int from = cell.n.Take(cell.sides).First(n => Planet.Instance.GetCell(n).walkable && Planet.Instance.GetCell(n).empty);
+        int from = cell.n.Take(cell.sides).First(n => Planet.Instance.GetCell(n).walkable && Planet.Instance.GetCell(n).empty
+            && !GamePlayScene.Hideouts.Contains(n));
         game.Players[1].SendTo(cell.id, null);
         game.Players[0].SendTo(from, null);
         game.Path = new List<int> { from, cell.id };
