@@ -66,9 +66,8 @@ public class CharacterSelect : BaseScreen {
 
 			// Assign animations
 			Animation anim = card.GetComponentInChildren<Animation>();
-			// ClampForever holds the last frame when normalizedTime runs past the clip end instead
-			// of snapping back.
-			anim.wrapMode = WrapMode.ClampForever;
+			// Loop wraps normalizedTime past either end of the clip, so the cards go round the ring.
+			anim.wrapMode = WrapMode.Loop;
 			cardAnimations.Add(anim);
 
 			// Get Colliders
@@ -142,7 +141,7 @@ public class CharacterSelect : BaseScreen {
 			// the centre card and the carousel has nearly stopped.
 			if (totalDelta < Screen.height * 0.05f 
 				&& centerCollider.Raycast(ray, out hit, 10.0f)
-				&& spinSpeed <= 0.1f) {
+				&& Mathf.Abs(spinSpeed) <= 0.1f) {
 				playerSelected = GetSelectedCard();
 
 				// A character already taken only plays a click; no dialog opens.

@@ -95,6 +95,7 @@ public class CircularRays : MonoBehaviour
      
     public void Hide()
     {
+		DoFadeIn = false;
 		this.fadeInValue = 0f;
 			this.gameObject.renderer.material.color = new Color(
 			this.gameObject.renderer.material.color.r,

@@ -50,21 +50,23 @@ public class Confirmation : MonoBehaviour
 	{
 		if (state == false)
 		{
-			if (callConfirm != null)
-			{
-				callConfirm();
-			}
-
-			if (callOnDialogClosed != null)
-			{
-				callOnDialogClosed();
-			}
-
+			// Closes before the callbacks run, so the callback may show the next dialog.
+			Action call = callConfirm, closed = callOnDialogClosed;
 			callConfirm = null;
 			callCancel = null;
 			callOnDialogClosed = null;
 
 			NGUITools.SetActive(gameObject, false);
+
+			if (closed != null)
+			{
+				closed();
+			}
+
+			if (call != null)
+			{
+				call();
+			}
 		}
 	}
 
@@ -72,21 +74,23 @@ public class Confirmation : MonoBehaviour
 	{
 		if (state == false)
 		{
-			if (callCancel != null)
-			{
-				callCancel();
-			}
-
-			if (callOnDialogClosed != null)
-			{
-				callOnDialogClosed();
-			}
-
+			// Closes before the callbacks run, so the callback may show the next dialog.
+			Action call = callCancel, closed = callOnDialogClosed;
 			callConfirm = null;
 			callCancel = null;
 			callOnDialogClosed = null;
 
 			NGUITools.SetActive(gameObject, false);
+
+			if (closed != null)
+			{
+				closed();
+			}
+
+			if (call != null)
+			{
+				call();
+			}
 		}
 	}
 }

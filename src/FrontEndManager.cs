@@ -23,8 +23,7 @@ public sealed class FrontEndManager : MonoSingleton<FrontEndManager> {
 			_baseScreens.Add(fs.GetComponent<BaseScreen>());
 		}
 		_currentScreen = 0;
-		// Screen 0 is active first; it has no history entry, so PreviousScreen there reads an
-		// empty list.
+		// Screen 0 is active first; it has no history entry, so PreviousScreen there keeps it.
 		NGUITools.SetActive(frontEndScreens[_currentScreen], true);
 
 		// Patch issue between scene and game state
@@ -47,6 +46,8 @@ public sealed class FrontEndManager : MonoSingleton<FrontEndManager> {
 	
 	public void PreviousScreen()
 	{
+		if (_screenHistory.Count == 0)
+			return;
 		// Deactivates through _baseScreens so the object closed matches the one whose OnExit ran.
 		_baseScreens[_currentScreen].OnExit();
 		NGUITools.SetActive(_baseScreens[_currentScreen].gameObject, false);

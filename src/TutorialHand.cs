@@ -49,14 +49,17 @@ public class TutorialHand : MonoSingleton<TutorialHand>
 			}
 			else
 			{
-				if (this.onComplete != null)
-				{
-					this.onComplete();
-				}
-				// Callback first, then Hide, which clears it so it runs only once.
+				// Hide first, which clears the callback so it runs only once; the callback may then
+				// show the next tap or swipe.
+				Action done = this.onComplete;
 				this.Hide();
+				if (done != null)
+				{
+					done();
+				}
 			}
-			// Still runs on the frame the hand is hidden, placing it at the final position.
+			// Still runs on the frame the hand is hidden, placing it at the final position (or at
+			// the start of a step the callback showed).
 			switch (this.mode)
 			{
 			case TutorialHand.HandMode.Tap:

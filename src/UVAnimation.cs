@@ -18,8 +18,10 @@ public class UVAnimation : MonoBehaviour
 
 	void OnDestroy()
 	{
-		// Puts the offset back on destroy so the material is left as it started.
+		// Puts the offset back, then frees this renderer's material copy, which the engine does not
+		// free with the object.
 		myMaterial.mainTextureOffset = defaultOffset;
+		Destroy(myMaterial);
 	}
 	
 	// Update is called once per frame

@@ -205,4 +205,13 @@ public class FrontEndTests : EngineTest
         Assert.Equal(3, download.CachedVersion);
         Assert.Equal(data, read);
     }
+
+    [Fact]
+    public void BackOnTheFirstScreenKeepsItShown()
+    {
+        FrontEndScene fe = FrontEndScene.Boot();
+        fe.Manager.PreviousScreen();
+        Assert.True(fe.Splash.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => fe.Menu.gameObject.activeSelf, 6f));
+    }
 }

@@ -127,4 +127,18 @@ public class HudTests : EngineTest
         Assert.True(lose.lostTreasureMessage.activeSelf && lose.monsterWonMessage.activeSelf);
         ClosesOnceOnRelease(lose, lose.closeButton, () => lost);
     }
+
+    [Fact]
+    public void FingerHintShownFromTheLastOnesCallbackPlaysInTurn()
+    {
+        GamePlayScene.Start(1);
+        int swiped = 0;
+        GUIManager.Instance.ShowFingerTap(Vector3.zero,
+            () => GUIManager.Instance.ShowFingerSwipe(Vector3.zero, new Vector3(100, 0, 0), () => swiped++));
+        Engine.Run(1.5f);
+        Assert.True(World.Shown(TutorialHand.Instance));
+        Engine.Run(1f);
+        Assert.Equal(1, swiped);
+        Assert.False(World.Shown(TutorialHand.Instance));
+    }
 }
