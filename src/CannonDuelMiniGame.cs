@@ -335,7 +335,6 @@ public class CannonDuelMiniGame : TurnAction
         if (tutorialState == 3)
         {
             cannon = cannons[2];
-            cannon.Fire();
         }
         else if (tutorialState == 6)
         {

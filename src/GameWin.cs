@@ -45,14 +45,14 @@ public class GameWin : MonoSingleton<GameWin>
 				{
 					callComplete();
 					callComplete = null;
-				}
 
-                // A skipped ending gets no achievement report.
-                if (!skip)
-                {
-                    DebugLog.Print("Achievement: We're Rich Max!");
-                    MonoSingletonAuto<SocialManager>.Instance.ReportAchievement(SocialManager.ID.EndGameTut, 1, 1);
-                }
+                    // A skipped ending gets no achievement report.
+                    if (!skip)
+                    {
+                        DebugLog.Print("Achievement: We're Rich Max!");
+                        MonoSingletonAuto<SocialManager>.Instance.ReportAchievement(SocialManager.ID.EndGameTut, 1, 1);
+                    }
+				}
 			}
 		}
         else

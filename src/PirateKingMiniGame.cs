@@ -137,12 +137,12 @@ public class PirateKingMiniGame : TurnAction
 
             DebugLog.Print("diceRoll = {0};  aiWinOdds = {1}", diceRoll.ToString(), MonoSingleton<GameSettings>.Instance.PirateKingMiniGameSetting.aiWinOdds.ToString());
 
-            // The AI loss simulates the king raiding: two random picks among piles 0–3, each
-            // losing 1 health if it still has any. The same pile can be picked twice, and piles
-            // that are missing (-1) or empty (0) are left alone.
+            // The AI loss simulates the king raiding: two random picks among the stage's piles,
+            // each losing 1 health if it still has any. The same pile can be picked twice, and
+            // piles that are missing (-1) or empty (0) are left alone.
             for (int i = 0; i < 2; i++)
             {
-                int goldPileIndex = Random.Range(0, 4);
+                int goldPileIndex = Random.Range(0, Singleton<GameContext>.Instance.Get("numGoldPiles", 0));
                 int goldPileHealth = Singleton<GameContext>.Instance.Get("goldPileHealth" + goldPileIndex, -1);
 
                 if (goldPileHealth > 0)
@@ -163,7 +163,7 @@ public class PirateKingMiniGame : TurnAction
 
             int numGoldPiles = this.stage.goldPiles.Length;
 
-            // This is stored for other code to read. The king raid loop above assumes 4 piles.
+            // This is stored for other code to read, the king raid loop above among it.
             Singleton<GameContext>.Instance.Set("numGoldPiles", numGoldPiles);
             this.goldPiles = new List<GoldPile>(numGoldPiles);
 

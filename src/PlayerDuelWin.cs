@@ -142,6 +142,8 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
         foreach (Dueler dl in DuelPlayers)
         {
             dl.playerCard.transform.parent = null;
+            // The card's own material copy, made in AddPlayer, goes with it.
+            Destroy(dl.playerCard.GetComponentInChildren<Renderer>().material);
             Destroy(dl.playerCard.gameObject);
         }
         DuelPlayers.Clear();

@@ -381,7 +381,7 @@ public abstract class TreasureMiniGame : TurnAction
                     // On player's hideout
                     if (player.IsAI)
                     {
-                        MonoSingleton<AINotification>.Instance.Show(player.AvatarID, "$AILostTreasure0", "$AILostTreasure1", OnCloseDialog);
+                        MonoSingleton<AINotification>.Instance.Show(player.AvatarID, "$MonsterBeatAI0", "$MonsterBeatAI1", OnCloseDialog);
                     }
                     else
                     {

@@ -340,8 +340,9 @@ public class WhaleMiniGame : TreasureMiniGame
 
 
                 bool isRaft = UnityEngine.Random.value < gameSetting.raftProbability;
-                // A raft that was rolled but is still in use falls back to a barrel.
-                if (isRaft && !rafts[raftIndex].IsActive())
+                // A raft that was rolled but is still in use falls back to a barrel, and a barrel
+                // still in use gives way to a raft.
+                if ((isRaft || obstacles[obstacleIndex].IsActive()) && !rafts[raftIndex].IsActive())
                 {
                     rafts[raftIndex].Spawn(position, velocity, OnObstacleHitPlayer);
                     raftIndex = (raftIndex + 1) % rafts.Count;

@@ -332,7 +332,7 @@ public class MiniGameTests : EngineTest
             game.QueueAction(new SpiderMiniGame(3, -1, 4));
             game.QueueAction(new SpiderMiniGame(3, 0, 3));
         });
-        Assert.Equal("$AILostTreasure0", Notice());
+        Assert.Equal("$MonsterBeatAI0", Notice());
         Assert.Equal(3, Computer.TreasureCollected);
         Odds(1);
         Assert.Equal("$AIFoundAllTreasure0", Notice());
