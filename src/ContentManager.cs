@@ -296,8 +296,11 @@ public class ContentManager : MonoSingletonAuto<ContentManager>
 					{
 						State = CacheFile(uncompressedData,path)?SyncState.Done:SyncState.Error;
 					}
-					// The version is recorded even when caching failed and the state is Error.
-					CachedVersion = ServerVersion;				
+					// The version is recorded only once the local copy holds this version.
+					if(State == SyncState.Done)
+					{
+						CachedVersion = ServerVersion;
+					}
 				}
 				else
 				{
@@ -444,7 +447,6 @@ public class ContentManager : MonoSingletonAuto<ContentManager>
 									_fileData =  Convert.FromBase64String(file);
 									
 									ProcessFile(_fileData);
-									CachedVersion = ServerVersion;
 									return true;
 								}
 								else if(!string.IsNullOrEmpty(Url) && !string.IsNullOrEmpty(Codekey) && !string.IsNullOrEmpty(Codeiv))

@@ -45,6 +45,8 @@ public sealed class Encryptor {
 				using (var cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Write)) {
 					using (var streamWriter = new StreamWriter(cryptoStream)) {
 						element.Serialize(streamWriter);
+						streamWriter.Flush();
+						cryptoStream.FlushFinalBlock();
 						
 						if(onSuccess != null) {
 							onSuccess();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -143,11 +144,11 @@ public sealed class GameSettings : MonoSingleton<GameSettings>, ISerializableEle
             {
                 // int.Parse and float.Parse throw on bad text; OnProcessFile catches that, but
                 // fields are left untouched because the copy step never runs.
-                _intData[key] = int.Parse(value);
+                _intData[key] = int.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (typeof(float).ToString() == type)
             {
-                _floatData[key] = float.Parse(value);
+                _floatData[key] = float.Parse(value, CultureInfo.InvariantCulture);
             }
             else if (typeof(string).ToString() == type)
             {

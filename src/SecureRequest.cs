@@ -137,6 +137,11 @@ public class SecureRequest
 			catch (Exception ex)
 			{
 				DebugLog.Warning(ex.ToString());
+				if (responseFn != null)
+				{
+					// an answer that can't be decoded or decrypted is no proper response either
+					return responseFn(string.Empty, EventTracker.Instance.Sha1Mac);
+				}
 			}
 		}
 	

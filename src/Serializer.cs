@@ -82,7 +82,7 @@ public class Serializer {
 		string str = streamReader.ReadLine();
 		bool valid = false;
 		if (!string.IsNullOrEmpty(str)) {
-			string[] temp = str.Split(kValueDelimiter.ToCharArray());
+			string[] temp = str.Split(kValueDelimiter.ToCharArray(), 2);
 			if (temp.Length == 2) {
 				value = temp[1];
 				temp = temp[0].Split(kTypeDelimiter.ToCharArray());

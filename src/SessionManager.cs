@@ -127,7 +127,7 @@ public class SessionManager : MonoSingletonAuto<SessionManager>
             }
 
             DebugLog.Print("SessionID: Not available");
-            foreach (string key in jsonTable)
+            foreach (string key in jsonTable.Keys)
             {
                 DebugLog.Print("{ " + key + ": {" + jsonTable[key] + "} }");
             }
