@@ -92,12 +92,12 @@ public class AnalyseMoveAction : TurnAction
 		if(MonoSingleton<CardManager>.Instance.ShouldPlayerDrawCard(currentPlayerID))
 		{
 			Cell card_cell = null;
-			// Keeps drawing random cells until one is not on a path already found; if every
-			// candidate is on such a path, this never ends.
-			while(card_cell == null)
+			// Keeps drawing random cells until one is not on a path already found; if there is no
+			// free cell near, or none turns up in 1000 draws, no card is shown.
+			for(int tries = 0; card_cell == null && tries < 1000; tries++)
 			{
 				Cell _card_cell = MonoSingleton<Planet>.Instance.GetRandomWalkableEmptyNeighbor(player.CellID, eventRange);
-				if(!cellList.Contains(_card_cell.id))
+				if(_card_cell != null && !cellList.Contains(_card_cell.id))
 				{
 					card_cell = _card_cell;
 					List<int> list = MonoSingleton<Planet>.Instance.FindPath(player.CellID, _card_cell.id, eventRange);
@@ -108,24 +108,30 @@ public class AnalyseMoveAction : TurnAction
 					}
 				}
 			}
-			MonoSingleton<GamePlayManager>.Instance.ShowCard(card_cell);
+			if(card_cell != null)
+			{
+				MonoSingleton<GamePlayManager>.Instance.ShowCard(card_cell);
+			}
 		}
 
 		//	* Fortune event
 		if(MonoSingleton<GamePlayManager>.Instance.Round > 1)
 		{
 			Cell fortune_cell = null;
-			while(fortune_cell == null)
+			for(int tries = 0; fortune_cell == null && tries < 1000; tries++)
 			{
 				Cell _fortune_cell = MonoSingleton<Planet>.Instance.GetRandomWalkableEmptyNeighbor(player.CellID, eventRange);
-				if(!cellList.Contains(_fortune_cell.id))
+				if(_fortune_cell != null && !cellList.Contains(_fortune_cell.id))
 				{
 					portalInRange = true;
 					fortune_cell = _fortune_cell;
 				}
 			}
 
-			MonoSingleton<GamePlayManager>.Instance.ShowPortal(fortune_cell);
+			if(fortune_cell != null)
+			{
+				MonoSingleton<GamePlayManager>.Instance.ShowPortal(fortune_cell);
+			}
 		}
 
 		// The duel tutorial runs at most once, and only for a human player.

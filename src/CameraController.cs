@@ -19,6 +19,7 @@ public sealed class CameraController : MonoSingleton<CameraController>, ISaveLoa
 	private Vector3 startPosition;
 	private Vector3 endPosition;
 	private Vector3 lookAtPosition;
+	private Vector3 lookAtUp;
 	private float slerp = 0f;
 	private float slerpDistance = 0f;
 	Vector3 lastZoomPosition;
@@ -115,7 +116,7 @@ public sealed class CameraController : MonoSingleton<CameraController>, ISaveLoa
 				
 				myTransform.position = Vector3.Slerp(startPosition, endPosition, slerp);
 				
-				Quaternion destRotation = Quaternion.LookRotation(lookAtPosition - myTransform.position, myTransform.position);
+				Quaternion destRotation = Quaternion.LookRotation(lookAtPosition - myTransform.position, lookAtUp);
 				myTransform.rotation = Quaternion.Slerp(myTransform.rotation, destRotation, slerp * slerp);
 			}
 			else if (FreeCamera)
@@ -289,6 +290,7 @@ public sealed class CameraController : MonoSingleton<CameraController>, ISaveLoa
 			startPosition = MonoSingleton<CameraController>.Instance.myTransform.position;
 			endPosition = position;
 			lookAtPosition = target;
+			lookAtUp = up;
 			slerp = 0f;
 			LookAt = true;
 		}

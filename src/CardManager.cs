@@ -239,7 +239,8 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
     {
         // Picks a point in [0, totalWeight] and walks the pool subtracting each card's weight
         // until the remainder goes negative. Example: weights 2, 3, 5 and n = 4 gives 4-2=2,
-        // 2-3=-1, so the second card is drawn.
+        // 2-3=-1, so the second card is drawn. A point at the very top, where the remainder stays
+        // at zero or above after every weight, takes the last pooled card.
         float n = UnityEngine.Random.value * totalWeight;
         Player player = GamePlayManager.Instance.GetCurrentPlayer();
 
@@ -250,7 +251,7 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
         if (n <= 0) { i = 0; }
         else
         {
-            while (n >= 0f)
+            while (n >= 0f && i < cardPool.Count - 1)
             {
                 i++;
                 // cardList is indexed by the CardType value, so cardList must be ordered so that

@@ -586,8 +586,8 @@ public sealed class GamePlayManager : MonoSingleton<GamePlayManager>, ISaveLoadA
 
       foreach (GameObject obj in indicators)
       {
-        // Only props tagged "CardIcon" are removed; CardLocations keeps its ids, so they are still
-        // saved.
+        // Only props tagged "CardIcon" are removed; CardLocations is cleared too, so a later save
+        // does not recreate them.
         if (obj.CompareTag("CardIcon"))
         {
           toDelete.Add(obj);
@@ -599,6 +599,7 @@ public sealed class GamePlayManager : MonoSingleton<GamePlayManager>, ISaveLoadA
         indicators.Remove(obj);
         Destroy(obj);
       }
+      CardLocations.Clear();
     }
 
     public void HideIndicators()

@@ -745,9 +745,9 @@ public sealed class Planet : MonoSingleton<Planet> {
     }
 
     // The lower bound of 1 skips done[0], which is the start cell itself. If no neighbour
-    // qualifies, done holds only the start, Range(1, 1) returns 1, and indexing done[1] throws.
+    // qualifies, done holds only the start, Range(1, 1) returns 1, and there is no cell to give.
     int newTile = UnityEngine.Random.Range(1, done.Count);
-    return geoCells[done[newTile]];
+    return newTile < done.Count ? geoCells[done[newTile]] : null;
   }
 
   // -
@@ -1105,7 +1105,7 @@ public sealed class Planet : MonoSingleton<Planet> {
   // -
   private bool LoadPlanet(string fileName) {
     try {
-      StreamReader reader = new StreamReader(fileName);
+      using StreamReader reader = new StreamReader(fileName);
       
       // Reads back the exact line layout written by SavePlanet: vertex count and xyz, face count
       // and nine fields, then cell count and fourteen fields plus six v,n pairs.
@@ -1166,6 +1166,7 @@ public sealed class Planet : MonoSingleton<Planet> {
 
     } catch(System.Exception e) {
       DebugLog.Print(e.Message);
+      return false;
     }
 
     return true;

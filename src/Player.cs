@@ -253,9 +253,9 @@ public sealed class Player : MonoBehaviour
 
 		if(lerp >= 1.0f || reachedTreasure)
 		{
-			// The old cell is freed and the new one blocked before CellID changes, because both
-			// calls need the old id.
-			MonoSingleton<Planet>.Instance.SetCellWalkable(CellID, true);
+			// The old cell is freed, unless another player still stands on it, and the new one
+			// blocked before CellID changes, because both calls need the old id.
+			MonoSingleton<Planet>.Instance.SetCellWalkable(CellID, !MonoSingleton<GamePlayManager>.Instance.Players.Exists(p => p != this && p.CellID == CellID));
 			MonoSingleton<Planet>.Instance.SetCellWalkable(nextCellID, false);
 
 			CellID = nextCellID;
@@ -267,6 +267,8 @@ public sealed class Player : MonoBehaviour
 			state = State.Idle;
 
 			MonoSingleton<VFXManager>.Instance.DestroyEffect(vfxMoving);
+			// The next water step plays the loop again with its wake.
+			AudioController.Stop("fx_token_boatmove_loop", 0.75f);
 		}
 	}
 

@@ -67,8 +67,8 @@ public class PlayerAnimator : MonoBehaviour
 		}
 		else if(hash == Animator.StringToHash("Base Layer.Run"))
 		{
-			// sfxStep flips every frame while Step stays high, so a long peak plays a sound every
-			// other frame.
+			// sfxStep stays set while Step stays high and clears once it drops, so each peak plays
+			// one footstep.
 			if(GetFloat("Step") >= kStepThreshold)
 			{
 				if(sfxStep == false)
@@ -76,10 +76,10 @@ public class PlayerAnimator : MonoBehaviour
 					AudioController.Play("fx_footstep_land");
 					sfxStep = true;
 				}
-				else
-				{
-					sfxStep = false;
-				}
+			}
+			else
+			{
+				sfxStep = false;
 			}
 		}
 		else if(hash == Animator.StringToHash("Base Layer.Wave"))

@@ -31,6 +31,9 @@ public class SendToTreasureAction : TurnAction
 		//enable the pause button
 		MonoSingleton<PauseButton>.Instance.Show();
 
+		//take the camera from the controller until OnCompleted; the sweep sets its transform
+		MonoSingleton<CameraController>.Instance.Override = true;
+
 		//determine which treasure is closest to player
 		int shortestPath = int.MaxValue;
 		var player = MonoSingleton<GamePlayManager>.Instance.Players[playerID];

@@ -21,8 +21,8 @@ public class TeleportPlayerAction : TurnAction {
         Ray ray = new Ray(player.myTransform.position * 2, -player.myTransform.position.normalized);
         Cell currentCell = MonoSingleton<Planet>.Instance.GetCell(ray);
         // The destination is fixed here, before any animation, so the camera pan and SendTo both
-        // use the same cell.
-        Cell teleportCell = MonoSingleton<Planet>.Instance.GetRandomWalkableEmptyNeighbor(currentCell.id, 3);
+        // use the same cell; with no free cell near, the player comes back up where it stands.
+        Cell teleportCell = MonoSingleton<Planet>.Instance.GetRandomWalkableEmptyNeighbor(currentCell.id, 3) ?? currentCell;
         this.destination = teleportCell.id;
 
         MonoSingleton<GamePlayManager>.Instance.ShowPortal(teleportCell);

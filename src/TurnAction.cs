@@ -117,8 +117,8 @@ public abstract class TurnAction
     public void Kill()
     {
         // Killing an action that was never activated skips OnCompleted, because nothing was set
-        // up. An action that was already terminated would run OnCompleted a second time.
-        if (_state != State.Inactive)
+        // up, and so does one already terminated, whose OnCompleted has run.
+        if (_state != State.Inactive && _state != State.Terminated)
         {
             OnCompleted();
             _state = State.Terminated;

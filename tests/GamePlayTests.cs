@@ -195,6 +195,41 @@ public class GamePlayTests : EngineTest
             Enumerable.Range(0, 4).Select(p => Draw(p, false)));
     }
 
+    [Fact]
+    public void ARollAtTheTopOfItsRangeDrawsTheLastPooledCard()
+    {
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
+        game.CurrentPlayerID = 0;
+        CardManager.Instance.GenerateCardPool(0, false);
+        Card card = PropManager.Instance.CreateProp("CardCenter", Vector3.zero, Quaternion.identity).GetComponent<Card>();
+        Random.seed = 24917099; // its first value is 1
+        CardManager.Instance.DrawCard(card);
+        Assert.Equal(CardType.PlayerDuel, card.Type);
+    }
+
+    /// <summary>Treasures round the human's hideout before its first spin: on every neighbour, or on
+    /// all but one and the cells behind it, so that the one free cell lies on a treasure's path.</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void NoCardIsShownWhenNoFreeCellIsNear(bool oneFree)
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 1);
+        SkipIntro();
+        Cell home = Planet.Instance.GetCell(game.Players[0].CellID);
+        int[] near = home.n.Take(home.sides).ToArray();
+        Cell free = Planet.Instance.GetCell(near[0]);
+        var blocked = oneFree ? near.Skip(1).Concat(free.n.Take(free.sides).Where(c => c != home.id && !near.Contains(c))) : near;
+        foreach (int cell in blocked) game.SpawnTreasure(Planet.Instance.GetCell(cell));
+
+        // The analysis of the move threw or never ended, so it runs apart, in a time limit.
+        var spin = System.Threading.Tasks.Task.Run(() => ReadyAndSpin());
+        Assert.True(spin.Wait(60000));
+        Assert.InRange(spin.Result, 2, 4);
+        Assert.Empty(game.CardLocations);
+    }
+
     /// <summary>A new game where the human has spun, with a portal beside it, as the move analysis shows
     /// one from the second round on; gives the portal's cell.</summary>
     static int SpunBesideAPortal()
@@ -255,6 +290,21 @@ public class GamePlayTests : EngineTest
         Assert.True(Engine.RunUntil(() => resumed.Players[0].TeleportsUsed == 1, 15f));
         Assert.NotEqual(portal, resumed.Players[0].CellID);
         Assert.Equal(0, resumed.CurrentPlayerID);
+    }
+
+    [Fact]
+    public void ACardDrawResumedFromItsSaveLeavesNoCardOnTheBoard()
+    {
+        Random.seed = 6;
+        GamePlayManager game = GamePlayScene.Start(numPlayers: 2);
+        SkipIntro();
+        ReadyAndSpin(flick: true);
+        // The move has ended on the card and the draw has begun: the save holds it.
+        DrawCard();
+        GamePlayManager resumed = GamePlayScene.Start(numPlayers: 2, loadSavedGame: true);
+        Assert.NotSame(game, resumed);
+        Assert.Empty(resumed.CardLocations);
+        Assert.True(Engine.RunUntil(() => Object.FindObjectsOfType(typeof(Card)).Length == 3, 10f));
     }
 
     [Theory]
