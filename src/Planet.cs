@@ -745,7 +745,7 @@ public sealed class Planet : MonoSingleton<Planet> {
     }
 
     // The lower bound of 1 skips done[0], which is the start cell itself. If no neighbour
-    // qualifies, done holds only the start, Range(1, 1) returns 1, and there is no cell to give.
+    // qualifies, done holds only the start, Range(1, 1) returns 1, and null is returned.
     int newTile = UnityEngine.Random.Range(1, done.Count);
     return newTile < done.Count ? geoCells[done[newTile]] : null;
   }
