@@ -192,9 +192,8 @@ public class PirateKing : MonoBehaviour
 				myAnimator.SetBool("IsMoving", true);
 				myAnimator.SetBool("Duck", false);
 				
-				// After a hit the speed becomes 1 - speedModifier, which is zero when the modifier
-				// is 1.
-				myAnimator.SetFloat("Speed", 1.0f - speedModifier);
+				// As after ducking, the animation speed follows the speed modifier.
+				myAnimator.SetFloat("Speed", speedModifier);
 			}
 		}
 	}

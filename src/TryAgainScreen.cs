@@ -63,10 +63,11 @@ public class TryAgainScreen : MonoSingleton<TryAgainScreen>
 	public void Show(Action onComplete)
 	{
 		this.doHideGUI = false;
+		// Active first, as an inactive object plays no animation.
+		NGUITools.SetActive(base.gameObject, true);
 		// Restarts every child tween and the panel animation from the beginning.
 		this.PlayStartAnimation();
 		this.callComplete = onComplete;
-		NGUITools.SetActive(base.gameObject, true);
 		NGUITools.SetActive(this.backPanel, false);
 		// Both panels begin hidden; ShowPanel turns them on.
 		NGUITools.SetActive(this.frontPanel, false);

@@ -54,13 +54,25 @@ public class PirateKingTests : EngineTest
         return game;
     }
 
-    /// <summary>From the ready prompt through the four-treasure screen and the king's intro to his fight.</summary>
+    /// <summary>A panel with an animation of two seconds, played when it shows, stays shown while it plays.</summary>
+    static void Plays(Component panel, Animation animation)
+    {
+        animation.playAutomatically = false;
+        animation.AddClip(new AnimationClip { length = 2f }, "show");
+        Assert.True(Engine.RunUntil(() => World.Shown(panel), 40f));
+        Engine.Run(1.5f);
+        Assert.True(World.Shown(panel));
+    }
+
+    /// <summary>From the ready prompt through the four-treasure screen and the king's intro, shown while his
+    /// voice lasts, to his fight.</summary>
     static void ToTheFight()
     {
+        AudioController.Instance.AudioItems.Add(new AudioItem { Name = "vo_boss_first", clipLength = 3f });
         Assert.True(Engine.RunUntil(() => World.Shown(ReadyPromptPanel.Instance), 5f));
         World.Press(ReadyPromptPanel.Instance.ConfirmationButton);
         Assert.True(Engine.RunUntil(() => World.Shown(FourTreasureWin.Instance), 5f));
-        Assert.True(Engine.RunUntil(() => World.Shown(PirateKingIntro.Instance), 10f));
+        Plays(PirateKingIntro.Instance, PirateKingIntro.Instance.PanelAnimation);
         Assert.True(Engine.RunUntil(() => World.Shown(MiniGameTutorial.Instance), 10f));
         World.Press(MiniGameTutorial.Instance.readyButton);
         Engine.Run(3.5f);
@@ -87,6 +99,11 @@ public class PirateKingTests : EngineTest
             DuelTests.Touch(camera.WorldToScreenPoint(stage.projectileDock.position),
                             camera.WorldToScreenPoint(king.myTransform.position + new Vector3(0, 0.05f, 0.1f)));
             Assert.True(run(() => !ball.IsThrown()));
+            if (king.Health == 0) break;
+            // Over his hit, he runs on with his run animation playing.
+            Vector3 hit = king.myTransform.position;
+            Assert.True(run(() => king.myTransform.position != hit));
+            Assert.True(king.myAnimator.GetFloat("Speed") > 0f);
         }
         Assert.True(run(() => World.Shown(GameWin.Instance)));
         Assert.False(File.Exists(World.SavePath("save.dat")));
@@ -101,7 +118,7 @@ public class PirateKingTests : EngineTest
         GamePlayManager game = Finale(1);
         int treasures = game.Treasures.Count;
         ToTheFight();
-        Assert.True(Engine.RunUntil(() => World.Shown(TryAgainScreen.Instance), 40f));
+        Plays(TryAgainScreen.Instance, TryAgainScreen.Instance.PanelAnimation);
         Assert.True(Engine.RunUntil(() => game.Treasures.Count == treasures + 2, 20f));
         Assert.Contains(game.Players[0].GetComponentsInChildren<Renderer>(), r => r.enabled);
     }

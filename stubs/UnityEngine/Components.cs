@@ -388,7 +388,7 @@ namespace UnityEngine
         internal AnimationState Copy() { return new AnimationState(name, clip) { wrapMode = wrapMode, speed = speed }; }
     }
 
-    /// <summary>Legacy animation: a played clip runs for its length (an unknown clip ends at once).</summary>
+    /// <summary>Legacy animation: a played clip runs for its length (an unknown clip ends at once; on an inactive object it does not start).</summary>
     public class Animation : Behaviour, IEnumerable
     {
         List<AnimationState> states = new List<AnimationState>();
@@ -416,7 +416,7 @@ namespace UnityEngine
         public bool Play(string animation)
         {
             AnimationState s = this[animation];
-            if (s == null) return false;
+            if (s == null || !gameObject.activeInHierarchy) return false; // an inactive object plays nothing
             foreach (AnimationState o in states) if (o != s) o.enabled = false;
             s.enabled = true; s.time = 0; s.weight = 1;
             return true;
