@@ -235,8 +235,8 @@ public class SpiderMiniGame : TreasureMiniGame
 		for (int i = 0; i < spiders.Count; i++)
 		{
 			// Spreads spiders evenly from x = -1.2 to 1.2; with 3 spiders t is 0, 0.5 and 1. A
-			// single spider gives 0 / -0.0 = NaN.
-			float t = i / (spiders.Count - 1.0f);
+			// single spider takes the middle.
+			float t = (spiders.Count > 1) ? i / (spiders.Count - 1.0f) : 0.5f;
 			Vector3 position = Vector3.Lerp(kSpiderPositionMin, kSpiderPositionMax, t);
 
 			spiders[i].Setup(gameSetting, OnHit);

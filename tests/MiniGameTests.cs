@@ -278,24 +278,28 @@ public class MiniGameTests : EngineTest
         Assert.True(Engine.RunUntil(() => game.Treasures.Count == 4, 5));
     }
 
-    static SpiderMiniGame.Setting[] Spiders()
+    static SpiderMiniGame.Setting[] Spiders(int count = 3)
     {
-        return new[] { new SpiderMiniGame.Setting { numSpiders = 3, spiderHP = 2, spawnZoneMin = 0.2f, spawnZoneMax = 0.4f,
+        return new[] { new SpiderMiniGame.Setting { numSpiders = count, spiderHP = 2, spawnZoneMin = 0.2f, spawnZoneMax = 0.4f,
             spawnDelayMin = 0.5f, spawnDelayMax = 1f, dropSpeed = 0.3f, retractDist = 0.3f } };
     }
 
-    [Fact]
-    public void SpidersTappedBackWinTheTreasure()
+    [Theory]
+    [InlineData(3)]
+    [InlineData(1)]
+    public void SpidersTappedBackWinTheTreasure(int spiders)
     {
         Start(0, () =>
         {
-            Settings.SpiderMiniGameSettings = Spiders();
+            Settings.SpiderMiniGameSettings = Spiders(spiders);
             game.QueueAction(new SpiderMiniGame(0, 0, 0));
         });
         Tutorial();
         Assert.True(Engine.RunUntil(() =>
         {
-            Tap(All<Spider>().Where(sp => sp.IsActive()).Select(sp => sp.myCollider.bounds.center).ToArray());
+            Spider[] active = All<Spider>().Where(sp => sp.IsActive()).ToArray();
+            Assert.All(active, sp => Assert.InRange(HUDCamera.Instance.myCamera.WorldToViewportPoint(sp.myTransform.position).x, 0f, 1f));
+            Tap(active.Select(sp => sp.myCollider.bounds.center).ToArray());
             return World.Shown(MiniGameTreasureWin.Instance);
         }, 25));
 
