@@ -47,6 +47,8 @@ public class Cannon : MonoBehaviour
 				Vector3 position = myTransform.position + myTransform.up * -0.5f + myTransform.forward * -0.9f;
 				Quaternion rotation = myTransform.rotation;
 
+				// The burnout smoke of the last cycle is still held here.
+				MonoSingleton<VFXManager>.Instance.DestroyEffect(vfxObject);
 				vfxObject = MonoSingleton<VFXManager>.Instance.CreateUIEffect("Spark", position, rotation);
 				vfxObject.transform.parent = myTransform;
 

@@ -150,6 +150,7 @@ public class DuelTests : EngineTest
     public void HumansMeetingAtSeaTapLitCannonsUntilAShipHasTakenAllHealth()
     {
         GamePlayManager game = Turn(2, new MovePlayerAction());
+        GameSettings.Instance.CannonDuelMiniGameSetting.activeTime = 1f; // the right cannons' fuses burn out
         Meet(game, land: false);
         Assert.True(Engine.RunUntil(() => World.Shown(PlayerDuel.Instance), 20f));
         World.Press(PlayerDuel.Instance.ConfirmationButton);
@@ -161,7 +162,10 @@ public class DuelTests : EngineTest
         while (!World.Shown(PlayerDuelWin.Instance))
         {
             Assert.True(Time.time < 100f);
-            Cannon lit = Object.FindObjectsOfType(typeof(Cannon)).Cast<Cannon>().FirstOrDefault(c => c.IsActive() && c.transform.position.x < 0);
+            Cannon[] cannons = Object.FindObjectsOfType(typeof(Cannon)).Cast<Cannon>().ToArray();
+            // A cannon holds one effect at a time: its spark, or the smoke of a fuse burnt out.
+            Assert.All(cannons, c => Assert.True(c.GetComponentsInChildren<ParticleSystem>().Length <= 1));
+            Cannon lit = cannons.FirstOrDefault(c => c.IsActive() && c.transform.position.x < 0);
             if (lit == null) { Engine.Step(); continue; }
             Vector3 at = camera.WorldToScreenPoint(lit.myCollider.bounds.center);
             Touch(at, at);
