@@ -76,9 +76,9 @@ public sealed class HUDCamera : MonoSingleton<HUDCamera>
 		else
 		{
 			myTransform.parent 		  = defaultParent;
-			// defaultPosition was captured in world space but is restored as a local position.
-			myTransform.localPosition = defaultPosition;
-			myTransform.localRotation = defaultRotation;
+			// defaultPosition and defaultRotation were captured in world space and are restored there.
+			myTransform.position = defaultPosition;
+			myTransform.rotation = defaultRotation;
 		
 			initialPosition = defaultPosition;
 		}

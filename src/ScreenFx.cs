@@ -131,7 +131,7 @@ public class ScreenFx : MonoSingleton<ScreenFx>
     public void ShowPingPongFade(Color color)
     {
         // A warning already pulsing is only extended, by resetting timer below, not restarted.
-        if (this.mode == ScreenFx.EffectMode.Hidden || this.mode == ScreenFx.EffectMode.FadeOutNow)
+        if (this.mode != ScreenFx.EffectMode.AttackWarning)
         {
             NGUITools.SetActive(this.gameObject, true);
 
@@ -210,6 +210,9 @@ public class ScreenFx : MonoSingleton<ScreenFx>
         {
             this.effectLength = 0.3f;
             this.timer = 0;
+            // The fade starts from the corners as they are now.
+            this.fromAlpha = this.gradedCorners[0].alpha;
+            this.fromScale = this.transform.localScale.x;
             this.attackWarningDriver.enabled = false;
             this.mode = ScreenFx.EffectMode.FadeOutNow;
         }

@@ -99,6 +99,39 @@ public class HudTests : EngineTest
         Assert.False(World.Shown(MaxHelp.Instance));
     }
 
+    [Fact]
+    public void TheHudCameraDockedThenUndockedIsBackInItsPlaceUnderItsRoot()
+    {
+        var root = new GameObject("HUD");
+        root.transform.position = new Vector3(1, 2, 3);
+        root.transform.rotation = Quaternion.Euler(0, 90, 0);
+        HUDCamera hud = Scene.Make<HUDCamera>(root, c => c.transform.localPosition = new Vector3(0, 0, -5));
+        Vector3 at = hud.transform.position;
+        Quaternion facing = hud.transform.rotation;
+        var dock = new GameObject("CameraDock");
+        dock.transform.position = new Vector3(0, 10, 0);
+        dock.transform.rotation = Quaternion.Euler(90, 0, 0);
+        hud.Dock(dock.transform);
+        hud.Dock(null);
+        Assert.True(Vector3.Distance(at, hud.transform.position) < 1e-3f);
+        Assert.True(Quaternion.Angle(facing, hud.transform.rotation) < 0.1f);
+    }
+
+    [Fact]
+    public void AWarningDuringACornerFlashTakesTheCornersAndPulses()
+    {
+        ScreenFx fx = Scene.Make<ScreenFx>(null, f => f.gradedCorners.ForEach(c => c.gameObject.AddComponent<UIAnchor>()));
+        // One spider's attack flashes the corners; another's warning comes while the flash fades.
+        fx.ShowCornerFlash(Color.red, 0.2f);
+        Engine.Step();
+        var warning = new Color(0.2f, 0.2f, 0.5f);
+        fx.ShowPingPongFade(warning);
+        Assert.True(fx.attackWarningDriver.enabled);
+        Assert.All(fx.gradedCorners, c => Assert.Equal(warning.b, c.color.b));
+        Engine.Run(0.4f);
+        Assert.True(World.Shown(fx));
+    }
+
     static void ClosesOnceOnRelease(Component panel, Component button, System.Func<int> calls)
     {
         Assert.True(World.Shown(panel));
