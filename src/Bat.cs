@@ -23,6 +23,7 @@ public class Bat : MonoBehaviour
 	float timer;
 
 	bool alive;
+	bool paused;
 
 	void Awake()
 	{
@@ -130,7 +131,10 @@ public class Bat : MonoBehaviour
 
 	public void Pause(bool pause)
 	{
-		alive = !pause;
+		// Unpausing brings back only a bat that was flying when paused.
+		bool flying = alive || paused;
+		paused = pause && flying;
+		alive = !pause && flying;
 	}
 
 	public bool IsActive()

@@ -77,10 +77,9 @@ public class Obstacle : MonoBehaviour
 				
 				if(onHitCallback != null)
 				{
-					onHitCallback();
-					// Clearing after the call would wipe a callback set by Spawn inside it, since
-					// Kill already allows respawn.
+					System.Action onHit = onHitCallback;
 					onHitCallback = null;	// just incase spawn is called from callback
+					onHit();
 				}
 			}
 		}

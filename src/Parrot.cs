@@ -20,6 +20,7 @@ public class Parrot : MonoBehaviour
 	private float timer;
 	
 	private bool alive;
+	private bool paused;
 	
 	/// <summary>
 	/// Waypoints keep 5% of the screen width and 10% of the height clear at each edge.
@@ -128,11 +129,13 @@ public class Parrot : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Unpausing sets alive even for a bird that was never spawned or was killed.
+	/// Unpausing brings back only a bird that was flying when paused, not one never spawned or killed.
 	/// </summary>
 	public void Pause(bool pause)
 	{
-		alive = !pause;
+		bool flying = alive || paused;
+		paused = pause && flying;
+		alive = !pause && flying;
 	}
 	
 	public bool IsActive()
