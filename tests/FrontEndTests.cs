@@ -169,17 +169,13 @@ public class FrontEndTests : EngineTest
         File.WriteAllText(Path.Combine(folder, "StringTables", "FrontEnd_en.txt"),
             "$Play | Play \n\nno entry here\n$Two|Line one\\nline two\n");
         Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", folder);
-        try
-        {
-            StringTableManager tables = World.Add<StringTableManager>("StringTables");
-            tables.stringTables = new List<string> { "FrontEnd" };
-            Engine.Step();
+        StringTableManager tables = World.Add<StringTableManager>("StringTables");
+        tables.stringTables = new List<string> { "FrontEnd" };
+        Engine.Step();
 
-            Assert.Equal("Play", tables.GetText("$Play"));
-            Assert.Equal("Line one\nline two", tables.GetText("$Two"));
-            Assert.Equal("$Unknown", tables.GetText("$Unknown"));
-        }
-        finally { Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null); }
+        Assert.Equal("Play", tables.GetText("$Play"));
+        Assert.Equal("Line one\nline two", tables.GetText("$Two"));
+        Assert.Equal("$Unknown", tables.GetText("$Unknown"));
     }
 
     [Fact]

@@ -18,40 +18,31 @@ public class ServerTests : EngineTest
     public void BootGetsASessionAndTheServedContentPostsEventsThenUsesTheCacheWithTheServerDown()
     {
         string served = Served();
-        string elsewhere = Environment.GetEnvironmentVariable("GAME_SERVER_URI");
         int port = World.FreePort();
         World.PointServerAt(port);
-        try
+        using (new GameServer(port, served))
         {
-            using (new GameServer(port, served))
-            {
-                Launch();
-                Assert.True(World.RunUntilAnswered(() => StringTableManager.Instance.GetText("$Play") == "Set sail"
-                    && File.Exists(World.SavePath("trailer.txt")) && SessionManager.Instance.SessionId != 0));
-                Assert.Equal(1, SessionManager.Instance.SessionId);
-                Assert.Equal("trailer.example/new", Cached("trailer.txt"));
-
-                GamePlayScene.Start();
-                string events = Path.Combine(served, "events.log");
-                Assert.True(World.RunUntilAnswered(() => GameSettings.Instance.AITreasureSettings.winOddsBase == 0.25f
-                    && File.Exists(events)));
-                Hashtable newGame = File.ReadLines(events).Select(line => (Hashtable)MiniJSON.jsonDecode(line))
-                    .Single(e => (string)e["EventType"] == "NewGame");
-                Assert.Equal(1.0, newGame["sessionid"]);
-            }
-
-            Engine.Reset(); // the next launch, with the server down
             Launch();
-            Assert.True(World.RunUntilAnswered(() => StringTableManager.Instance.GetText("$Play") == "Set sail"));
+            Assert.True(World.RunUntilAnswered(() => StringTableManager.Instance.GetText("$Play") == "Set sail"
+                && File.Exists(World.SavePath("trailer.txt")) && SessionManager.Instance.SessionId != 0));
+            Assert.Equal(1, SessionManager.Instance.SessionId);
+            Assert.Equal("trailer.example/new", Cached("trailer.txt"));
+
             GamePlayScene.Start();
-            Assert.True(World.RunUntilAnswered(() => GameSettings.Instance.AITreasureSettings.winOddsBase == 0.25f));
-            Assert.Equal(0, SessionManager.Instance.SessionId);
+            string events = Path.Combine(served, "events.log");
+            Assert.True(World.RunUntilAnswered(() => GameSettings.Instance.AITreasureSettings.winOddsBase == 0.25f
+                && File.Exists(events)));
+            Hashtable newGame = File.ReadLines(events).Select(line => (Hashtable)MiniJSON.jsonDecode(line))
+                .Single(e => (string)e["EventType"] == "NewGame");
+            Assert.Equal(1.0, newGame["sessionid"]);
         }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
-            Environment.SetEnvironmentVariable("GAME_SERVER_URI", elsewhere);
-        }
+
+        Engine.Reset(); // the next launch, with the server down
+        Launch();
+        Assert.True(World.RunUntilAnswered(() => StringTableManager.Instance.GetText("$Play") == "Set sail"));
+        GamePlayScene.Start();
+        Assert.True(World.RunUntilAnswered(() => GameSettings.Instance.AITreasureSettings.winOddsBase == 0.25f));
+        Assert.Equal(0, SessionManager.Instance.SessionId);
     }
 
     [Fact]
@@ -59,31 +50,21 @@ public class ServerTests : EngineTest
     {
         string table = Path.Combine(Served(), "FrontEnd_en.txt");
         File.SetLastWriteTimeUtc(table, DateTime.UtcNow.AddHours(-1));
-        string elsewhere = Environment.GetEnvironmentVariable("GAME_SERVER_URI");
-        try
-        {
-            Assert.True(LaunchAgainst(s => new GameServer(s, Path.GetDirectoryName(table)), "Set sail"));
-            Assert.True(LaunchAgainst(s => new OddServer(s, request => null), "Set sail")); // no base64 in the result
+        Assert.True(LaunchAgainst(s => new GameServer(s, Path.GetDirectoryName(table)), "Set sail"));
+        Assert.True(LaunchAgainst(s => new OddServer(s, request => null), "Set sail")); // no base64 in the result
 
-            File.WriteAllText(table, "$Play|Weigh anchor\n"); // newer, but its inline data fails to decrypt once
-            long version = new DateTimeOffset(File.GetLastWriteTimeUtc(table)).ToUnixTimeSeconds();
-            Assert.True(LaunchAgainst(s => new OddServer(s, request => !request.Url.AbsolutePath.EndsWith("GetFile.do") ? "{}"
-                : "{\"fileversion\": {\"key\": \"" + request.QueryString["sha1mac"] + "\", \"version\": " + version + ", \"file_data\": \"AAAA\","
-                + " \"codekey\": \"AAAAAAAAAAAAAAAAAAAAAA==\", \"codeiv\": \"AAAAAAAAAAAAAAAAAAAAAA==\", \"compressed\": 1}}"), "Set sail"));
-            Assert.True(LaunchAgainst(s => new GameServer(s, Path.GetDirectoryName(table)), "Weigh anchor"));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
-            Environment.SetEnvironmentVariable("GAME_SERVER_URI", elsewhere);
-        }
+        File.WriteAllText(table, "$Play|Weigh anchor\n"); // newer, but its inline data fails to decrypt once
+        long version = new DateTimeOffset(File.GetLastWriteTimeUtc(table)).ToUnixTimeSeconds();
+        Assert.True(LaunchAgainst(s => new OddServer(s, request => !request.Url.AbsolutePath.EndsWith("GetFile.do") ? "{}"
+            : "{\"fileversion\": {\"key\": \"" + request.QueryString["sha1mac"] + "\", \"version\": " + version + ", \"file_data\": \"AAAA\","
+            + " \"codekey\": \"AAAAAAAAAAAAAAAAAAAAAA==\", \"codeiv\": \"AAAAAAAAAAAAAAAAAAAAAA==\", \"compressed\": 1}}"), "Set sail"));
+        Assert.True(LaunchAgainst(s => new GameServer(s, Path.GetDirectoryName(table)), "Weigh anchor"));
     }
 
     [Fact]
     public void ServedSettingsWithDotDecimalsReadTheSameUnderACommaLocale()
     {
         string served = Served();
-        string elsewhere = Environment.GetEnvironmentVariable("GAME_SERVER_URI");
         CultureInfo before = CultureInfo.CurrentCulture;
         var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
         comma.NumberFormat.NumberDecimalSeparator = ",";
@@ -104,8 +85,6 @@ public class ServerTests : EngineTest
         finally
         {
             CultureInfo.CurrentCulture = before;
-            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
-            Environment.SetEnvironmentVariable("GAME_SERVER_URI", elsewhere);
         }
     }
 

@@ -7,9 +7,9 @@ using UnityEngine;
 
 /// <summary>
 /// What every test shares: one save folder for the whole run (SaveLoadManager keeps the paths it
-/// was first given), the game's server pointed at a port of this machine where nothing answers
-/// (ServerTests points it at a port of its own for the stand-in), a clean engine and profile before each test, and presses as a player makes
-/// them through UIEventListener.
+/// was first given), before each test the game's server pointed back at a port of this machine where
+/// nothing answers (ServerTests points it at a port of its own for the stand-in) and the resources
+/// beside the program, a clean engine and profile, and presses as a player makes them through UIEventListener.
 /// </summary>
 public abstract class EngineTest : IDisposable
 {
@@ -21,11 +21,11 @@ public abstract class EngineTest : IDisposable
 public static class World
 {
     public static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+    static readonly int NoServerPort = FreePort();
 
     static World()
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
-        PointServerAt(FreePort());
         Debug.Quiet = true;
     }
 
@@ -56,8 +56,11 @@ public static class World
         return condition();
     }
 
+    /// <summary>A clean engine, profile and context, the server pointed back where nothing answers and the bundled resources back in use.</summary>
     public static void Reset()
     {
+        PointServerAt(NoServerPort);
+        Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
         Engine.Reset();
         Social.Reset();
         if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
