@@ -31,26 +31,26 @@ public class Timer : MonoSingleton<Timer>
 	public void Show(float time, Color color)
 	{
 		// Rounded up, so 4.2 seconds shows as 5.
-		int num = Mathf.CeilToInt(time);
+		int seconds = Mathf.CeilToInt(time);
 		// Padded to two characters, so this digit lookup assumes two counters; 7 becomes " 7".
-		string text = num.ToString().PadLeft(2);
-		int num2 = 1;
+		string digits = seconds.ToString().PadLeft(2);
+		int placeValue = 1;
 		for (int i = 0; i < this.counterFills.Count; i++)
 		{
 			// A digit shows only when the number reaches its place: 7 shows just the ones digit,
 			// 12 shows both.
-			bool flag = num / num2 > 0;
-			NGUITools.SetActive(this.counterStrokes[i].gameObject, flag);
-			NGUITools.SetActive(this.counterFills[i].gameObject, flag);
-			if (flag && text.Length > i)
+			bool showDigit = seconds / placeValue > 0;
+			NGUITools.SetActive(this.counterStrokes[i].gameObject, showDigit);
+			NGUITools.SetActive(this.counterFills[i].gameObject, showDigit);
+			if (showDigit && digits.Length > i)
 			{
-				int numberValue = int.Parse(text.Substring(this.counterFills.Count - 1 - i, 1));
+				int numberValue = int.Parse(digits.Substring(this.counterFills.Count - 1 - i, 1));
 				this.UpdateNumber(this.counterStrokes[i], this.counterFills[i], numberValue, color);
 			}
-			num2 *= 10;
+			placeValue *= 10;
 		}
 		// At zero no digit passes the check above, so the ones digit is forced to show 0.
-		if (num == 0)
+		if (seconds == 0)
 		{
 			NGUITools.SetActive(this.counterStrokes[0].gameObject, true);
 			NGUITools.SetActive(this.counterFills[0].gameObject, true);
