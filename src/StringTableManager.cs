@@ -48,20 +48,20 @@ public sealed class StringTableManager : MonoSingleton<StringTableManager>
 
 	string GetFileName(string fileName)
 	{
-		string fullName = null;
+		string suffix = null;
 
 		switch (language)
 		{
 		case Language.English:
-			fullName = "_en";
+			suffix = "_en";
 			break;
 
 		default:
-			fullName = "_en";
+			suffix = "_en";
 			break;
 		}
 
-		return fileName + fullName;
+		return fileName + suffix;
 	}
 
 	void ParseContents(string stringContents)
@@ -75,16 +75,16 @@ public sealed class StringTableManager : MonoSingleton<StringTableManager>
             if (line != string.Empty)
             {
                 //Split the line into key/value
-                string[] t = line.Split(delimiter);
+                string[] parts = line.Split(delimiter);
 
-	            if (t.Length <= 1)
+	            if (parts.Length <= 1)
 	            {
 		            line = reader.ReadLine();
 		            continue;
 	            }
 
-                string key = t[0];
-                string value = t[1];
+                string key = parts[0];
+                string value = parts[1];
 
                 if (key != null && value != null)
                 {
