@@ -66,9 +66,9 @@ public class Serializer {
 	/// The 1st type parameter.
 	/// </typeparam>
 	public static void SerializeKeyValue<Type>(StreamWriter streamWriter, string key, Type value) {
-		string str = key + kTypeDelimiter + typeof(Type).ToString() + kValueDelimiter + value.ToString();
+		string line = key + kTypeDelimiter + typeof(Type).ToString() + kValueDelimiter + value.ToString();
 		
-		streamWriter.WriteLine(str);
+		streamWriter.WriteLine(line);
 	}
 
 	/// <summary>
@@ -79,16 +79,16 @@ public class Serializer {
 	/// </param>
 	public static bool DeserializeKeyValue(StreamReader streamReader, ref string key, ref string value, 
                                            ref string type) {
-		string str = streamReader.ReadLine();
+		string line = streamReader.ReadLine();
 		bool valid = false;
-		if (!string.IsNullOrEmpty(str)) {
-			string[] temp = str.Split(kValueDelimiter.ToCharArray(), 2);
-			if (temp.Length == 2) {
-				value = temp[1];
-				temp = temp[0].Split(kTypeDelimiter.ToCharArray());
-				if (temp.Length == 2) {
-					key  = temp[0];
-					type = temp[1];
+		if (!string.IsNullOrEmpty(line)) {
+			string[] parts = line.Split(kValueDelimiter.ToCharArray(), 2);
+			if (parts.Length == 2) {
+				value = parts[1];
+				parts = parts[0].Split(kTypeDelimiter.ToCharArray());
+				if (parts.Length == 2) {
+					key  = parts[0];
+					type = parts[1];
 					valid = true;
 				}
 			}
