@@ -184,13 +184,13 @@ public class SecureRequest
 			aes.GenerateKey();
 			
 			RSA rsa = new RSA();
-			UTF8Encoding ascii = new UTF8Encoding();
+			UTF8Encoding utf8 = new UTF8Encoding();
 			byte[] encryptedKey = rsa.Encrypt(aes.Key);
 			string key = Convert.ToBase64String(encryptedKey);
-			rsa_aes_key = ascii.GetString(UrlEncodeUnicodeToBytes(key));
+			rsa_aes_key = utf8.GetString(UrlEncodeUnicodeToBytes(key));
 			
 			string iv = Convert.ToBase64String(aes.IV);
-			rsa_aes_iv = ascii.GetString(UrlEncodeUnicodeToBytes(iv));
+			rsa_aes_iv = utf8.GetString(UrlEncodeUnicodeToBytes(iv));
 		}
 		catch (Exception ex)
 		{
