@@ -48,17 +48,17 @@ public class SessionManager : MonoSingletonAuto<SessionManager>
 
 	void SetNativeUrl(string url)
 	{
-		using (AndroidJavaClass cls_UnityPlayer = new AndroidJavaClass("com.cylania.pirateparty.PiratePlanetActivity"))
+		using (AndroidJavaClass activityClass = new AndroidJavaClass("com.cylania.pirateparty.PiratePlanetActivity"))
 		{
-			cls_UnityPlayer.CallStatic("sessionManagerSetNativeUrl", url);
+			activityClass.CallStatic("sessionManagerSetNativeUrl", url);
 		}
 	}
 
 	void SetNativeEndSessionBody(string body)
 	{
-		using (AndroidJavaClass cls_UnityPlayer = new AndroidJavaClass("com.cylania.pirateparty.PiratePlanetActivity"))
+		using (AndroidJavaClass activityClass = new AndroidJavaClass("com.cylania.pirateparty.PiratePlanetActivity"))
 		{
-			cls_UnityPlayer.CallStatic("sessionManagerSetNativeEndSessionBody", body);
+			activityClass.CallStatic("sessionManagerSetNativeEndSessionBody", body);
 		}
 	}
 
