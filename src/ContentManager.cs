@@ -201,10 +201,10 @@ public class ContentManager : MonoSingletonAuto<ContentManager>
 			try
 			{
 				fs = File.OpenRead(path);
-				string jsonencrypteddata = Encryptor.Decrypt(fs,Encryptor.Key, Encryptor.IV);
+				string decryptedJson = Encryptor.Decrypt(fs,Encryptor.Key, Encryptor.IV);
 				
 				//Game needs an in-memory copy of this for use later in file upload and for versioning
-				_cachedMemstream = new MemoryStream(Encoding.UTF8.GetBytes(jsonencrypteddata));
+				_cachedMemstream = new MemoryStream(Encoding.UTF8.GetBytes(decryptedJson));
 				
 				_isCached = true;
 				
@@ -233,17 +233,17 @@ public class ContentManager : MonoSingletonAuto<ContentManager>
 		{
 			try
 			{
-				long oldsize = _cachedMemstream.Length;
+				long originalSize = _cachedMemstream.Length;
 				
 				// original_size is before compression, compressed_size after it and data_size
 				// after encryption.
 				byte[] filebytes = ZlibStream.CompressBuffer(_cachedMemstream.ToArray());
-				int cmpsize = filebytes.Length;
+				int compressedSize = filebytes.Length;
 			
 				byte[] key, iv;
 				Encryptor.GetNewAESKeys(out key, out iv);
 				byte[] encryptedfiledata = Encryptor.EncryptBlock(filebytes, key, iv );
-				int dsize = encryptedfiledata.Length;
+				int dataSize = encryptedfiledata.Length;
 				
 				byte[] md5 = Encryptor.GetMD5(encryptedfiledata);
 			
@@ -251,9 +251,9 @@ public class ContentManager : MonoSingletonAuto<ContentManager>
 						+ "\", \"version\": " + CachedVersion
 						+ ", \"codekey\": \"" + System.Convert.ToBase64String(key)
 						+ "\", \"codeiv\": \"" + System.Convert.ToBase64String(iv)
-						+ "\", \"compressed\": 1, \"original_size\": " + oldsize
-						+ ", \"compressed_size\": " + cmpsize 
-						+ ", \"data_size\": " + dsize 
+						+ "\", \"compressed\": 1, \"original_size\": " + originalSize
+						+ ", \"compressed_size\": " + compressedSize 
+						+ ", \"data_size\": " + dataSize 
 						+ ", \"md5\": \"" + System.Convert.ToBase64String(md5)
 						+ "\", \"filedata\": \"" + System.Convert.ToBase64String(encryptedfiledata) + "\" } }";
 			
@@ -409,16 +409,16 @@ public class ContentManager : MonoSingletonAuto<ContentManager>
 								_versionFileCb(jsonData);
 							}
 							
-							object temp = jsonData["version"];
+							object jsonNumber = jsonData["version"];
 							// JSON numbers may decode as double or int; any other type leaves
 							// ServerVersion unchanged.
-							if(temp is double)
+							if(jsonNumber is double)
 							{
-								ServerVersion = Convert.ToInt32((double)temp);
+								ServerVersion = Convert.ToInt32((double)jsonNumber);
 							}
-							else if(temp is int)
+							else if(jsonNumber is int)
 							{
-								ServerVersion = (int)temp;
+								ServerVersion = (int)jsonNumber;
 							}
 							
 							// Download when nothing is cached or the server is strictly newer; an
@@ -430,14 +430,14 @@ public class ContentManager : MonoSingletonAuto<ContentManager>
 								Codekey = jsonData["codekey"] as string;
 								Codeiv = jsonData["codeiv"] as string;
 								
-								temp = jsonData["compressed"];
-								if(temp is double)
+								jsonNumber = jsonData["compressed"];
+								if(jsonNumber is double)
 								{
-									Compressed = Convert.ToInt32((double)temp);
+									Compressed = Convert.ToInt32((double)jsonNumber);
 								}
-								else if(temp is int)
+								else if(jsonNumber is int)
 								{
-									Compressed = (int)temp;
+									Compressed = (int)jsonNumber;
 								}
 								
 								// Inline file data takes priority over a URL; the URL path needs
