@@ -214,11 +214,11 @@ public sealed class Encryptor {
 				MemoryStream memoryStream = new MemoryStream(bin);
 				using (var cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read)) {
 					using(var destination = new MemoryStream()) {
-						byte[] read = new byte[8192];
-						int bytes = cryptoStream.Read(read, 0, read.Length);
-						while (bytes > 0) {
-							destination.Write(read, 0, bytes);
-							bytes = cryptoStream.Read(read, 0, read.Length);
+						byte[] buffer = new byte[8192];
+						int bytesRead = cryptoStream.Read(buffer, 0, buffer.Length);
+						while (bytesRead > 0) {
+							destination.Write(buffer, 0, bytesRead);
+							bytesRead = cryptoStream.Read(buffer, 0, buffer.Length);
 						}
 						return destination.ToArray();
 					}
