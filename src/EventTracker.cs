@@ -70,7 +70,7 @@ public class EventTracker : MonoSingletonAuto<EventTracker>
 
 		string serializedString = MiniJSON.jsonEncode(jsonTable);
 
-		SecureRequest secureRequest = new SecureRequest(SecureRequest.RequestType.LogEvent, serializedString, true /* useEncryption */);
+		new SecureRequest(SecureRequest.RequestType.LogEvent, serializedString, true /* useEncryption */);
 	}
 
 	public void LogEvent(string eventName, Dictionary<string, string> parameters) 
@@ -87,9 +87,9 @@ public class EventTracker : MonoSingletonAuto<EventTracker>
 		
 		using (AndroidJavaObject currActivity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity"))
 		{
-			using (AndroidJavaObject wm = currActivity.Call<AndroidJavaObject>("getSystemService", "wifi"))
+			using (AndroidJavaObject wifiManager = currActivity.Call<AndroidJavaObject>("getSystemService", "wifi"))
 			{
-				using (AndroidJavaObject wifiInfo = wm.Call<AndroidJavaObject>("getConnectionInfo"))
+				using (AndroidJavaObject wifiInfo = wifiManager.Call<AndroidJavaObject>("getConnectionInfo"))
 				{
 					mac = wifiInfo.Call<string>("getMacAddress");
 				}
