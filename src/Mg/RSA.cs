@@ -8,7 +8,7 @@ namespace Mg
 	{ 
 		static readonly string kFilename = @"Keys/pubkey";
 
-		RSACryptoServiceProvider rsa1;
+		RSACryptoServiceProvider rsa;
 
 		public RSA()
 		{
@@ -21,8 +21,8 @@ namespace Mg
 			{
 				try
 				{
-					rsa1 = new RSACryptoServiceProvider();
-					rsa1.FromXmlString(asset.text);
+					rsa = new RSACryptoServiceProvider();
+					rsa.FromXmlString(asset.text);
 				}
 				catch (ArgumentNullException e)
 				{
@@ -38,8 +38,7 @@ namespace Mg
 
 		public byte[] Encrypt(byte[] sourceData)
 		{
-			byte[] cipherBytes = rsa1.Encrypt(sourceData, false);
-            return cipherBytes;
+			return rsa.Encrypt(sourceData, false);
 		}
 
 
@@ -47,7 +46,7 @@ namespace Mg
 		{
 			// First encode to bytes
 			byte[] data2DecryptBytes = System.Convert.FromBase64String(data2Decrypt);
-			byte[] originalData = rsa1.Decrypt(data2DecryptBytes, false);
+			byte[] originalData = rsa.Decrypt(data2DecryptBytes, false);
 			// Encode to string
 			string decryptedString = System.Text.Encoding.UTF8.GetString(originalData);
 
