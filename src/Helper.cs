@@ -10,8 +10,8 @@ public static class Helper {
 	}
 	
 	public static void ActivateParticleSystems(GameObject gameObject, bool activate) {
-		ParticleSystem[] pss = gameObject.GetComponentsInChildren<ParticleSystem>();
-		foreach(ParticleSystem ps in pss) {
+		ParticleSystem[] particleSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
+		foreach(ParticleSystem ps in particleSystems) {
 			if(activate) {
 				ps.Play();
 			}
