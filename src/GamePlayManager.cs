@@ -366,9 +366,9 @@ public sealed class GamePlayManager : MonoSingleton<GamePlayManager>, ISaveLoadA
 
       for (int i = 0; i < kMaxPlayers; ++i)
       {
-        GameObject game = new GameObject("Player_" + i);
-        game.transform.parent = transform;
-        Player player = game.AddComponent<Player>();
+        GameObject playerObject = new GameObject("Player_" + i);
+        playerObject.transform.parent = transform;
+        Player player = playerObject.AddComponent<Player>();
         Players.Add(player);
       }
 
@@ -501,18 +501,17 @@ public sealed class GamePlayManager : MonoSingleton<GamePlayManager>, ISaveLoadA
       // free again.
       MonoSingleton<Planet>.Instance.SetCellEmpty(cell.id, false);
       
-      GameObject game = new GameObject("Treasure");
-      game.transform.parent = transform;
-      Treasure treasure = game.AddComponent<Treasure>();
+      GameObject treasureHolder = new GameObject("Treasure");
+      treasureHolder.transform.parent = transform;
+      Treasure treasure = treasureHolder.AddComponent<Treasure>();
       Treasures.Add(treasure);
       
       GameObject treasureObject = (GameObject)Instantiate((MonoSingleton<Planet>.Instance.IsLand(cell.id) ? landTreasureObject : seaTreasureObject));
       treasure.treasureObject = treasureObject;
-      treasureObject.transform.parent = game.transform;
+      treasureObject.transform.parent = treasureHolder.transform;
       
       Vector3 up = Vector3.up;
-      Vector3 end = cell.center;
-      Quaternion newRot = Quaternion.FromToRotation(up, end);
+      Quaternion newRot = Quaternion.FromToRotation(up, cell.center);
       // The rotation turns up onto the cell direction, so the treasure sits one unit from the
       // globe centre along that direction, whatever the length of cell.center.
       treasure.transform.position = newRot * up;
@@ -584,20 +583,20 @@ public sealed class GamePlayManager : MonoSingleton<GamePlayManager>, ISaveLoadA
       // foreach would throw.
       List<GameObject> toDelete = new List<GameObject>();
 
-      foreach (GameObject obj in indicators)
+      foreach (GameObject indicator in indicators)
       {
         // Only props tagged "CardIcon" are removed; CardLocations is cleared too, so a later save
         // does not recreate them.
-        if (obj.CompareTag("CardIcon"))
+        if (indicator.CompareTag("CardIcon"))
         {
-          toDelete.Add(obj);
+          toDelete.Add(indicator);
         }
       }
 
-      foreach (GameObject obj in toDelete)
+      foreach (GameObject indicator in toDelete)
       {
-        indicators.Remove(obj);
-        Destroy(obj);
+        indicators.Remove(indicator);
+        Destroy(indicator);
       }
       CardLocations.Clear();
     }
