@@ -50,11 +50,11 @@ public class AnalyseMoveAction : TurnAction
 			// Only counts treasures on a cell with no player on it.
 			if(treasure_cell.playerID == -1)
 			{
-				List<int> list = MonoSingleton<Planet>.Instance.FindPath(player.CellID, treasure.CellID, diceRoll);
-				if(list != null)
+				List<int> path = MonoSingleton<Planet>.Instance.FindPath(player.CellID, treasure.CellID, diceRoll);
+				if(path != null)
 				{
 					treasuresInRange = true;
-					cellList.AddRange(list);
+					cellList.AddRange(path);
 				}
 			}
 		}
@@ -69,14 +69,14 @@ public class AnalyseMoveAction : TurnAction
 				Cell otherPlayer_cell = MonoSingleton<Planet>.Instance.GetCell(otherPlayer.CellID);
 				if(otherPlayer_cell.playerID == -1)
 				{
-					List<int> list = MonoSingleton<Planet>.Instance.FindPath(player.CellID, otherPlayer.CellID, diceRoll);
-					if(list != null)
+					List<int> path = MonoSingleton<Planet>.Instance.FindPath(player.CellID, otherPlayer.CellID, diceRoll);
+					if(path != null)
 					{
 						MonoSingleton<GamePlayManager>.Instance.ShowDuelIcon(otherPlayer_cell);
 						duelInRange = true;
 						// True if any reachable rival is the current leader.
 						leaderInRange |= i == MonoSingleton<GamePlayManager>.Instance.GetWinningPlayerID();
-						cellList.AddRange(list);
+						cellList.AddRange(path);
 
 						// The first reachable rival is the one chosen for the duel tutorial.
 						if(aquiredPlayerId == -1)
@@ -100,11 +100,11 @@ public class AnalyseMoveAction : TurnAction
 				if(_card_cell != null && !cellList.Contains(_card_cell.id))
 				{
 					card_cell = _card_cell;
-					List<int> list = MonoSingleton<Planet>.Instance.FindPath(player.CellID, _card_cell.id, eventRange);
-					if(list != null)
+					List<int> path = MonoSingleton<Planet>.Instance.FindPath(player.CellID, _card_cell.id, eventRange);
+					if(path != null)
 					{
 						cardsInRange = true;
-						cellList.AddRange(list);
+						cellList.AddRange(path);
 					}
 				}
 			}

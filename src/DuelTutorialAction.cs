@@ -163,12 +163,12 @@ public class DuelTutorialAction : TurnAction
 		if (this.timer > this.kTriggerTime[2])
 		{
 			Player player = MonoSingleton<GamePlayManager>.Instance.Players[this.playerA];
-			Player player2 = MonoSingleton<GamePlayManager>.Instance.Players[this.playerB];
+			Player opponent = MonoSingleton<GamePlayManager>.Instance.Players[this.playerB];
 			this.startPosition = MonoSingleton<CameraController>.Instance.myTransform.position;
 			// The end position is the start offset by the direction to playerB scaled to 1.4,
 			// minus playerA's position. UpdateZoomOutTarget applies the inverse offset to bring
 			// the camera back.
-			this.endPosition = this.startPosition + (player2.myTransform.position.normalized * 1.4f - player.myTransform.position);
+			this.endPosition = this.startPosition + (opponent.myTransform.position.normalized * 1.4f - player.myTransform.position);
 			this.lerp = 0f;
 			this.state = DuelTutorialAction.State.ZoomOut;
 		}
@@ -237,11 +237,11 @@ public class DuelTutorialAction : TurnAction
 		if (this.timer > this.kTriggerTime[6])
 		{
 			Player player = MonoSingleton<GamePlayManager>.Instance.Players[this.playerA];
-			Player player2 = MonoSingleton<GamePlayManager>.Instance.Players[this.playerB];
+			Player opponent = MonoSingleton<GamePlayManager>.Instance.Players[this.playerB];
 			this.startPosition = MonoSingleton<CameraController>.Instance.myTransform.position;
 			// Reverses the offset applied in UpdateLookAtPlayer, using the positions as they are
 			// now.
-			this.endPosition = this.startPosition + (player.myTransform.position - player2.myTransform.position.normalized * 1.4f);
+			this.endPosition = this.startPosition + (player.myTransform.position - opponent.myTransform.position.normalized * 1.4f);
 			this.lerp = 0f;
 			this.state = DuelTutorialAction.State.FindPlayer;
 		}

@@ -143,8 +143,7 @@ public class IntroTutorialAction : TurnAction
 			MonoSingleton<MaxHelp>.Instance.Show(this.sfxObject, MaxHelp.Sequence.Tutorial);
 			// The eye point is 1 unit up and 1.8 forward in the player's local space. The look-at
 			// point is the player's position scaled by 1.1 away from the world origin.
-			Vector3 vector = new Vector3(0f, 1f, 1.8f);
-			Vector3 eye = player.myTransform.TransformPoint(vector);
+			Vector3 eye = player.myTransform.TransformPoint(new Vector3(0f, 1f, 1.8f));
 			Vector3 position = player.myTransform.position * 1.1f;
 			MonoSingleton<CameraController>.Instance.SetLookAt(eye, position, player.myTransform.up, true);
 			this.state = IntroTutorialAction.State.PlayerA;
@@ -158,8 +157,7 @@ public class IntroTutorialAction : TurnAction
 			Player player = MonoSingleton<GamePlayManager>.Instance.Players[1];
 			MonoSingleton<GamePlayManager>.Instance.CurrentPlayerID = 1;
 			MonoSingleton<GUIManager>.Instance.ShowPlayerInfo();
-			Vector3 vector = new Vector3(0f, 1f, 1.8f);
-			Vector3 eye = player.myTransform.TransformPoint(vector);
+			Vector3 eye = player.myTransform.TransformPoint(new Vector3(0f, 1f, 1.8f));
 			Vector3 position = player.myTransform.position * 1.1f;
 			MonoSingleton<CameraController>.Instance.SetLookAt(eye, position, player.myTransform.up, true);
 			this.state = IntroTutorialAction.State.PlayerB;
@@ -173,8 +171,7 @@ public class IntroTutorialAction : TurnAction
 			Player player = MonoSingleton<GamePlayManager>.Instance.Players[2];
 			MonoSingleton<GamePlayManager>.Instance.CurrentPlayerID = 2;
 			MonoSingleton<GUIManager>.Instance.ShowPlayerInfo();
-			Vector3 vector = new Vector3(0f, 1f, 1.8f);
-			Vector3 eye = player.myTransform.TransformPoint(vector);
+			Vector3 eye = player.myTransform.TransformPoint(new Vector3(0f, 1f, 1.8f));
 			Vector3 position = player.myTransform.position * 1.1f;
 			MonoSingleton<CameraController>.Instance.SetLookAt(eye, position, player.myTransform.up, true);
 			this.state = IntroTutorialAction.State.PlayerC;
@@ -188,8 +185,7 @@ public class IntroTutorialAction : TurnAction
 			Player player = MonoSingleton<GamePlayManager>.Instance.Players[3];
 			MonoSingleton<GamePlayManager>.Instance.CurrentPlayerID = 3;
 			MonoSingleton<GUIManager>.Instance.ShowPlayerInfo();
-			Vector3 vector = new Vector3(0f, 1f, 1.8f);
-			Vector3 eye = player.myTransform.TransformPoint(vector);
+			Vector3 eye = player.myTransform.TransformPoint(new Vector3(0f, 1f, 1.8f));
 			Vector3 position = player.myTransform.position * 1.1f;
 			MonoSingleton<CameraController>.Instance.SetLookAt(eye, position, player.myTransform.up, true);
 			this.state = IntroTutorialAction.State.PlayerD;

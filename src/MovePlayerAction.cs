@@ -53,13 +53,13 @@ public class MovePlayerAction : TurnAction
         int lastCellID = GamePlayManager.Instance.Path[GamePlayManager.Instance.Path.Count - 1];
         Cell firstCell = Planet.Instance.GetCell(cellID);
         Cell lastCell = Planet.Instance.GetCell(lastCellID);
-        Quaternion quaternion = Quaternion.FromToRotation(lastCell.center, firstCell.center);
+        Quaternion lastToFirst = Quaternion.FromToRotation(lastCell.center, firstCell.center);
         // Places the camera 2 units out along the last cell's normal, offset 3 units sideways, so
         // the path end is in view.
         this.lastPosition = lastCell.center.normalized * 2f - Vector3.Cross(-lastCell.center, camTransform.right).normalized * 3f;
         // Rotates that offset from the last cell to the first, keeping the same framing at the
         // start of the path.
-        this.firstPosition = quaternion * this.lastPosition;
+        this.firstPosition = lastToFirst * this.lastPosition;
         Player currentPlayer = GamePlayManager.Instance.GetCurrentPlayer();
         this.firstRotation = Quaternion.LookRotation(currentPlayer.myTransform.position - this.firstPosition, this.firstPosition);
         // The start cell is freed and removed from the path, so Path then holds only the cells
@@ -166,9 +166,9 @@ public class MovePlayerAction : TurnAction
                             Vector3 direction = player.myTransform.position - currentPlayer.myTransform.position;
                             Vector3 midPoint = currentPlayer.myTransform.position + direction * 0.5f;
                             Vector3 cameraPoint = midPoint.normalized * 3f;
-                            Quaternion quaternion = Quaternion.AngleAxis(-50f, direction);
+                            Quaternion cameraTilt = Quaternion.AngleAxis(-50f, direction);
                             this.firstPosition = CameraController.Instance.myTransform.position;
-                            this.lastPosition = quaternion * cameraPoint;
+                            this.lastPosition = cameraTilt * cameraPoint;
                             // Scales speed inversely with distance, times 3, so the duel camera
                             // moves about 3 units per second.
                             this.lerpSpeed = 1f / (this.firstPosition - this.lastPosition).magnitude;
@@ -229,9 +229,9 @@ public class MovePlayerAction : TurnAction
         Vector3 position = Vector3.Slerp(this.firstPosition, this.lastPosition, this.lerp);
         // Looking at 0.55 of the summed positions aims slightly beyond the midpoint, away from the
         // planet centre.
-        Quaternion quaternion = Quaternion.LookRotation(((player.myTransform.position + opponent.myTransform.position) * 0.55f) - position, position);
+        Quaternion rotation = Quaternion.LookRotation(((player.myTransform.position + opponent.myTransform.position) * 0.55f) - position, position);
         CameraController.Instance.myTransform.position = position;
-        CameraController.Instance.myTransform.rotation = quaternion;
+        CameraController.Instance.myTransform.rotation = rotation;
     }
 
     private void UpdateWait()
@@ -260,9 +260,8 @@ public class MovePlayerAction : TurnAction
             Treasure treasure = GamePlayManager.Instance.Treasures[treasureIndex];
             if (treasure.CellID == currentPlayer.CellID)
             {
-                int treasureCollected = currentPlayer.TreasureCollected;
                 // The player's treasure count is passed as the mini game's difficulty.
-                GamePlayManager.Instance.QueueTreasureMiniGame(this.playerID, treasureIndex, treasureCollected);
+                GamePlayManager.Instance.QueueTreasureMiniGame(this.playerID, treasureIndex, currentPlayer.TreasureCollected);
                 return true;
             }
         }

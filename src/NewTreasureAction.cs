@@ -81,9 +81,9 @@ public class NewTreasureAction : TurnAction
         // once.
         if (this.timer <= 0f)
         {
-            GameObject gameObject = GamePlayManager.Instance.SpawnTreasure(this.newCell).gameObject;
-            Vector3 position = gameObject.transform.position;
-            Quaternion rotation = gameObject.transform.rotation;
+            GameObject treasureObject = GamePlayManager.Instance.SpawnTreasure(this.newCell).gameObject;
+            Vector3 position = treasureObject.transform.position;
+            Quaternion rotation = treasureObject.transform.rotation;
             this.vfxObject = VFXManager.Instance.CreateWorldEffect("Smoke", position, rotation);
             // The sound follows the cell actually chosen, not the requested land flag.
             AudioController.Play(!this.newCell.water ? "fx_treasure_spawn_land" : "fx_treasure_spawn_sea");
