@@ -76,11 +76,11 @@ public class PlayerReadyAction : TurnAction
 		this.startPosition = MonoSingleton<CameraController>.Instance.myTransform.position;
 		this.startRotation = MonoSingleton<CameraController>.Instance.myTransform.rotation;
 		// Offset in the player's local space: 0.5 up and 1.8 forward from the token.
-		Vector3 b = new Vector3(0f, 0.5f, 1.8f);
+		Vector3 eyeOffset = new Vector3(0f, 0.5f, 1.8f);
 		// Scaling the world position by 1.1 puts the look point just beyond the token along the
 		// line from the origin.
 		this.lookAtPosition = player.myTransform.position * 1.1f;
-		this.targetPosition = player.myTransform.TransformPoint(b);
+		this.targetPosition = player.myTransform.TransformPoint(eyeOffset);
 		this.targetRotation = Quaternion.LookRotation(this.lookAtPosition - this.targetPosition, player.myTransform.up);
 		// Override stays set until completion, keeping this step in control of the camera
 		// transform.
@@ -143,8 +143,8 @@ public class PlayerReadyAction : TurnAction
 		MonoSingleton<CameraController>.Instance.myTransform.position = Vector3.Slerp(this.startPosition, this.targetPosition, this.lerp);
         // Rotation is rebuilt each frame from the moved position, and the squared lerp keeps
         // turning gentle early and faster near the end.
-        Quaternion b = Quaternion.LookRotation(this.lookAtPosition - MonoSingleton<CameraController>.Instance.myTransform.position, MonoSingleton<CameraController>.Instance.myTransform.position);
-		MonoSingleton<CameraController>.Instance.myTransform.rotation = Quaternion.Slerp(MonoSingleton<CameraController>.Instance.myTransform.rotation, b, this.lerp * this.lerp);
+        Quaternion lookRotation = Quaternion.LookRotation(this.lookAtPosition - MonoSingleton<CameraController>.Instance.myTransform.position, MonoSingleton<CameraController>.Instance.myTransform.position);
+		MonoSingleton<CameraController>.Instance.myTransform.rotation = Quaternion.Slerp(MonoSingleton<CameraController>.Instance.myTransform.rotation, lookRotation, this.lerp * this.lerp);
 	}
 
 	private void UpdateZoomOut()

@@ -139,7 +139,7 @@ public class SelectPathAction : TurnAction
 				if (Planet.Instance.IsLand(cellSelected.id) == true) {
 					soundFXName = "fx_tiletap_land";
 				}
-				int index = this.IsCellInPath(cellSelected.id);
+				int index = this.IndexInPath(cellSelected.id);
 				if (index != -1) {
 					// we clicked a path, so go back if they is going to
 					if ((index > 0) && (index == GamePlayManager.Instance.Path.Count - 1)) {
@@ -248,15 +248,15 @@ public class SelectPathAction : TurnAction
 							Planet.Instance.HighlightPlayer(GamePlayManager.Instance.CurrentPlayerID);
 							Planet.Instance.HighlightPath(GamePlayManager.Instance.Path);
 							Vector3 cellPos = cellSelected.center;
-							Quaternion qua = new Quaternion();
-							qua.SetLookRotation(cellSelected.direction, cellPos); 
+							Quaternion rotation = new Quaternion();
+							rotation.SetLookRotation(cellSelected.direction, cellPos); 
 							// The look rotation is turned -90 degrees about the surface normal so
 							// the effect lines up with the tile's edges.
-							qua = Quaternion.AngleAxis(-90.0f, cellPos) * qua;
+							rotation = Quaternion.AngleAxis(-90.0f, cellPos) * rotation;
 							// A cell with 6 sides gets the hex effect; any other gets the pentagon
 							// effect.
 							string prefabName = (cellSelected.sides == 6) ? "Last_Hex" : "Last_Pent";
-							this.vfxObject = VFXManager.Instance.CreateWorldEffect(prefabName, cellPos, qua);
+							this.vfxObject = VFXManager.Instance.CreateWorldEffect(prefabName, cellPos, rotation);
 
 							this.state = State.Wait;
 						} else {
@@ -511,7 +511,7 @@ public class SelectPathAction : TurnAction
 	/// <summary>
 	/// Gives the first index of cellIndex in Path, or -1 when it is not there.
 	/// </summary>
-	int IsCellInPath(int cellIndex)
+	int IndexInPath(int cellIndex)
 	{
 		int index = -1;
 		for (int i = 0; i < GamePlayManager.Instance.Path.Count; ++i) {

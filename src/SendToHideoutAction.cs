@@ -86,20 +86,20 @@ public class SendToHideoutAction : TurnAction
 				Cell playerCell = Planet.Instance.GetCell(player.CellID);
 				Cell hideoutCell = Planet.Instance.GetCell(GameSettings.Instance.HideoutLocations[this.playerID]);
 
-				Vector3 center1 = playerCell.center;
-				Vector3 center2 = hideoutCell.center;
+				Vector3 startCenter = playerCell.center;
+				Vector3 hideoutCenter = hideoutCell.center;
 				
 				if (this.otherID != -1) {
 					Player otherPlayer = GamePlayManager.Instance.Players[this.otherID];
 					Cell otherPlayerCell = Planet.Instance.GetCell(otherPlayer.CellID);
 					// With a duel opponent, the sweep starts from the point halfway between the
 					// two tokens.
-					center1 = 0.5f * (center1 + otherPlayerCell.center);
+					startCenter = 0.5f * (startCenter + otherPlayerCell.center);
 				}
 
 				// Turns the camera about the globe centre by the same rotation that carries the
 				// start point to the hideout. This keeps its height and view angle.
-				Quaternion qDiff = Quaternion.FromToRotation(center1, center2);
+				Quaternion qDiff = Quaternion.FromToRotation(startCenter, hideoutCenter);
 				this.endPosition = qDiff * this.startPosition;
 				this.endRotation = qDiff * this.startRotation;
 			}

@@ -105,9 +105,9 @@ public class SendToTreasureAction : TurnAction
 				// Rotation taking the source cell center to the destination cell center about the
 				// planet origin; applying it to the camera pose keeps the same framing over the
 				// new cell.
-				var quaternion = UnityEngine.Quaternion.FromToRotation(srcCell.center, dstCell.center);
-				endPosition = quaternion * startPosition;
-				endRotation = quaternion * startRotation;
+				var deltaRotation = UnityEngine.Quaternion.FromToRotation(srcCell.center, dstCell.center);
+				endPosition = deltaRotation * startPosition;
+				endRotation = deltaRotation * startRotation;
 			}
 		}
 	}

@@ -196,8 +196,7 @@ public class Spinner : MonoBehaviour
                         // The touch point is flattened onto the wheel plane so its direction from
                         // the hub can be compared frame to frame.
                         Plane plane = new Plane(wheelTransform.up, wheelTransform.position);
-                        Vector3 point = hit.point;
-                        Vector3 projected = Helper.ProjectPointOnPlane(plane, point);
+                        Vector3 projected = Helper.ProjectPointOnPlane(plane, hit.point);
                         Vector3 line = projected - wheelTransform.position;
                         previousDirection = line.normalized;
 
@@ -208,13 +207,13 @@ public class Spinner : MonoBehaviour
                 {
                     if (!voPlayed)
                     {
-                        AudioObject obj = AudioController.Play("vo_bb_spinprompt");
+                        AudioObject prompt = AudioController.Play("vo_bb_spinprompt");
                         voPlayed = true;
                         ++promptCount;
 
                         if (promptCount >= 3)
                         {
-                            MonoSingleton<MaxHelp>.Instance.Show(obj, MaxHelp.Sequence.ShortBlaBla);
+                            MonoSingleton<MaxHelp>.Instance.Show(prompt, MaxHelp.Sequence.ShortBlaBla);
                         }
                     }
                     promptTimer = kPromptInterval;
@@ -247,8 +246,7 @@ public class Spinner : MonoBehaviour
                 if (wheelCollider.Raycast(ray, out hit, 10.0f))
                 {
                     Plane plane = new Plane(wheelTransform.up, wheelTransform.position);
-                    Vector3 point = hit.point;
-                    Vector3 projected = Helper.ProjectPointOnPlane(plane, point);
+                    Vector3 projected = Helper.ProjectPointOnPlane(plane, hit.point);
                     Vector3 line = projected - wheelTransform.position;
                     Vector3 direction = line.normalized;
                     
@@ -525,73 +523,73 @@ public class Spinner : MonoBehaviour
 
     void SetDiceRoll()
     {
-        float a = wheelTransform.localEulerAngles.y;
-        int snap = 0;
+        float angle = wheelTransform.localEulerAngles.y;
+        int roll = 0;
         // Eight 45-degree sectors, mirrored every 180 degrees, each hold a base value. Near a
-        // sector edge a tilted ticker moves the result to the neighbouring value. Example: a = 190
+        // sector edge a tilted ticker moves the result to the neighbouring value. Example: angle = 190
         // with TiltRight gives 1 instead of 3.
-        if ((a >= 0.0f && a < 45.0f) || (a >= 180.0f && a < 225.0f))
+        if ((angle >= 0.0f && angle < 45.0f) || (angle >= 180.0f && angle < 225.0f))
         {
-            if (tickerState == TickerState.TiltRight && ((a >= 0.0f && a < 20.0f) || (a >= 180.0f && a < 200.0f)))
+            if (tickerState == TickerState.TiltRight && ((angle >= 0.0f && angle < 20.0f) || (angle >= 180.0f && angle < 200.0f)))
             {
-                snap = 1;
+                roll = 1;
             }
-            else if (tickerState == TickerState.TiltLeft && ((a >= 25.0f && a < 45.0f) || (a >= 205.0f && a < 225.0f)))
+            else if (tickerState == TickerState.TiltLeft && ((angle >= 25.0f && angle < 45.0f) || (angle >= 205.0f && angle < 225.0f)))
             {
-                snap = 2;
+                roll = 2;
             }
             else
             {
-                snap = 3;
+                roll = 3;
             }
         }
-        else if ((a >= 45.0f && a < 90.0f) || (a >= 225.0f && a < 270.0f))
+        else if ((angle >= 45.0f && angle < 90.0f) || (angle >= 225.0f && angle < 270.0f))
         {
-            if (tickerState == TickerState.TiltRight && ((a >= 45.0f && a < 65.0f) || (a >= 225.0f && a < 245.0f)))
+            if (tickerState == TickerState.TiltRight && ((angle >= 45.0f && angle < 65.0f) || (angle >= 225.0f && angle < 245.0f)))
             {
-                snap = 3;
+                roll = 3;
             }
-            else if (tickerState == TickerState.TiltLeft && ((a >= 70.0f && a < 90.0f) || (a >= 250.0f && a < 270.0f)))
+            else if (tickerState == TickerState.TiltLeft && ((angle >= 70.0f && angle < 90.0f) || (angle >= 250.0f && angle < 270.0f)))
             {
-                snap = 4;
+                roll = 4;
             }
             else
             {
-                snap = 2;
+                roll = 2;
             }
         }
-        else if ((a >= 90.0f && a < 135.0f) || (a >= 270.0f && a < 315.0f))
+        else if ((angle >= 90.0f && angle < 135.0f) || (angle >= 270.0f && angle < 315.0f))
         {
-            if (tickerState == TickerState.TiltRight && ((a >= 90.0f && a < 110.0f) || (a >= 270.0f && a < 290.0f)))
+            if (tickerState == TickerState.TiltRight && ((angle >= 90.0f && angle < 110.0f) || (angle >= 270.0f && angle < 290.0f)))
             {
-                snap = 2;
+                roll = 2;
             }
-            else if (tickerState == TickerState.TiltLeft && ((a >= 115.0f && a < 135.0f) || (a >= 295.0f && a < 315.0f)))
+            else if (tickerState == TickerState.TiltLeft && ((angle >= 115.0f && angle < 135.0f) || (angle >= 295.0f && angle < 315.0f)))
             {
-                snap = 1;
+                roll = 1;
             }
             else
             {
-                snap = 4;
+                roll = 4;
             }
         }
         else
         {
-            if (tickerState == TickerState.TiltRight && ((a >= 135.0f && a < 155.0f) || (a >= 315.0f && a < 335.0f)))
+            if (tickerState == TickerState.TiltRight && ((angle >= 135.0f && angle < 155.0f) || (angle >= 315.0f && angle < 335.0f)))
             {
-                snap = 4;
+                roll = 4;
             }
-            else if (tickerState == TickerState.TiltLeft && ((a >= 160.0f && a < 180.0f) || (a >= 340.0f && a < 360.0f)))
+            else if (tickerState == TickerState.TiltLeft && ((angle >= 160.0f && angle < 180.0f) || (angle >= 340.0f && angle < 360.0f)))
             {
-                snap = 3;
+                roll = 3;
             }
             else
             {
-                snap = 1;
+                roll = 1;
             }
         }
 
-        Singleton<GameContext>.Instance.Set("diceRoll", snap);
+        Singleton<GameContext>.Instance.Set("diceRoll", roll);
     }
 
     /// <summary>

@@ -91,10 +91,10 @@ public class TeleportPlayerAction : TurnAction {
             Cell playerCell = MonoSingleton<Planet>.Instance.GetCell(player.CellID);
             Vector3 center = playerCell.center;
             
-            Quaternion quat = new Quaternion();
-            quat.SetFromToRotation(Vector3.up, center);
+            Quaternion rotation = new Quaternion();
+            rotation.SetFromToRotation(Vector3.up, center);
             
-            hidePlayerEffect = MonoSingleton<VFXManager>.Instance.CreateWorldEffect("Teleport_Depart", center, quat);
+            hidePlayerEffect = MonoSingleton<VFXManager>.Instance.CreateWorldEffect("Teleport_Depart", center, rotation);
         } else if (timer >= 2f) {
             state = State.Wait;
             timer = 0f; 
@@ -138,11 +138,11 @@ public class TeleportPlayerAction : TurnAction {
         } else {
             // Timer runs from 0 to 1 over one second, so it is used directly as the slerp
             // fraction. Slerp on the position keeps the camera on an arc around the centre.
-            Vector3 endPositionHalf = Vector3.Slerp (startPosition, endPosition, timer);
-            Quaternion endRotationHalf = Quaternion.Slerp(startRotation, endRotation, timer);
+            Vector3 position = Vector3.Slerp (startPosition, endPosition, timer);
+            Quaternion rotation = Quaternion.Slerp(startRotation, endRotation, timer);
             
-            MonoSingleton<CameraController>.Instance.myTransform.position = endPositionHalf;
-            MonoSingleton<CameraController>.Instance.myTransform.rotation = endRotationHalf;
+            MonoSingleton<CameraController>.Instance.myTransform.position = position;
+            MonoSingleton<CameraController>.Instance.myTransform.rotation = rotation;
         }
     }
 
