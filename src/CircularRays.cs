@@ -28,10 +28,9 @@ public class CircularRays : MonoBehaviour
         var listUV = new List<Vector2>();
         var listVertices = new List<Vector3>();
          
-        float PI = Mathf.PI;
         // With Sections = 8 this is about 0.785 radians per rim vertex; Sections of zero gives an
         // infinite step and no rim.
-        float incrementA = 2*PI/Sections;
+        float angleStep = 2*Mathf.PI/Sections;
         
         var meshFilter = (MeshFilter)this.gameObject.GetComponent (typeof(MeshFilter)); 
         var mesh = meshFilter.sharedMesh; 
@@ -50,11 +49,11 @@ public class CircularRays : MonoBehaviour
 
         // Float accumulation can add one extra rim vertex when 2*PI is not an exact multiple of
         // the step.
-        for(var A = 0f; A < 2*PI; A+= incrementA)
+        for(var angle = 0f; angle < 2*Mathf.PI; angle+= angleStep)
         {
 		    
-			var x=Radius * Mathf.Cos(A);
-			var y=Radius * Mathf.Sin(A);
+			var x=Radius * Mathf.Cos(angle);
+			var y=Radius * Mathf.Sin(angle);
      
 			listVertices.Add( new Vector3(x,y,0) );
 		    listUV.Add (new Vector2(0,0));

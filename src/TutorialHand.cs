@@ -78,15 +78,15 @@ public class TutorialHand : MonoSingleton<TutorialHand>
 	}
 	private void UpdateTap()
 	{
-		Vector3 vector = Helper.ScreenSpaceToNGUISpace(this.startPosition);
+		Vector3 nguiPosition = Helper.ScreenSpaceToNGUISpace(this.startPosition);
 		// Offset falls along a cosine from 30 at timer 0 to 0 at timer 1, so the hand moves in
 		// onto the spot.
-		int num = (int)(Mathf.Cos(this.timer * 3.14159274f * 0.5f) * 30f);
+		int offset = (int)(Mathf.Cos(this.timer * Mathf.PI * 0.5f) * 30f);
 		// A left hand comes from the right of the spot, a right hand from the left; both come from
 		// above.
-		int x = (int)((!this.leftHand) ? ((float)((int)vector.x + num)) : ((float)((int)vector.x - num)));
-		int y = (int)((!this.leftHand) ? ((float)((int)vector.y - num)) : ((float)((int)vector.y - num)));
-		this.handTransform.transform.localPosition = new Vector3((float)x, (float)y, 0f);
+		int x = (!this.leftHand) ? ((int)nguiPosition.x + offset) : ((int)nguiPosition.x - offset);
+		int y = (!this.leftHand) ? ((int)nguiPosition.y - offset) : ((int)nguiPosition.y - offset);
+		this.handTransform.transform.localPosition = new Vector3(x, y, 0f);
 	}
 	private void updateHand()
 	{
