@@ -75,11 +75,11 @@ public class CharacterSelect : BaseScreen {
 			cardColliders.Add(col);
 
 			// Get renderers
-			MeshRenderer render = card.GetComponentInChildren<MeshRenderer>();
+			MeshRenderer cardRenderer = card.GetComponentInChildren<MeshRenderer>();
 			// Unselected cards are greyed; OnConfirm tints taken cards with kSelectedColor and
 			// OnExit resets them all.
-			render.materials[0].color = kUnselectedColor;
-			cardRenderers.Add(render);
+			cardRenderer.materials[0].color = kUnselectedColor;
+			cardRenderers.Add(cardRenderer);
 		}
 	}
 

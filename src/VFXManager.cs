@@ -55,36 +55,36 @@ public sealed class VFXManager : MonoSingleton<VFXManager>
 
     private GameObject CreateEffectInternal(string type, int layer, Vector3 position, Quaternion rotation)
     {
-        GameObject go = null;
+        GameObject effect = null;
 
-        foreach (GameObject curGo in VFX)
+        foreach (GameObject prefab in VFX)
         {
-            if (curGo.name.CompareTo(type) == 0)
+            if (prefab.name.CompareTo(type) == 0)
             {
-                go = (GameObject)Instantiate(curGo, position, rotation);
+                effect = (GameObject)Instantiate(prefab, position, rotation);
                 break;
             }
         }
 
         // An unknown effect name falls back to the placeholder, so callers always get an object
         // back as long as placeholder is assigned.
-        if (go == null)
+        if (effect == null)
         {
             DebugLog.Warning("VFX \"{0}\" not found! Using placeholder.", new object[] { type });
-            go = (GameObject)Instantiate(placeholder, position, rotation);
+            effect = (GameObject)Instantiate(placeholder, position, rotation);
         }
 
         // set all of the game objects layers
-        var transforms = go.GetComponentsInChildren<Transform>(true);
+        var transforms = effect.GetComponentsInChildren<Transform>(true);
         // Includes inactive children, so effects turned on later also draw on the chosen layer.
-        foreach (Transform transform in transforms)
+        foreach (Transform child in transforms)
         {
-            transform.gameObject.layer = layer;
+            child.gameObject.layer = layer;
         }
 
         // The object is parented only after its layers are set.
-        go.transform.parent = myTransform;
+        effect.transform.parent = myTransform;
 
-        return go;
+        return effect;
     }
 }
