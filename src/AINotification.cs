@@ -47,8 +47,8 @@ public class AINotification : MonoSingleton<AINotification>
 		parentScale.Reset();
 		parentScale.Play(true);
 		
-		string Line1Name =	MonoSingleton<StringTableManager>.Instance.GetText(Line1Message);
-		string Line2Name =	MonoSingleton<StringTableManager>.Instance.GetText(Line2Message);
+		string line1Text =	MonoSingleton<StringTableManager>.Instance.GetText(Line1Message);
+		string line2Text =	MonoSingleton<StringTableManager>.Instance.GetText(Line2Message);
 		string playerName = MonoSingleton<GameSettings>.Instance.Characters[AvatarID].name;
 
 		notificationLabel0.effectColor = MonoSingleton<GameSettings>.Instance.Characters[AvatarID].color;
@@ -56,8 +56,8 @@ public class AINotification : MonoSingleton<AINotification>
 
 		// Both lines take the avatar's name in place of the "{Player}" placeholder; a line without
 		// it is shown as looked up.
-		notificationLabel0.text = Line1Name.Replace("{Player}", playerName);
-		notificationLabel1.text = Line2Name.Replace("{Player}", playerName);
+		notificationLabel0.text = line1Text.Replace("{Player}", playerName);
+		notificationLabel1.text = line2Text.Replace("{Player}", playerName);
 
 		// Restarting the timer here means a second Show drops the first notice's callback and
 		// gives the new one a full two seconds.

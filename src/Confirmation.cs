@@ -36,9 +36,9 @@ public class Confirmation : MonoBehaviour
 		}
 
 		UIAnchor[] anchors = GetComponentsInChildren<UIAnchor>();
-		foreach (UIAnchor a in anchors)
+		foreach (UIAnchor anchor in anchors)
 		{
-			a.SendMessage("Update", SendMessageOptions.DontRequireReceiver);
+			anchor.SendMessage("Update", SendMessageOptions.DontRequireReceiver);
 		}
 
 		callConfirm = onConfirm;

@@ -16,11 +16,11 @@ public sealed class FrontEndManager : MonoSingleton<FrontEndManager> {
 	//======================================== MONOBEHAVIOUR
 	// Use this for initialization
 	void Start () {
-		foreach (GameObject fs in frontEndScreens)
+		foreach (GameObject screen in frontEndScreens)
 		{
-			fs.transform.position = Vector3.zero;
-			NGUITools.SetActive(fs, false);
-			_baseScreens.Add(fs.GetComponent<BaseScreen>());
+			screen.transform.position = Vector3.zero;
+			NGUITools.SetActive(screen, false);
+			_baseScreens.Add(screen.GetComponent<BaseScreen>());
 		}
 		_currentScreen = 0;
 		// Screen 0 is active first; it has no history entry, so PreviousScreen there keeps it.

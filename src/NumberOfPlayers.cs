@@ -16,8 +16,8 @@ public class NumberOfPlayers : BaseScreen{
 	//======================================== MONOBEHAVIOUR
 	// Use this for initialization
 	void Start(){
-		foreach (UIButton nb in numButtons){
-			UIEventListener.Get(nb.gameObject).onPress += SetNumberOfPlayers;
+		foreach (UIButton numButton in numButtons){
+			UIEventListener.Get(numButton.gameObject).onPress += SetNumberOfPlayers;
 		}
 		UIEventListener.Get(backButton.gameObject).onPress += BackScreen;
 
@@ -33,12 +33,12 @@ public class NumberOfPlayers : BaseScreen{
 			AudioController.Play("FE_fx_button_general");
 			// Counts from 1 to 4 map to _voSelect entries 0 to 3.
 			AudioController.Play(_voSelect[workingPlayerCount-1]);
-			string s = workingPlayerCount.ToString();
-			s += " ";
-			s += MonoSingleton<StringTableManager>.Instance.GetText(workingPlayerCount > 1 ? "$players" : "$player");
+			string message = workingPlayerCount.ToString();
+			message += " ";
+			message += MonoSingleton<StringTableManager>.Instance.GetText(workingPlayerCount > 1 ? "$players" : "$player");
 			// Count is stored only once the dialog is confirmed; cancelling keeps the current
 			// screen.
-			MonoSingletonAuto<DialogManager>.Instance.Confirmation(s, "$OK", NextScreen, null);
+			MonoSingletonAuto<DialogManager>.Instance.Confirmation(message, "$OK", NextScreen, null);
 		}
 	}
 	
