@@ -53,7 +53,7 @@ public class MainMenu : BaseScreen {
 
 			// Save slot 1 holds a game in progress; if present, the player picks resume or new
 			// game.
-			if (Singleton<SaveLoadManager>.Instance.DoesSaveFileExist(1)) {
+			if (Singleton<SaveLoadManager>.Instance.DoesSaveFileExist((int)GameStateManager.SaveFile.Progress)) {
 				AudioController.Play("FE_fx_button_general");
 				AudioController.Play("vo_bb_restoregame");
 				MonoSingleton<ResumeGame>.Instance.Show(OnResume, OnNewGame);

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public sealed class Options : Singleton<Options>, ISaveLoadAgent {
 	public int FileID () {
-		return 0;
+		return (int)GameStateManager.SaveFile.Profile;
 	}
 
 	public void Save () {
