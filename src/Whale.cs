@@ -29,7 +29,7 @@ public class Whale : MonoBehaviour
 	/// Animator "Roar" values at or above this count as a roar; sfxRoar keeps the bellow to one
 	/// play per roar.
 	/// </summary>
-	readonly float kStepThreshold = 0.8f;
+	readonly float kRoarThreshold = 0.8f;
 
 	void Awake()
 	{
@@ -117,7 +117,7 @@ public class Whale : MonoBehaviour
 		}
 
 		// Roar
-		if(GetFloat("Roar") >= kStepThreshold)
+		if(GetFloat("Roar") >= kRoarThreshold)
         {
             if(!sfxRoar)
             {
@@ -136,10 +136,10 @@ public class Whale : MonoBehaviour
 		AnimatorStateInfo animInfo = myAnimator.GetCurrentAnimatorStateInfo(0);
 		if(animInfo.nameHash == Animator.StringToHash("Base Layer.Whale Attack"))
 		{
-			// Despite its name this is elapsed seconds in the clip, so the bite comes 0.8s into
+			// Elapsed seconds in the clip, so the bite comes 0.8s into
 			// the attack.
-			float normalizedTime = animInfo.normalizedTime * animInfo.length;
-			if(normalizedTime > 0.8f)
+			float elapsedTime = animInfo.normalizedTime * animInfo.length;
+			if(elapsedTime > 0.8f)
 			{
 				state = State.Bite;
 			}
@@ -222,11 +222,11 @@ public class Whale : MonoBehaviour
 	/// </summary>
 	public float GetFloat(string name)
 	{
-		float f = 0f;
+		float value = 0f;
 		if(myAnimator != null && myAnimator.enabled)
 		{
-			f = myAnimator.GetFloat(name);
+			value = myAnimator.GetFloat(name);
 		}
-		return f;
+		return value;
 	}
 }
