@@ -65,13 +65,11 @@ public class WhaleMiniGame : TreasureMiniGame
 
     public override object[] GetInitParams()
     {
-        object[] initParams = new object[] {
+        return new object[] {
             playerID,
             treasureID,
             difficulty
         };
-
-        return initParams;
     }
 
     protected sealed override void Initialize()
@@ -330,8 +328,8 @@ public class WhaleMiniGame : TreasureMiniGame
                 // This is the ship's lane in the range 0 to 4, based on its z position between the
                 // two spawn points. Being exactly at the far point gives 5, which would put the
                 // obstacle beyond position2.
-                int playerZ = Mathf.FloorToInt((ship.myTransform.position.z - position1.z) / (position2.z - position1.z) * 5);
-                int lane = UnityEngine.Random.value > gameSetting.playerLaneChance ? UnityEngine.Random.Range(0, 5) : playerZ;
+                int playerLane = Mathf.FloorToInt((ship.myTransform.position.z - position1.z) / (position2.z - position1.z) * 5);
+                int lane = UnityEngine.Random.value > gameSetting.playerLaneChance ? UnityEngine.Random.Range(0, 5) : playerLane;
                 // There are five lanes spaced 0.25 apart, so lane 2 spawns at the midpoint.
                 float t = 0.25f * lane;
 
@@ -479,14 +477,14 @@ public class WhaleMiniGame : TreasureMiniGame
             MonoSingleton<HUDCamera>.Instance.Dock(null);
         }
 
-        foreach(Obstacle temp in obstacles)
+        foreach(Obstacle obstacle in obstacles)
         {
-            MonoSingleton<PropManager>.Instance.DestroyProp(temp.gameObject);
+            MonoSingleton<PropManager>.Instance.DestroyProp(obstacle.gameObject);
         }
 
-        foreach (Obstacle temp in rafts)
+        foreach (Obstacle raft in rafts)
         {
-            MonoSingleton<PropManager>.Instance.DestroyProp(temp.gameObject);
+            MonoSingleton<PropManager>.Instance.DestroyProp(raft.gameObject);
         }
 
         MonoSingleton<PropManager>.Instance.DestroyProp(stage.gameObject);
