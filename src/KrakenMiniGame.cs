@@ -66,8 +66,8 @@ public class KrakenMiniGame : TreasureMiniGame
         : base(playerID, treasureID, difficulty, "$KrakenInstruction", 15)
     {
         // Difficulty above the last configured setting uses the hardest one.
-        int lastIndex = Mathf.Min(difficulty, GameSettings.Instance.KrakenMiniGameSettings.Length - 1);
-        gameSetting = GameSettings.Instance.KrakenMiniGameSettings[lastIndex];
+        int index = Mathf.Min(difficulty, GameSettings.Instance.KrakenMiniGameSettings.Length - 1);
+        gameSetting = GameSettings.Instance.KrakenMiniGameSettings[index];
     }
 
     public override object[] GetInitParams()
@@ -81,9 +81,9 @@ public class KrakenMiniGame : TreasureMiniGame
         // tutorial also needs at least two, since it drives tentacles 0 and 1.
         for (int i = 0; i < gameSetting.numTentacles; ++i)
         {
-            GameObject obj = PropManager.Instance.CreateProp("Tentacle", kTentaclePositions[i], 
+            GameObject tentacleObject = PropManager.Instance.CreateProp("Tentacle", kTentaclePositions[i], 
                                                     kTentacleRotations[i]);
-            tentacles.Add(obj.GetComponent<Tentacle>());
+            tentacles.Add(tentacleObject.GetComponent<Tentacle>());
         }
         
         GameObject krakenObject = PropManager.Instance.CreateProp("Kraken", Vector3.zero, 
@@ -359,11 +359,11 @@ public class KrakenMiniGame : TreasureMiniGame
             if (!player.IsAI)
             {
                 // Report achievement
-                int kraken = Singleton<StatsManager>.Instance.Increment(StatsManager.Field.DefeatKraken, 1);
-                DebugLog.Print("Achievement: Kraken Hackin' {0}/{1}", kraken, 10);
-                SocialManager.Instance.ReportAchievement(SocialManager.ID.KrakenLow, kraken, 10);
-                DebugLog.Print("Achievement: Kraken Whackin' {0}/{1}", kraken, 25);
-                SocialManager.Instance.ReportAchievement(SocialManager.ID.KrakenHigh, kraken, 25);
+                int krakensDefeated = Singleton<StatsManager>.Instance.Increment(StatsManager.Field.DefeatKraken, 1);
+                DebugLog.Print("Achievement: Kraken Hackin' {0}/{1}", krakensDefeated, 10);
+                SocialManager.Instance.ReportAchievement(SocialManager.ID.KrakenLow, krakensDefeated, 10);
+                DebugLog.Print("Achievement: Kraken Whackin' {0}/{1}", krakensDefeated, 25);
+                SocialManager.Instance.ReportAchievement(SocialManager.ID.KrakenHigh, krakensDefeated, 25);
             }
             kraken.ChangeState(Kraken.State.Lose);
             AudioController.Play(GameSettings.Instance.Characters[player.AvatarID].voHappy);
