@@ -95,10 +95,10 @@ public class BatMiniGame : TreasureMiniGame
 		float aiOddsScale = MonoSingleton<GameSettings>.Instance.AITreasureSettings.winOddsScale;
 		int aiWins = 0;
 		// -1 means no winning player, so the odds stay at the base value.
-		int i = MonoSingleton<GamePlayManager>.Instance.GetWinningPlayerID();
-		if (i != -1)
+		int winnerID = MonoSingleton<GamePlayManager>.Instance.GetWinningPlayerID();
+		if (winnerID != -1)
 		{
-			aiWins = MonoSingleton<GamePlayManager>.Instance.Players[i].TreasureCollected;
+			aiWins = MonoSingleton<GamePlayManager>.Instance.Players[winnerID].TreasureCollected;
 		}
 		
 		// The odds rise with the leader's treasure count, e.g. base 0.3, scale 0.1 and 2 treasures
@@ -136,16 +136,16 @@ public class BatMiniGame : TreasureMiniGame
 			bats[1].Show(new Vector3(0.6f, 0f, 0f));
 			parrots[0].Show(new Vector3(0f, 0f, 0f));
 			
-			var worldPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(bats[0].myTransform.position);
-			var screenPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(worldPos);
+			var viewportPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(bats[0].myTransform.position);
+			var screenPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(viewportPos);
 			MonoSingleton<GUIManager>.Instance.ShowFingerTap(screenPos, OnTap);
 			
 			tutorialState = 1;
 		}
 		else if (tutorialState == 2)
 		{
-			var worldPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(bats[1].myTransform.position);
-			var screenPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(worldPos);
+			var viewportPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(bats[1].myTransform.position);
+			var screenPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(viewportPos);
 			MonoSingleton<GUIManager>.Instance.ShowFingerTap(screenPos, OnTap);
 			
 			tutorialState = 3;
