@@ -324,9 +324,9 @@ public abstract class TreasureMiniGame : TurnAction
                         int totalLandTreasures = 0;
 
                         // Find number of treasures on land
-                        foreach (Treasure temp in MonoSingleton<GamePlayManager>.Instance.Treasures)
+                        foreach (Treasure remainingTreasure in MonoSingleton<GamePlayManager>.Instance.Treasures)
                         {
-                            if(MonoSingleton<Planet>.Instance.IsLand(temp.CellID))
+                            if(MonoSingleton<Planet>.Instance.IsLand(remainingTreasure.CellID))
                                 totalLandTreasures ++;
                         }
 
