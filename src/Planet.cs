@@ -567,15 +567,15 @@ public sealed class Planet : MonoSingleton<Planet> {
     Vector2[] newUV = new Vector2[newCell.sides];
     int[] newIndices = new int[(newCell.sides - 2) * 3];
 
-    // Despite the name this is the angle step. For a hexagon 2π / 6 ≈ 1.047 rad, so UVs sit evenly
+    // The angle step. For a hexagon 2π / 6 ≈ 1.047 rad, so UVs sit evenly
     // on a circle centered at (0.5, 0.5).
-    float radius = (Mathf.PI + Mathf.PI) / newCell.sides;
+    float angleStep = (Mathf.PI + Mathf.PI) / newCell.sides;
     float angle = 0f;
     for(int i = 0; i < newVertices.Length; i++) {
       newVertices[i] = (icoFaces[newCell.v[i]].center - newCell.center) * kTileMagicScale;
       float x = (Mathf.Sin(angle) + 1f) * 0.5f;
       float y = (Mathf.Cos(angle) + 1f) * 0.5f;
-      angle += radius;
+      angle += angleStep;
       newUV[i] = new Vector2(x, y);
     }
 
@@ -902,14 +902,14 @@ public sealed class Planet : MonoSingleton<Planet> {
   // Helper function to show highlight of another player.
   // -
   public void HighlightPlayer(int player) {
-    int neighborIndex = GamePlayManager.Instance.Players[player].CellID;
-    Cell cell = geoCells[neighborIndex];
+    int cellIndex = GamePlayManager.Instance.Players[player].CellID;
+    Cell cell = geoCells[cellIndex];
     // Only cells with no owner get the player highlight, so a player standing on a hideout is not
     // drawn.
     if(cell.playerID == -1) {
       cell.highlight.renderer.enabled = true;
       cell.highlight.renderer.material = GameSettings.Instance.Characters[GamePlayManager.Instance.Players[player].AvatarID].tileHighlight;
-      highlightedCells.Add(neighborIndex);
+      highlightedCells.Add(cellIndex);
     }
   }
 

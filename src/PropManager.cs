@@ -17,11 +17,11 @@ public sealed class PropManager : MonoSingleton<PropManager>
     /// </summary>
     public GameObject CreateProp(string type, Vector3 position, Quaternion rotation)
     {
-        foreach (GameObject go2 in props)
+        foreach (GameObject prefab in props)
         {
-            if (go2.name.CompareTo(type) == 0)
+            if (prefab.name.CompareTo(type) == 0)
             {
-                var go = (GameObject)Instantiate(go2, position, rotation);
+                var go = (GameObject)Instantiate(prefab, position, rotation);
                 // New props are parented to this manager so they share its transform.
                 go.transform.parent = myTransform;
                 return go;
