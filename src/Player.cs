@@ -475,9 +475,8 @@ public sealed class Player : MonoBehaviour
 		// Builds the pose from the up axis rotated onto the cell center, so the token's local up
 		// is the surface normal.
 		Vector3 position = Vector3.up;
-		Vector3 vector = nextCell.center;
 
-		Quaternion rotation = Quaternion.FromToRotation(position, vector);
+		Quaternion rotation = Quaternion.FromToRotation(position, nextCell.center);
 
 		if(treasure)
 		{

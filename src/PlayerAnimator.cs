@@ -138,35 +138,35 @@ public class PlayerAnimator : MonoBehaviour
 	/// <summary>
 	/// Sets both animators, even a disabled one, so a flag survives the pirate/ship swap.
 	/// </summary>
-	public void SetBool(string name, bool flag)
+	public void SetBool(string name, bool value)
 	{
 		if(myCharacterAnimator != null)
 		{
-			myCharacterAnimator.SetBool(name, flag);
+			myCharacterAnimator.SetBool(name, value);
 		}
 
 		if(myShipAnimator != null)
 		{
-			myShipAnimator.SetBool(name, flag);
+			myShipAnimator.SetBool(name, value);
 		}
 	}
 
 	public bool GetBool(string name)
 	{
-		bool flag = false;
+		bool value = false;
 
 		if(myCharacterAnimator != null && myCharacterAnimator.enabled)
 		{
-			flag = myCharacterAnimator.GetBool(name);
+			value = myCharacterAnimator.GetBool(name);
 		}
 
 		// If both animators are enabled the ship's value wins.
 		if(myShipAnimator != null && myShipAnimator.enabled)
 		{
-			flag = myShipAnimator.GetBool(name);
+			value = myShipAnimator.GetBool(name);
 		}
 
-		return flag;
+		return value;
 	}
 
 	/// <summary>

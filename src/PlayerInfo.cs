@@ -76,8 +76,8 @@ public sealed class PlayerInfo : MonoSingleton<PlayerInfo>
 				this.infoPanels[i].leadingStar.enabled = false;
 				for (int j = 0; j < 4; j++)
 				{
-					Transform transform = this.infoPanels[i].gameObject.transform.FindChild("Chest " + (j + 1).ToString());
-					this.infoPanels[i].chestSprites[j] = transform.GetComponent<UITreasureChest>();
+					Transform chestTransform = this.infoPanels[i].gameObject.transform.FindChild("Chest " + (j + 1).ToString());
+					this.infoPanels[i].chestSprites[j] = chestTransform.GetComponent<UITreasureChest>();
 					this.infoPanels[i].chestSprites[j].visible = false;
 				}
 				// Pressing a panel moves the camera to that player.
@@ -115,9 +115,9 @@ public sealed class PlayerInfo : MonoSingleton<PlayerInfo>
 				{
 					this.infoPanels[i].playerBustParent.enabled = false;
 					this.infoPanels[i].gameObject.transform.localScale = this.kScaleInactive;
-					Vector3 localPosition2 = this.infoPanels[i].playerBustParent.transform.localPosition;
-					localPosition2.z = 0f;
-					this.infoPanels[i].playerBustParent.transform.localPosition = localPosition2;
+					Vector3 localPosition = this.infoPanels[i].playerBustParent.transform.localPosition;
+					localPosition.z = 0f;
+					this.infoPanels[i].playerBustParent.transform.localPosition = localPosition;
 					this.infoPanels[i].panelAlpha.alpha = this.kAlphaInactive;
 				}
 				this.infoPanels[i].leadingStar.enabled = false;
@@ -158,15 +158,15 @@ public sealed class PlayerInfo : MonoSingleton<PlayerInfo>
 		this.visible = false;
 		NGUITools.SetActive(base.gameObject, false);
 	}
-	public void HighlightAllPlayers(bool Highlight)
+	public void HighlightAllPlayers(bool highlight)
 	{
-		this.highlightAllPlayers = Highlight;
+		this.highlightAllPlayers = highlight;
 		this.Show();
 	}
-	private void LocatePlayer(GameObject go, bool state)
+	private void LocatePlayer(GameObject go, bool pressed)
 	{
 		// Only acts on press-down, and only when the camera is free to move.
-		if (state && MonoSingleton<CameraController>.Instance.FreeCamera)
+		if (pressed && MonoSingleton<CameraController>.Instance.FreeCamera)
 		{
 			for (int i = 0; i < this.infoPanels.Count; i++)
 			{
