@@ -149,18 +149,18 @@ public sealed class CameraController : MonoSingleton<CameraController>, ISaveLoa
 					spinForce = 0f;
 					
 					Vector3 position = InputManager.Instance.TouchPosition();
-					Vector3 worldPosition = new Vector3(position.x, position.y, myCamera.nearClipPlane);
+					Vector3 screenPoint = new Vector3(position.x, position.y, myCamera.nearClipPlane);
 					
-					lastScrollPosition = myCamera.ScreenToWorldPoint(worldPosition);
+					lastScrollPosition = myCamera.ScreenToWorldPoint(screenPoint);
 				}
 				else if (scroll && InputManager.Instance.TouchReleased())
 				{
 					scroll = false;
 					
 					Vector3 position = InputManager.Instance.TouchPosition();
-					Vector3 worldPosition = new Vector3(position.x, position.y, myCamera.nearClipPlane);
+					Vector3 screenPoint = new Vector3(position.x, position.y, myCamera.nearClipPlane);
 					
-					Vector3 scrollPosition = myCamera.ScreenToWorldPoint(worldPosition);
+					Vector3 scrollPosition = myCamera.ScreenToWorldPoint(screenPoint);
 					
 					// On release, the last drag step becomes a fling. Nearly parallel points give
 					// a near-zero cross product, so no spin axis is set.
@@ -209,9 +209,9 @@ public sealed class CameraController : MonoSingleton<CameraController>, ISaveLoa
 			else if (scroll)
 			{
 				Vector3 position = InputManager.Instance.TouchPosition();
-				Vector3 worldPosition = new Vector3(position.x, position.y, myCamera.nearClipPlane);
+				Vector3 screenPoint = new Vector3(position.x, position.y, myCamera.nearClipPlane);
 				
-				Vector3 scrollPosition = myCamera.ScreenToWorldPoint(worldPosition);
+				Vector3 scrollPosition = myCamera.ScreenToWorldPoint(screenPoint);
 				
 				float angle = Vector3.Angle(scrollPosition, lastScrollPosition);
 				if (angle > 0f)
@@ -223,7 +223,7 @@ public sealed class CameraController : MonoSingleton<CameraController>, ISaveLoa
 						
 						// Re-read after rotating, because the moved camera maps the same screen
 						// point to a new world point.
-						lastScrollPosition = myCamera.ScreenToWorldPoint(worldPosition);
+						lastScrollPosition = myCamera.ScreenToWorldPoint(screenPoint);
 					}
 				}
 				else
