@@ -64,15 +64,15 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
 
     bool ShouldDuel(int playerID)
     {
-        bool trueValue = true;
+        bool shouldDuel = true;
 
         // No duels during the first two rounds.
         if (GamePlayManager.Instance.Round <= 2)
         {
-            trueValue = false;
+            shouldDuel = false;
         }
 
-        if (trueValue)
+        if (shouldDuel)
         {
             for (int i = 0; i < GamePlayManager.kMaxPlayers; ++i)
             {
@@ -82,13 +82,13 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
                 if (player.HasEvent(0, Player.Events.Duel)
                     || player.HasEvent(-1, Player.Events.Duel))
                 {
-                    trueValue = false;
+                    shouldDuel = false;
                     break;
                 }
             }
         }
 
-        if (trueValue)
+        if (shouldDuel)
         {
             Player player = GamePlayManager.Instance.Players[playerID];
             int treasure = player.TreasureCollected;
@@ -99,11 +99,11 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
 
             if (UnityEngine.Random.value > probability)
             {
-                trueValue = false;
+                shouldDuel = false;
             }
         }
 
-        return trueValue;
+        return shouldDuel;
     }
 
     bool ShouldGetSupercard(int playerID)
@@ -175,10 +175,10 @@ public sealed class CardManager : MonoSingleton<CardManager>, ISaveLoadAgent
 
             // Card types 0 to 8 are always enabled; type 9 is the super card and is added only
             // when its conditions hold.
-            for (int i = 0; i < 10; ++i)
+            for (int i = 0; i < (int)CardType.Max; ++i)
             {
                 // supercard should only appear when conditions are true
-                if(i == 9)
+                if(i == (int)CardType.SuperCard)
                 {
                     if(ShouldGetSupercard(playerID))
                     {
