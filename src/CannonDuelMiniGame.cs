@@ -87,9 +87,9 @@ public class CannonDuelMiniGame : TurnAction
 
     protected override void OnActivate()
     {
-        var statsManager = MonoSingleton<GamePlayManager>.Instance;
-        var player1 = statsManager.Players[playerA];
-        var player2 = statsManager.Players[playerB];
+        var gm = MonoSingleton<GamePlayManager>.Instance;
+        var player1 = gm.Players[playerA];
+        var player2 = gm.Players[playerB];
 
         // Captured so OnFinished can tell whether this duel pushed player A up to the winning
         // treasure count.
@@ -144,9 +144,9 @@ public class CannonDuelMiniGame : TurnAction
             MonoSingleton<MovesLeft>.Instance.Hide();
             MonoSingleton<PauseButton>.Instance.ShowWooden();
 
-            int p1 = MonoSingleton<GamePlayManager>.Instance.Players[playerA].AvatarID;
-            int p2 = MonoSingleton<GamePlayManager>.Instance.Players[playerB].AvatarID;
-            MonoSingleton<GUIManager>.Instance.ShowPlayerHealth(p1, kMaxHealth, p2, kMaxHealth, kMaxHealth);
+            int avatarA = MonoSingleton<GamePlayManager>.Instance.Players[playerA].AvatarID;
+            int avatarB = MonoSingleton<GamePlayManager>.Instance.Players[playerB].AvatarID;
+            MonoSingleton<GUIManager>.Instance.ShowPlayerHealth(avatarA, kMaxHealth, avatarB, kMaxHealth, kMaxHealth);
             MonoSingleton<GUIManager>.Instance.ShowTutorial("$CannonDuelInstruction", OnStartPressed);
 
             music = AudioController.Play(kTutorialMusic);
@@ -296,8 +296,8 @@ public class CannonDuelMiniGame : TurnAction
             // Converts the cannon's world position to the HUD camera viewport and then to NGUI
             // screen space, so the finger hint appears over the cannon.
             var pos = cannon1.myCollider.transform.position;
-            var screenPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(pos);
-            var targetPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(screenPos);
+            var viewportPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(pos);
+            var targetPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(viewportPos);
             MonoSingleton<GUIManager>.Instance.ShowFingerTap(targetPos, OnTap, true);
             tutorialState = 3;
         }
@@ -312,8 +312,8 @@ public class CannonDuelMiniGame : TurnAction
         else if (tutorialState == 5)
         {
             var pos = cannon2.myCollider.bounds.center;
-            var screenPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(pos);
-            var targetPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(screenPos);
+            var viewportPos = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(pos);
+            var targetPos = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(viewportPos);
             MonoSingleton<GUIManager>.Instance.ShowFingerTap(targetPos, OnTap, false);
             tutorialState = 6;
         }
@@ -403,14 +403,14 @@ public class CannonDuelMiniGame : TurnAction
         cannon.Fire();
         var posOffset = cannon.myTransform.up * 1.1f;
         posOffset.z-=1;
-        Action cCallback = () =>
+        Action onHit = () =>
         {
             DamagePlayerA();
         };
         // A left-ship cannon (x < 0) damages player B. A right-ship cannon damages player A.
         if(cannon.myTransform.position.x < 0f)
         {
-            cCallback = () =>
+            onHit = () =>
             {
                 DamagePlayerB();
             };
@@ -419,7 +419,7 @@ public class CannonDuelMiniGame : TurnAction
         cannonBalls[cannonBallIndex].Fire(
             cannon.myTransform.position + posOffset,
             cannon.myTransform.up * 5f,
-            cCallback
+            onHit
         );
         cannonBallIndex = (cannonBallIndex + 1) % cannonBalls.Count;
         cannon.SetWaitTime(UnityEngine.Random.Range(1.5f, 5f));
@@ -714,9 +714,9 @@ public class CannonDuelMiniGame : TurnAction
         if (state == State.GamePlay)
         {
             playerHealthA--;
-            int p1 = MonoSingleton<GamePlayManager>.Instance.Players[playerA].AvatarID;
-            int p2 = MonoSingleton<GamePlayManager>.Instance.Players[playerB].AvatarID;
-            MonoSingleton<GUIManager>.Instance.ShowPlayerHealth(p1, playerHealthA, p2, playerHealthB, kMaxHealth);
+            int avatarA = MonoSingleton<GamePlayManager>.Instance.Players[playerA].AvatarID;
+            int avatarB = MonoSingleton<GamePlayManager>.Instance.Players[playerB].AvatarID;
+            MonoSingleton<GUIManager>.Instance.ShowPlayerHealth(avatarA, playerHealthA, avatarB, playerHealthB, kMaxHealth);
         }
     }
 
@@ -725,9 +725,9 @@ public class CannonDuelMiniGame : TurnAction
         if (state == State.GamePlay)
         {
             playerHealthB--;
-            int p1 = MonoSingleton<GamePlayManager>.Instance.Players[playerA].AvatarID;
-            int p2 = MonoSingleton<GamePlayManager>.Instance.Players[playerB].AvatarID;
-            MonoSingleton<GUIManager>.Instance.ShowPlayerHealth(p1, playerHealthA, p2, playerHealthB, kMaxHealth);
+            int avatarA = MonoSingleton<GamePlayManager>.Instance.Players[playerA].AvatarID;
+            int avatarB = MonoSingleton<GamePlayManager>.Instance.Players[playerB].AvatarID;
+            MonoSingleton<GUIManager>.Instance.ShowPlayerHealth(avatarA, playerHealthA, avatarB, playerHealthB, kMaxHealth);
         }
     }
 
