@@ -44,7 +44,7 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
     private float timer = 0.0f;                                 // general purpose timer
 
     // Players
-    private int PlayerAWon;
+    private int winnerIndex;
 
     private bool DoTransfer;
 
@@ -105,7 +105,7 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
         }
 
         //this is for tweening smoke treasure fx
-        this.PlayerAWon = PlayerAWon ? 0 : 1;
+        this.winnerIndex = PlayerAWon ? 0 : 1;
 
 
         NGUITools.SetActive(gameObject, true);
@@ -114,7 +114,7 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
         callConfirm = onConfirm;
 
         DuelPlayers.Clear();
-        // Order matters: A gets index 0 and B index 1, as PlayerAWon expects.
+        // Order matters: A gets index 0 and B index 1, as winnerIndex expects.
         AddPlayer(PlayerAID);
         AddPlayer(PlayerBID);
 
@@ -217,26 +217,26 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
     {
 
         // Transfer treasures;
-        Player attacked = MonoSingleton<GamePlayManager>.Instance.Players[DuelPlayers[1-PlayerAWon].PlayerID];
-        Player attacker = MonoSingleton<GamePlayManager>.Instance.Players[DuelPlayers[PlayerAWon].PlayerID];
+        Player loser = MonoSingleton<GamePlayManager>.Instance.Players[DuelPlayers[1-winnerIndex].PlayerID];
+        Player winner = MonoSingleton<GamePlayManager>.Instance.Players[DuelPlayers[winnerIndex].PlayerID];
 
         DoTransfer = false;
 
         // One treasure moves only if the loser has one and the winner is below the win count; the
         // sprites were already drawn with the old counts and are updated by the animation events.
-        if (attacked.TreasureCollected >= 1 && attacker.TreasureCollected < GamePlayManager.kMinTreasuresToWin)
+        if (loser.TreasureCollected >= 1 && winner.TreasureCollected < GamePlayManager.kMinTreasuresToWin)
         {
             DoTransfer = true;
 
-            attacked.TreasureCollected--;
-            attacker.TreasureCollected++;
+            loser.TreasureCollected--;
+            winner.TreasureCollected++;
 
             // After decrementing, the loser's new count is the index of the slot just emptied: 3
             // becomes 2, slot index 2.
-            TakeTreasureFxParent = DuelPlayers[1 - PlayerAWon].treasureSprites[attacked.TreasureCollected].gameObject;
+            TakeTreasureFxParent = DuelPlayers[1 - winnerIndex].treasureSprites[loser.TreasureCollected].gameObject;
             // After incrementing, the winner's newest slot is count minus one: 1 becomes 2, slot
             // index 1.
-            GiveTreasureFxParent = DuelPlayers[PlayerAWon].treasureSprites[attacker.TreasureCollected-1].gameObject;                
+            GiveTreasureFxParent = DuelPlayers[winnerIndex].treasureSprites[winner.TreasureCollected-1].gameObject;                
         }
 
     }
@@ -250,7 +250,7 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
         {
             AudioController.Play("fx_HUD_treasure_disappear");
             DoTakeTreasureFx();
-            UpdateTreasures(1 - PlayerAWon);
+            UpdateTreasures(1 - winnerIndex);
         }
     }
 
@@ -263,15 +263,15 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
         {
             AudioController.Play("fx_HUD_treasure_appear");
             DoGiveTreasureFx();
-            UpdateTreasures(PlayerAWon);
+            UpdateTreasures(winnerIndex);
         }
     }
 
 
 
-    private void UpdateTreasures(int DualPlayerID)
+    private void UpdateTreasures(int duelerIndex)
     {
-        Dueler player = DuelPlayers[DualPlayerID];
+        Dueler player = DuelPlayers[duelerIndex];
 
         int TreasureCount = MonoSingleton<GamePlayManager>.Instance.Players[player.PlayerID].TreasureCollected;
         int kindId = MonoSingleton<GamePlayManager>.Instance.Players[player.PlayerID].AvatarID;
@@ -333,8 +333,8 @@ public class PlayerDuelWin : MonoSingleton<PlayerDuelWin>
         Helper.ActivateParticleSystems(GiveTreasureFx, true);
 
         // The voice is the winner's happy line.
-        int oldCharacter = MonoSingleton<GamePlayManager>.Instance.Players[DuelPlayers[PlayerAWon].PlayerID].AvatarID;
-        AudioController.Play(MonoSingleton<GameSettings>.Instance.Characters[oldCharacter].voHappy);
+        int winnerAvatarID = MonoSingleton<GamePlayManager>.Instance.Players[DuelPlayers[winnerIndex].PlayerID].AvatarID;
+        AudioController.Play(MonoSingleton<GameSettings>.Instance.Characters[winnerAvatarID].voHappy);
     }
 
     public void ShowRays()
