@@ -42,9 +42,9 @@ public class PlayerDuelSelect : MonoSingleton<PlayerDuelSelect>
             if (TreasureCount > -1)
             {
                 UISprite[] allChildren = TreasureParent.GetComponentsInChildren<UISprite>(true);
-                foreach (UISprite adult in allChildren)
+                foreach (UISprite sprite in allChildren)
                 {
-                    adult.spriteName = PlayerTreasureName;
+                    sprite.spriteName = PlayerTreasureName;
                 }
             }
         }
@@ -134,32 +134,32 @@ public class PlayerDuelSelect : MonoSingleton<PlayerDuelSelect>
                 {
                     // AI picks the human opponent with the most treasure; ties keep the earlier
                     // one. If all opponents are AI the first one is chosen.
-                    int tblocation = 0;
-                    int maxTB = -1;
+                    int targetIndex = 0;
+                    int maxTreasure = -1;
                     for (int i = 0; i < DuelPlayers.Count; i++)
                     {
-                        Player pl1 = MonoSingleton<GamePlayManager>.Instance.Players[PlayerIDs[i]];
-                        if (pl1.IsAI)
+                        Player opponent = MonoSingleton<GamePlayManager>.Instance.Players[PlayerIDs[i]];
+                        if (opponent.IsAI)
                             continue;
-                        if (pl1.TreasureCollected > maxTB)
+                        if (opponent.TreasureCollected > maxTreasure)
                         {                                    
-                            tblocation = i;
-                            maxTB = pl1.TreasureCollected;
+                            targetIndex = i;
+                            maxTreasure = opponent.TreasureCollected;
                         }
                     }
 
                     // choose character!
-                    DuelPlayers[tblocation].PlayerCard.transform.parent.GetComponent<TweenScale>().enabled = true;
-                    PlayerSelectedID = PlayerIDs[tblocation];
-                    AudioController.Play(MonoSingleton<GameSettings>.Instance.Characters[DuelPlayers[tblocation].AvatarID].voAngry);
+                    DuelPlayers[targetIndex].PlayerCard.transform.parent.GetComponent<TweenScale>().enabled = true;
+                    PlayerSelectedID = PlayerIDs[targetIndex];
+                    AudioController.Play(MonoSingleton<GameSettings>.Instance.Characters[DuelPlayers[targetIndex].AvatarID].voAngry);
                     state = Mode.Exit;
                     break;
                 }
                 if (MonoSingleton<InputManager>.Instance.TouchBegan())
                 {
                     
-                    Vector3 stouch = MonoSingleton<InputManager>.Instance.TouchPosition();
-                    Ray ray = MonoSingleton<HUDCamera>.Instance.myCamera.ScreenPointToRay(stouch);
+                    Vector3 touchPos = MonoSingleton<InputManager>.Instance.TouchPosition();
+                    Ray ray = MonoSingleton<HUDCamera>.Instance.myCamera.ScreenPointToRay(touchPos);
                     RaycastHit hit = new RaycastHit();
                     // Cleared before testing so a touch that misses every card leaves no earlier
                     // choice behind.
