@@ -51,7 +51,7 @@ public class PlayerDuelScreenAction : TurnAction
 		// The screen, music and voice run whenever at least one of the two players is human.
 		if (!MonoSingleton<GamePlayManager>.Instance.Players[this.playerA].IsAI || !MonoSingleton<GamePlayManager>.Instance.Players[this.playerB].IsAI)
 		{
-			MonoSingleton<GUIManager>.Instance.ShowPlayerDuel(this.playerA, this.playerB, new System.Action(this.OnReady));
+			MonoSingleton<GUIManager>.Instance.ShowPlayerDuel(this.playerA, this.playerB, this.OnReady);
 			AudioController.Play("muz_duel_intro");
 			// The voice line plays only when the second player has collected at least one
 			// treasure.
