@@ -138,9 +138,9 @@ public class SwordDuelMiniGame : TurnAction {
         return state == State.Done;
     }
     protected override void OnCompleted() {        
-        Player playerADelegate = MonoSingleton<GamePlayManager>.Instance.Players[playerA];
-        Player playerBDelegate = MonoSingleton<GamePlayManager>.Instance.Players[playerB];
-        if (!playerADelegate.IsAI || !playerBDelegate.IsAI) {
+        Player challenger = MonoSingleton<GamePlayManager>.Instance.Players[playerA];
+        Player defender = MonoSingleton<GamePlayManager>.Instance.Players[playerB];
+        if (!challenger.IsAI || !defender.IsAI) {
 
             foreach(Sword sword in swords) {
                 MonoSingleton<PropManager>.Instance.DestroyProp(sword.gameObject);                
@@ -167,7 +167,7 @@ public class SwordDuelMiniGame : TurnAction {
 
         // Restores the speed for the next turn, since OnActivate forced timeScale to 1 for a human
         // duel.
-        Time.timeScale = playerADelegate.IsAI ? GamePlayManager.kAITimeScale : GamePlayManager.kDefaultTimeScale;
+        Time.timeScale = challenger.IsAI ? GamePlayManager.kAITimeScale : GamePlayManager.kDefaultTimeScale;
     }
 
     /// <summary>
@@ -200,11 +200,11 @@ public class SwordDuelMiniGame : TurnAction {
             Vector3 swipeDirection = swipeTargets[0].transform.up;
             // Projects a point 0.7 behind and 0.8 ahead of the arrow from the HUD camera into
             // screen space of the NGUI camera, so the demo finger follows the arrow on screen.
-            Vector3 f = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(swipeSource - swipeDirection * 0.7f);
-            Vector3 t = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(swipeSource + swipeDirection * 0.8f);
+            Vector3 fromViewport = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(swipeSource - swipeDirection * 0.7f);
+            Vector3 toViewport = MonoSingleton<HUDCamera>.Instance.myCamera.WorldToViewportPoint(swipeSource + swipeDirection * 0.8f);
             
-            Vector3 from = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(f);
-            Vector3 to = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(t);
+            Vector3 from = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(fromViewport);
+            Vector3 to = MonoSingleton<NGUICamera>.Instance.myCamera.ViewportToScreenPoint(toViewport);
 
             // Step 3 waits here until OnSwipe advances it to 4.
             MonoSingleton<GUIManager>.Instance.ShowFingerSwipe(from, to, OnSwipe);
@@ -424,21 +424,21 @@ public class SwordDuelMiniGame : TurnAction {
     }
 
     private void UpdateLogEvent() {
-        Player challengerDelegate = MonoSingleton<GamePlayManager>.Instance.Players[playerA];
-        Player defenderDelegate = MonoSingleton<GamePlayManager>.Instance.Players[playerB];
+        Player challenger = MonoSingleton<GamePlayManager>.Instance.Players[playerA];
+        Player defender = MonoSingleton<GamePlayManager>.Instance.Players[playerB];
         // Analytics are logged only when both players are human.
-        if (!challengerDelegate.IsAI && !defenderDelegate.IsAI) {
+        if (!challenger.IsAI && !defender.IsAI) {
 
             Dictionary<string,string> parameters = new Dictionary<string, string>();
             
             parameters.Add ("GameID", Singleton<StatsManager>.Instance.Get(StatsManager.Field.GamesPlayed).ToString());
             parameters.Add ("Challenger", playerA.ToString());
-            parameters.Add ("ChallengerName", MonoSingleton<GameSettings>.Instance.Characters[challengerDelegate.AvatarID].name);
-            parameters.Add ("ChallengerHuman", (!challengerDelegate.IsAI).ToString());
+            parameters.Add ("ChallengerName", MonoSingleton<GameSettings>.Instance.Characters[challenger.AvatarID].name);
+            parameters.Add ("ChallengerHuman", (!challenger.IsAI).ToString());
             parameters.Add ("ChallengerHealth", playerHealthA.ToString());
             parameters.Add ("Defender", playerB.ToString());
-            parameters.Add ("DefenderName", MonoSingleton<GameSettings>.Instance.Characters[defenderDelegate.AvatarID].name);
-            parameters.Add ("DefenderHuman", (!defenderDelegate.IsAI).ToString());
+            parameters.Add ("DefenderName", MonoSingleton<GameSettings>.Instance.Characters[defender.AvatarID].name);
+            parameters.Add ("DefenderHuman", (!defender.IsAI).ToString());
             parameters.Add ("DefenderHealth", playerHealthB.ToString());
             // The winner is decided the same way as everywhere else: A wins if A still has health.
             parameters.Add ("Winner", (playerHealthA > 0 ? playerA : playerB).ToString());
