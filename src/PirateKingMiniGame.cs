@@ -446,8 +446,8 @@ public class PirateKingMiniGame : TurnAction
                             // until it reaches the king's depth. t divides the dock-to-plane
                             // distance by the z component of the direction, so it grows as the
                             // throw flattens.
-                            Plane ciePlane = new Plane(-Vector3.forward, this.pirateKing.myTransform.position);
-                            Vector3 projection = Helper.ProjectPointOnPlane(ciePlane, rayOrigin);
+                            Plane kingPlane = new Plane(-Vector3.forward, this.pirateKing.myTransform.position);
+                            Vector3 projection = Helper.ProjectPointOnPlane(kingPlane, rayOrigin);
                             Vector3 rayDir = Vector3.Normalize(rayEnd - rayOrigin);
                             float t = (projection - rayOrigin).magnitude / Vector3.Dot(rayDir, Vector3.forward);
 
@@ -785,11 +785,11 @@ public class PirateKingMiniGame : TurnAction
             // come out lower. The start and end can be the same endpoint, giving an out-and-back
             // route.
             int numStops = Random.Range(1, path1.Count - 1);
-            int a = Random.value > 0.5f ? 0 : path1.Count - 1;
-            int z = Random.value > 0.5f ? 0 : path1.Count - 1;
+            int start = Random.value > 0.5f ? 0 : path1.Count - 1;
+            int end = Random.value > 0.5f ? 0 : path1.Count - 1;
             List<int> indices = new List<int>();
 
-            indices.Add(a);
+            indices.Add(start);
 
             for (int i = 0; i < numStops; i++)
             {
@@ -801,7 +801,7 @@ public class PirateKingMiniGame : TurnAction
                 }
             }
 
-            indices.Add(z);
+            indices.Add(end);
 
             foreach (int i in indices)
             {
