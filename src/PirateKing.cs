@@ -105,8 +105,8 @@ public class PirateKing : MonoBehaviour
 			// He turns in place until nearly facing the target and only moves once aligned.
 			if(Vector3.Dot(myTransform.forward, normal) < 0.99f)
 			{
-				Quaternion angle = Quaternion.LookRotation(normal, myTransform.up);
-				Vector3 eulers = angle.eulerAngles;
+				Quaternion targetRotation = Quaternion.LookRotation(normal, myTransform.up);
+				Vector3 eulers = targetRotation.eulerAngles;
 				// Comparing raw Euler Y angles picks a direction without handling the 0/360 wrap,
 				// so it may turn the long way.
 				if(eulers.y > myTransform.rotation.eulerAngles.y)
