@@ -720,13 +720,13 @@ public class PirateKingMiniGame : TurnAction
     /// </summary>
     private List<Vector3> GeneratePath()
     {
-        List<Vector3> path1 = new List<Vector3>();
+        List<Vector3> waypoints = new List<Vector3>();
 
         if (Random.value > 0.5f)
         {
             int k = 0;
 
-            path1.Add(this.stage.upperPath[k++].position);
+            waypoints.Add(this.stage.upperPath[k++].position);
 
             for (int j = 2; j <= 4; j++)
             {
@@ -734,48 +734,48 @@ public class PirateKingMiniGame : TurnAction
                 // waypoint is skipped, so the waypoints stay aligned with their piles.
                 if (this.goldPiles[j].GetHealth() > 0)
                 {
-                    path1.Add(this.stage.upperPath[k].position);
+                    waypoints.Add(this.stage.upperPath[k].position);
                 }
 
                 k++;
             }
 
-            path1.Add(this.stage.upperPath[k].position);
+            waypoints.Add(this.stage.upperPath[k].position);
         }
         else
         {
             int k = 0;
 
-            path1.Add(this.stage.lowerPath[k++].position);
+            waypoints.Add(this.stage.lowerPath[k++].position);
 
             for (int j = 0; j <= 1; j++)
             {
                 if (this.goldPiles[j].GetHealth() > 0)
                 {
-                    path1.Add(this.stage.lowerPath[k].position);
+                    waypoints.Add(this.stage.lowerPath[k].position);
                 }
 
                 k++;
             }
 
-            path1.Add(this.stage.lowerPath[k].position);
+            waypoints.Add(this.stage.lowerPath[k].position);
         }
 
-        List<Vector3> path2 = new List<Vector3>();
+        List<Vector3> route = new List<Vector3>();
 
         // With no live piles, only the two endpoints remain, and the king crosses them in either
         // direction.
-        if (path1.Count == 2)
+        if (waypoints.Count == 2)
         {
             if (Random.value > 0.5f)
             {
-                path2.Add(path1[0]);
-                path2.Add(path1[1]);
+                route.Add(waypoints[0]);
+                route.Add(waypoints[1]);
             }
             else
             {
-                path2.Add(path1[1]);
-                path2.Add(path1[0]);
+                route.Add(waypoints[1]);
+                route.Add(waypoints[0]);
             }
         }
         else
@@ -784,16 +784,16 @@ public class PirateKingMiniGame : TurnAction
             // 1–2 and the picked indices are 1–2. Duplicates are dropped, so the stop count can
             // come out lower. The start and end can be the same endpoint, giving an out-and-back
             // route.
-            int numStops = Random.Range(1, path1.Count - 1);
-            int start = Random.value > 0.5f ? 0 : path1.Count - 1;
-            int end = Random.value > 0.5f ? 0 : path1.Count - 1;
+            int numStops = Random.Range(1, waypoints.Count - 1);
+            int start = Random.value > 0.5f ? 0 : waypoints.Count - 1;
+            int end = Random.value > 0.5f ? 0 : waypoints.Count - 1;
             List<int> indices = new List<int>();
 
             indices.Add(start);
 
             for (int i = 0; i < numStops; i++)
             {
-                int index = Random.Range(1, path1.Count - 1);
+                int index = Random.Range(1, waypoints.Count - 1);
 
                 if (!indices.Contains(index))
                 {
@@ -805,11 +805,11 @@ public class PirateKingMiniGame : TurnAction
 
             foreach (int i in indices)
             {
-                path2.Add(path1[i]);
+                route.Add(waypoints[i]);
             }
         }
 
-        return path2;
+        return route;
     }
 
     private void OnHit()
