@@ -527,10 +527,10 @@ public class SwordDuelMiniGame : TurnAction {
         }
         
         if (!winner.IsAI) {
-            int dueled = Singleton<StatsManager>.Instance.Increment(StatsManager.Field.DuelsWon, 1);
+            int wonCount = Singleton<StatsManager>.Instance.Increment(StatsManager.Field.DuelsWon, 1);
             const int MAX_DUELS = 15;
-            DebugLog.Print("Achievement: Privateer {0}/{1}", dueled, MAX_DUELS);
-            MonoSingletonAuto<SocialManager>.Instance.ReportAchievement(SocialManager.ID.Duels, dueled, MAX_DUELS);
+            DebugLog.Print("Achievement: Privateer {0}/{1}", wonCount, MAX_DUELS);
+            MonoSingletonAuto<SocialManager>.Instance.ReportAchievement(SocialManager.ID.Duels, wonCount, MAX_DUELS);
             
             // Skill achievements fire for avatar IDs 3 and 1 when their win streak is exactly 3.
             if (winner.AvatarID == 3 && winner.SwordWinStreak == 3) {
